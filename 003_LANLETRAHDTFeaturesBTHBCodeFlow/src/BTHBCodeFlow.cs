@@ -1,0 +1,7 @@
+namespace LANLETRA.HDT.Features.BTHBCodeFlow
+{
+    /// <summary>
+    /// Parameterless callback, so any pump routine fits without adapting arguments.
+    /// </summary>
+    public delegate void DoEventsHandler();
+}
