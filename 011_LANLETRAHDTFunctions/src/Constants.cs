@@ -156,6 +156,13 @@ namespace LANLETRA.HDT.Functions
         public const int MAX_PCI_DEVICE = 0x1f;
 
         /// <summary>
+        /// The header type byte sits at bits 23-16 of the dword at offset 0x0C; bit 7 is the
+        /// multi-function flag.
+        /// </summary>
+        public const int READ_HEADER_SHIFT16 = 16;
+        public const UInt32 READ_HEADER_MASK_7BITS = 0x7F;
+
+        /// <summary>
         /// Expected ID dwords of functions 0 to 3, in the layout of PCI configuration register 0,
         /// with the vendor ID in the low 16 bits and the device ID in the high 16 bits.
         /// </summary>

@@ -226,7 +226,7 @@ namespace LANLETRA.HDT.Functions.BTHB
             get
             {
                 string comment = "";
-                if (m_tag == BTHB_ENTRY_TAG.TRACE_STARRT_STOP) comment = "Trace Start";
+                if (m_tag == BTHB_ENTRY_TAG.TRACE_START) comment = "Trace Start";
                 else if (m_tag == BTHB_ENTRY_TAG.BIT_MAP) comment = "Conditional Branch Bit Map";
                 else if (m_tag == BTHB_ENTRY_TAG.UNCOND_BRANCH) comment = "JMP, CALL, RET, SYSCALL, or SYSRET";
                 else if (m_tag == BTHB_ENTRY_TAG.INSTBRKPT_EXP) comment = "Instruction Breakpoint, Exceptions";

@@ -473,7 +473,7 @@ namespace LANLETRA.HDT.Functions.CacheArrays
         /// </summary>
         private void OnDBReadyAssertedAll(DBReadyState state)
         {
-            if (state == DBReadyState.AllAsserted)
+            if (state == DBReadyState.ALL_HIGH)
             {
                 try
                 {

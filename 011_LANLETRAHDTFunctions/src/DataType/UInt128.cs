@@ -125,6 +125,22 @@ namespace LANLETRA.HDT.Functions.DataType
 		}
 
 		/// <summary>
+		/// Adds two decimal digit arrays (least significant digit first) with carry.
+		/// </summary>
+		private static int[] AddBCD(int[] a, int[] b)
+		{
+			int[] sum = new int[MaxBCD];
+			int carry = 0;
+			for(int i=0;i<MaxBCD;i++)
+			{
+				int d = a[i] + b[i] + carry;
+				sum[i] = d % 10;
+				carry = d / 10;
+			}
+			return sum;
+		}
+
+		/// <summary>
 		/// Returns a string representation of the object (always decimal)
 		/// </summary>
 		/// <returns>Decimal equivalent string</returns>

@@ -1,5 +1,4 @@
 using System;
-using LANLETRA.HDT.Utils;
 
 namespace LANLETRA.HDT.Functions.JTAG
 { 
@@ -70,6 +69,17 @@ namespace LANLETRA.HDT.Functions.JTAG
 		DBRDY_TRIGGER_OUT	= 4
 	}//enum FUNCTYPE
 	#endregion
+
+	/// <summary>
+	/// TAP instruction codes sent as the command byte of JTAG_TAPCommand.
+	/// </summary>
+	public sealed class JLInstruction
+	{
+		/// <summary>
+		/// Shifts out the node's 32-bit id word, CPUID in bits 27-12.
+		/// </summary>
+		public const byte READ_ADDR_XCHNG = 0x1E;
+	}
 
 	#region enum DBReadyState
 	/// <summary>

@@ -72,25 +72,25 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			OPENDEVICE_INFO odinfo = new OPENDEVICE_INFO();
 			int retVal = -1;
-			odinfo.DevType = (int)JLDeviceType.JTAG_LIB;
+			odinfo.DevType = JTagLibWrapper.JTAG_JLDEVICETYPE;
 			odinfo.DevIndex = (byte)jtagIndex;
 			if (jtagIndex >= 0)
 			{
-				if ((retVal = JTagLibWrapper.JL_OpenDeviceEx(odinfo, out jtagHandle)) != 0)
+				if ((retVal = JTagLibWrapper.JL_OpenDeviceEx(odinfo, ref jtagHandle)) != 0)
 				{
-					if (retVal == (int)JTAGLIB_ERRORS.JTAGLIB_ERR_OUT_OF_SYNC)
+					if (retVal == JTagLibWrapper.WIGGLER_OUT_OF_SYNC)
 						throw new JTagLibExceptionOutOfSync("Unable to Open JTagLib.dll driver");
-					if (retVal == (int)JTAGLIB_ERRORS.JTAGLIB_ERR_USB_ERROR)
+					if (retVal == JTagLibWrapper.JL_E_USB)
 						throw new JTagLibExceptionUSBError("USB Device Error");
 					else
 						throw new JTagLibExceptionEx("Unable to Open JTagLib.dll driver");
 				}
 			}
-			else if ((retVal = JTagLibWrapper.JL_OpenDevice((int)JLDeviceType.JTAG_LIB, out jtagHandle)) != 0)
+			else if ((retVal = JTagLibWrapper.JL_OpenDevice(JTagLibWrapper.JTAG_JLDEVICETYPE, ref jtagHandle)) != 0)
 			{
-				if (retVal == (int)JTAGLIB_ERRORS.JTAGLIB_ERR_OUT_OF_SYNC)
+				if (retVal == JTagLibWrapper.WIGGLER_OUT_OF_SYNC)
 					throw new JTagLibExceptionOutOfSync("Unable to Open JTagLib.dll driver");
-				if (retVal == (int)JTAGLIB_ERRORS.JTAGLIB_ERR_USB_ERROR)
+				if (retVal == JTagLibWrapper.JL_E_USB)
 					throw new JTagLibExceptionUSBError("USB Device Error");
 				else
 					throw new JTagLibException("Unable to Open JTagLib.dll driver");
@@ -219,7 +219,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_deviceType == DEVTYPE.UNKNOWN)
 			{
 				DEVICE_INFO devInfo = new DEVICE_INFO();
-				int retVal = JTagLibWrapper.JL_GetDeviceInfo(jtagHandle, out devInfo);
+				int retVal = JTagLibWrapper.JL_GetDeviceInfo(jtagHandle, ref devInfo);
 				if (retVal != 0)
 				{
 					throw new JTagLibException(jtagHandle);
@@ -238,7 +238,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			// Any nonzero code is logged and returned as false. The struct's fields are valid only
 			// when this returns true.
-			int retVal = JTagLibWrapper.HDT_FunctionControl(jtagHandle,out funcCtrl);
+			int retVal = JTagLibWrapper.HDT_FunctionControl(jtagHandle,ref funcCtrl);
 			if (retVal !=0)
 			{
 				Logger.log.Error("HDT_FunctionControl: Type:"+funcCtrl.FuncType+" Oper:"+funcCtrl.OpType+" ret:"+retVal);
@@ -256,8 +256,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			int retVal = 0;
 			JL_CONFIG param = new JL_CONFIG();
-			param.ConfigType = (byte)JLConfigType.DEVICE_SHERLOCK_CONFIG;
-			param.OpType = (byte)JLOpType.OP_SET;
+			param.ConfigType = JTagLibWrapper.JL_CONFIG_SHERLOCK_HDT_NODE;
+			param.OpType = OPTYPE_SET;
 			param.ConfigValue = (ulong)SHERLOCK_TEST;
 
 			retVal = JTagLibWrapper.JL_Configuration(jtagHandle, ref param);
@@ -273,8 +273,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			int retVal = 0;
 			JL_CONFIG param = new JL_CONFIG();
-			param.ConfigType = (byte)JLConfigType.DEVICE_SHERLOCK_CONFIG;
-			param.OpType = (byte)JLOpType.OP_SET;
+			param.ConfigType = JTagLibWrapper.JL_CONFIG_SHERLOCK_HDT_NODE;
+			param.OpType = OPTYPE_SET;
 			param.ConfigValue = (ulong)SHERLOCK_GOLD;
 
 			retVal = JTagLibWrapper.JL_Configuration(jtagHandle, ref param);
@@ -288,8 +288,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 		public JL_CONFIG GetSherlockValue()
 		{
 			JL_CONFIG param = new JL_CONFIG();
-			param.ConfigType = (byte)JLConfigType.DEVICE_SHERLOCK_CONFIG;
-			param.OpType = (byte)JLOpType.OP_GET;
+			param.ConfigType = JTagLibWrapper.JL_CONFIG_SHERLOCK_HDT_NODE;
+			param.OpType = OPTYPE_GET;
 			param.ConfigValue = (ulong)0;
 
 			// The return code is ignored; on failure the caller gets the request struct back with
@@ -305,7 +305,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			// The OpType is forced to set, so the caller's ConfigType and ConfigValue are written
 			// as given.
-			jlconfig.OpType = (byte)JLOpType.OP_SET;
+			jlconfig.OpType = OPTYPE_SET;
 			int retVal = JTagLibWrapper.JL_Configuration(jtagHandle, ref jlconfig);
 			return retVal == 0;
 		}
@@ -321,8 +321,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_firstNodeDBReadySupported == true)
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_FIRST_NODE_DBREADY;
-				fctrl.OpType = (uint)JLOpType.OP_GET;
+				fctrl.FuncType = (byte)FUNCTYPE.FIRST_DBRDY_NODE;
+				fctrl.OpType = OPTYPE_GET;
 				if (HDT_FunctionControl(ref fctrl))
 				{
 					returnVal = (int)fctrl.CtrlValue;
@@ -386,12 +386,12 @@ namespace LANLETRA.HDT.Functions.JTAG
 			{
 				m_detectCPUResetSupported = false;
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_CPU_RESET_DETECT;
-				fctrl.OpType = (uint)JLOpType.OP_ENABLE;
+				fctrl.FuncType = (byte)FUNCTYPE.CPU_RESET_DETECT;
+				fctrl.OpType = OPTYPE_ENABLE;
 				if (HDT_FunctionControl(ref fctrl)
 				    && fctrl.IsSupported > 0)
 				{
-					fctrl.OpType = (uint)JLOpType.OP_CLEAR;
+					fctrl.OpType = OPTYPE_CLEAR;
 					if (HDT_FunctionControl(ref fctrl)
 					    && fctrl.IsSupported > 0)
 					{
@@ -408,8 +408,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (DetectCPUReset())
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_CPU_RESET_DETECT;
-				fctrl.OpType = (uint)JLOpType.OP_GET;
+				fctrl.FuncType = (byte)FUNCTYPE.CPU_RESET_DETECT;
+				fctrl.OpType = OPTYPE_GET;
 				if (HDT_FunctionControl(ref fctrl))
 				{
 					if (fctrl.IsSupported > 0)
@@ -432,8 +432,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (DetectTriggerIn())
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_TRIGGER_IN_DETECT;
-				fctrl.OpType = (uint)JLOpType.OP_GET;
+				fctrl.FuncType = (byte)FUNCTYPE.TRIGGER_IN;
+				fctrl.OpType = OPTYPE_GET;
 				if (HDT_FunctionControl(ref fctrl))
 				{
 					if (fctrl.IsSupported > 0)
@@ -461,8 +461,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_detectCPUResetSupported)
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.OpType = (uint)JLOpType.OP_ENABLE;
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_CPU_RESET_DETECT;
+				fctrl.OpType = OPTYPE_ENABLE;
+				fctrl.FuncType = (byte)FUNCTYPE.CPU_RESET_DETECT;
 
 				if (bSetProperty == true && m_detectCPUResetEnabled == false)
 				{
@@ -474,7 +474,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 							m_detectCPUResetEnabled = true;
 							// Clears any reset already latched before detection was turned on, so
 							// a stale event is not reported.
-							fctrl.OpType = (uint)JLOpType.OP_CLEAR;
+							fctrl.OpType = OPTYPE_CLEAR;
 							HDT_FunctionControl(ref fctrl);
 						}
 						else
@@ -508,8 +508,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_detectTriggerInSupported)
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.OpType = (uint)JLOpType.OP_ENABLE;
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_TRIGGER_IN_DETECT;
+				fctrl.OpType = OPTYPE_ENABLE;
+				fctrl.FuncType = (byte)FUNCTYPE.TRIGGER_IN;
 
 				if (bSetProperty == true && m_detectTriggerInEnabled == false)
 				{
@@ -519,7 +519,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 						if (fctrl.IsSupported > 0)
 						{
 							m_detectTriggerInEnabled = true;
-							fctrl.OpType = (uint)JLOpType.OP_CLEAR;
+							fctrl.OpType = OPTYPE_CLEAR;
 							HDT_FunctionControl(ref fctrl);
 						}
 						else
@@ -558,8 +558,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 				if (DetectCPUReset())
 				{
 					FUNCCTRL fctrl = new FUNCCTRL();
-					fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_CPU_RESET_DETECT;
-					fctrl.OpType = (uint)JLOpType.OP_CLEAR;
+					fctrl.FuncType = (byte)FUNCTYPE.CPU_RESET_DETECT;
+					fctrl.OpType = OPTYPE_CLEAR;
 					HDT_FunctionControl(ref fctrl);
 				}
 			}
@@ -577,8 +577,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 				if (DetectTriggerIn())
 				{
 					FUNCCTRL fctrl = new FUNCCTRL();
-					fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_TRIGGER_IN_DETECT;
-					fctrl.OpType = (uint)JLOpType.OP_CLEAR;
+					fctrl.FuncType = (byte)FUNCTYPE.TRIGGER_IN;
+					fctrl.OpType = OPTYPE_CLEAR;
 					HDT_FunctionControl(ref fctrl);
 				}
 			}
@@ -588,8 +588,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_firstNodeDBReadySupported == true)
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_FIRST_NODE_DBREADY;
-				fctrl.OpType = (uint)JLOpType.OP_CLEAR;
+				fctrl.FuncType = (byte)FUNCTYPE.FIRST_DBRDY_NODE;
+				fctrl.OpType = OPTYPE_CLEAR;
 				HDT_FunctionControl(ref fctrl);
 			}
 		}
@@ -602,8 +602,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_triggerOutOnDBRdySupported == true)
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_TRIG_DBREQ;
-				fctrl.OpType = (uint)JLOpType.OP_ENABLE;
+				fctrl.FuncType = (byte)FUNCTYPE.DBRDY_TRIGGER_OUT;
+				fctrl.OpType = OPTYPE_ENABLE;
 				if (m_triggerOutOnDBRdyEnabled == true)
 				{
 					fctrl.CtrlValue = 1;
@@ -628,8 +628,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 			if (m_triggerOutOnDBRdySupported)
 			{
 				FUNCCTRL fctrl = new FUNCCTRL();
-				fctrl.OpType = (uint)JLOpType.OP_ENABLE;
-				fctrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_TRIG_DBREQ;
+				fctrl.OpType = OPTYPE_ENABLE;
+				fctrl.FuncType = (byte)FUNCTYPE.DBRDY_TRIGGER_OUT;
 				if (bSetProperty == true && m_triggerOutOnDBRdyEnabled == false)
 				{
 					fctrl.CtrlValue = 1;
@@ -663,8 +663,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 		
 		public void SetTrigInPolarity(bool inverted)
 		{
-			int cfgType = (int)JLConfigType.TRIG_IN_POLARITY;
-			int opType = (int)JLOpType.OP_SET;
+			int cfgType = (int)CFGTYPE.TRIG_IN_POLARITY;
+			int opType = OPTYPE_SET;
 			
 			// A true (inverted) argument writes 0 and false writes 1. GetTrigInPolarity reads back
 			// any nonzero value as true, so the two use opposite senses.
@@ -675,8 +675,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 		
 		public void SetTrigOutPolarity(bool inverted)
 		{
-			int cfgType = (int)JLConfigType.TRIG_OUT_POLARITY;
-			int opType = (int)JLOpType.OP_SET;
+			int cfgType = (int)CFGTYPE.TRIG_OUT_POLARITY;
+			int opType = OPTYPE_SET;
 			
 			int value = (inverted==true)?0:1;
 			
@@ -706,7 +706,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		public ulong HDT_Configuration(OPTYPE opType, CFGTYPE cfgType, ulong cfgValue)
 		{
 			ulong val = cfgValue;
-			int retVal = JTagLibWrapper.HDT_Configuration(jtagHandle, (byte)opType, (byte)cfgType, out val);
+			int retVal = JTagLibWrapper.HDT_Configuration(jtagHandle, (byte)opType, (byte)cfgType, ref val);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -721,7 +721,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 			{
 				ulong val = 0;
 				Logger.log.Debug("JTAG GetVersionInfo");
-				int retVal = JTagLibWrapper.JTAG_GetVersionInfo(jtagHandle, out val);
+				int retVal = JTagLibWrapper.JTAG_GetVersionInfo(jtagHandle, ref val);
 				if (retVal != 0)
 				{
 					throw new JTagLibException(jtagHandle);
@@ -791,7 +791,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 			byte nodeCount = 0;
 			Logger.log.Debug("JTAG GetNumberOfNodes");
 
-			int retVal = JTagLibWrapper.JTAG_GetNumberNodes(jtagHandle, out nodeCount);
+			int retVal = JTagLibWrapper.JTAG_GetNumberNodes(jtagHandle, ref nodeCount);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -819,7 +819,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		public ulong GetCpuMask(int nodeIndex, int coreIndex)
 		{
 			ulong cpuMask = 0;
-			int retVal = JTagLibWrapper.JTAG_GetCPUMask(jtagHandle, (byte)nodeIndex, (byte)coreIndex, out cpuMask);
+			int retVal = JTagLibWrapper.JTAG_GetCPUMask(jtagHandle, (byte)nodeIndex, (byte)coreIndex, ref cpuMask);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -832,7 +832,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			ulong cpuMask = 0;
 			Logger.log.Debug("JTAG GetCoreEnabled");
-			int retVal = JTagLibWrapper.JTAG_GetCoreEnabled(jtagHandle, (byte)nodeIndex, (byte)coreIndex, out cpuMask);
+			int retVal = JTagLibWrapper.JTAG_GetCoreEnabled(jtagHandle, (byte)nodeIndex, (byte)coreIndex, ref cpuMask);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -870,7 +870,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		internal bool GetDBReadyState (ulong cpuMask)
 		{
 			bool bAssert = false;
-			int retVal = JTagLibWrapper.HDT_GetDBRdyAsserted(jtagHandle, cpuMask, out bAssert);
+			int retVal = JTagLibWrapper.HDT_GetDBRdyAsserted(jtagHandle, cpuMask, ref bAssert);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -885,7 +885,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		internal bool GetDBRdyAsserted (ulong cpuMask)
 		{
 			bool bAssert = false;
-			int retVal = JTagLibWrapper.HDT_GetDBRdyAsserted(jtagHandle, cpuMask, out bAssert);
+			int retVal = JTagLibWrapper.HDT_GetDBRdyAsserted(jtagHandle, cpuMask, ref bAssert);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -912,7 +912,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			bool bAssert = false;
 			Logger.log.Debug("JTAG HDTGetDBReqAsserted CPU:" + cpuMask );
-			int retVal = JTagLibWrapper.HDT_GetDBReqAsserted(jtagHandle, cpuMask, out bAssert);
+			int retVal = JTagLibWrapper.HDT_GetDBReqAsserted(jtagHandle, cpuMask, ref bAssert);
 			if (retVal != 0)
 			{
 				throw new JTagLibException(jtagHandle);
@@ -960,7 +960,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 			{
 				throw new JTagLibException(jtagHandle);
 			}
-			// Any sub-function that orders at or below HDT_OFF counts as leaving HDT mode, so this
+			// Any sub-function that orders at or below RESUME counts as leaving HDT mode, so this
 			// depends on the order of the MISC_FUNCTION values. SINGLE_STEP is checked first.
 			if (subFunction == MISC_FUNCTION.SINGLE_STEP)
 			{
@@ -969,7 +969,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 					OnSingleStep(this, new JTagArgs(cpuMask));
 				}
 			}
-			else if (subFunction <= MISC_FUNCTION.HDT_OFF)
+			else if (subFunction <= MISC_FUNCTION.RESUME)
 			{
 				if (OnHDTOff != null)
 				{
@@ -1008,7 +1008,7 @@ namespace LANLETRA.HDT.Functions.JTAG
                 {
                     ulong returnVal = 0;
                     Logger.log.Debug("HDT GetCommandResults CPU:" + cpuMask);
-                    retVal = JTagLibWrapper.HDT_GetCommandResults(jtagHandle, cpuMask, out returnVal);
+                    retVal = JTagLibWrapper.HDT_GetCommandResults(jtagHandle, cpuMask, ref returnVal);
                     if (retVal != 0)
                     {
                         throw new JTagLibException(jtagHandle);
@@ -1052,7 +1052,7 @@ namespace LANLETRA.HDT.Functions.JTAG
         {
 			Logger.log.Debug("HDT FirstDBRdyNode()");
 			byte result = ALL_NODES;
-			int retVal = JTagLibWrapper.HDT_FirstDBRdyNode(jtagHandle, out result);
+			int retVal = JTagLibWrapper.HDT_FirstDBRdyNode(jtagHandle, ref result);
 			if (retVal != 0)
             {
                 throw new JTagLibException(jtagHandle);
@@ -1081,8 +1081,8 @@ namespace LANLETRA.HDT.Functions.JTAG
 		public void PulseTriggerOut()
 		{
 			FUNCCTRL FuncCtrl = new FUNCCTRL();
-			FuncCtrl.OpType = (uint)JLOpType.OP_SET;
-			FuncCtrl.FuncType = (uint)JTAGLIB_FUNCTION.JTAGLIB_PULSE_TRIG_OUT;
+			FuncCtrl.OpType = OPTYPE_SET;
+			FuncCtrl.FuncType = (byte)FUNCTYPE.FORCE_TRIGGER_OUT;
 			HDT_FunctionControl(ref FuncCtrl);
 		}
 
@@ -1112,7 +1112,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			ulong regValue = 0;
 			// The value is logged before the return code is checked, so a failed read logs 0.
-			int retVal = JTagLibWrapper.HDT_Read(jtagHandle, cpuMask, addrType, regAddr, sizeInBits, out regValue);
+			int retVal = JTagLibWrapper.HDT_Read(jtagHandle, cpuMask, addrType, regAddr, sizeInBits, ref regValue);
             Logger.log.Debug("HDTRead CPU:" + String.Format("{0:X2}", cpuMask) + " Addr:" + string.Format("{0:X8}",regAddr) + " Val:" + string.Format("{0:X8}",regValue) );
 			if (retVal != 0)
 			{
@@ -1134,7 +1134,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 				string msg = String.Format(("HDTReadBlock CPU:{0:X2} Addr: {1:X}"), cpuMask, regAddr);
 				Logger.log.Debug(msg);
 			}
-			JTagLibWrapper.HDT_ReadBlock(jtagHandle, cpuMask, addrType, regAddr, out readSize, dataBytes);
+			JTagLibWrapper.HDT_ReadBlock(jtagHandle, cpuMask, addrType, regAddr, ref readSize, dataBytes);
 
 			return readSize;
 		}
@@ -1147,7 +1147,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		{
 			uint writeSize = sizeInBytes;
 			Logger.log.Debug("HDTWriteBlock CPU:" + cpuMask + " Addr:" + regAddr);
-			JTagLibWrapper.HDT_WriteBlock(jtagHandle, cpuMask, addrType, regAddr, out writeSize, dataBytes);
+			JTagLibWrapper.HDT_WriteBlock(jtagHandle, cpuMask, addrType, regAddr, ref writeSize, dataBytes);
 
 			return writeSize;
 		}

@@ -90,7 +90,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 				// Don't forget to add Resume types if they are added to MISC_FUNCTION enum type.
 				if (
 					subFunction == MISC_FUNCTION.RESUME	||
-					subFunction == MISC_FUNCTION.RESUME_THREAD_INHIBIT	||
+					subFunction == MISC_FUNCTION.RESUME_IP	||
 					subFunction == MISC_FUNCTION.RESUME_RESET ||
 					subFunction == MISC_FUNCTION.RESUME_INIT ||
 					subFunction == MISC_FUNCTION.RESUME_SMI ||

@@ -87,7 +87,7 @@ namespace LANLETRA.HDT.Functions.Memory
                 return false;
             }
 
-            foreach (var reg in m_registers)
+            foreach (Register reg in m_registers)
             {
                 // A failed read aborts at once. The state stays DIRTY, and MtrrFixDramModEn may
                 // still be left set to 1.

@@ -264,7 +264,7 @@ namespace LANLETRA.HDT.Functions.Memory
 
 			// split the linear range by memory type
 			while (m_start_linear_addr + m_num_bytes > updated_linAddr &&
-				m_auto_phystype && (ADDRESS_LINEAR == m_core.OpMode.Type ||
+				m_auto_phystype && (OperatingMode.OP_MODE_TYPE.REAL_16 == m_core.OpMode.Type ||
 				ADDRESS_TYPE.PHYSICAL == m_addr_type))
 			{
 				// Memory type registers are set up once per refresh; SetupMemTypeRegs turns this
@@ -377,7 +377,7 @@ namespace LANLETRA.HDT.Functions.Memory
 				{
 					// start memtype loop
 					while (ADDRESS_TYPE.PHYSICAL != m_addr_type &&
-							ADDRESS_LINEAR < m_core.OpMode.Type && pageEndPhysAddr > curPhysAddr)
+							OperatingMode.OP_MODE_TYPE.REAL_16 < m_core.OpMode.Type && pageEndPhysAddr > curPhysAddr)
 					{
 						if (m_setupMemTypeRegs)
 						{
@@ -1349,7 +1349,7 @@ namespace LANLETRA.HDT.Functions.Memory
 			{
 				// Moving the instruction pointer past the instruction skips it without changing
 				// memory.
-				ipReg.Value += node.OpCodesSize;
+				ipReg.Value += (ulong)node.OpCodesSize;
 				return ipReg.WriteTarget();
 			}
 			return false;

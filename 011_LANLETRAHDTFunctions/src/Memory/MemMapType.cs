@@ -77,10 +77,10 @@ namespace LANLETRA.HDT.Functions.Memory
                     memMap = new SMM_TSEG2(m_memRegs, physAddr);
                 }
                 else if (((m_memRegs.CpuIdExtFeatures.Value & 0x00010000) != 0)
-                    && addrType != ADDRESS_TYPE.IO_PORT && m_memRegs.CR0.GetFieldValue("CR0_PG") > 0)
+                    && addrType != ADDRESS_TYPE.PHYSICAL && m_memRegs.CR0.GetFieldValue("CR0_PG") > 0)
                 {
                     // Bit 16 of the extended CPUID features must be set, paging must be on in CR0,
-                    // and the access must not be an I/O port.
+                    // and the access must not be a physical address.
                     memMap = new PAT4MemType2(m_memRegs, m_mtrrRegs, physAddr, m_family);
                 }
                 else if (m_memRegs.MTRRDefType.GetFieldValue("FE") > 0 && FIXEDMTRR04K_UP > physAddr

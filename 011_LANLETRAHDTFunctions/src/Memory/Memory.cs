@@ -1,5 +1,4 @@
 using System;
-using LANLETRA.HDT.Functions.Processors;
 using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.Functions.DataType;
 using LANLETRA.HDT.Functions.OperatingMode;

@@ -397,7 +397,7 @@ namespace LANLETRA.HDT.Functions.Memory
             byte[] memBuf = new byte[numb];
             if(!HasSlave)
             {
-                numread = JTagLib.Current.HDT_ReadBlock(m_memDisObj.core.CoreMask, (int)JTagDefs.RW_CLIENT.RW_64BIT_LOGICAL_LINEAR_RETRY_PHYS, m_start_address + (offset - m_offset), numb, memBuf);
+                numread = JTagLib.Current.HDT_ReadBlock(m_memDisObj.core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, m_start_address + (offset - m_offset), numb, memBuf);
             }
             else if (HasSlave)
             {
@@ -406,11 +406,11 @@ namespace LANLETRA.HDT.Functions.Memory
                 JL_CONFIG jlc = JTagLib.Current.GetSherlockValue();
 
                 JTagLib.Current.SetSherlockGold();
-                numread = JTagLib.Current.HDT_ReadBlock(m_memDisObj.core.CoreMask, (int)JTagDefs.RW_CLIENT.RW_64BIT_LOGICAL_LINEAR_RETRY_PHYS, m_start_address + (offset - m_offset), numb, memBuf);
+                numread = JTagLib.Current.HDT_ReadBlock(m_memDisObj.core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, m_start_address + (offset - m_offset), numb, memBuf);
                 JTagLib.Current.SetSherlockTest();
                 byte[] memBufbackup = new byte[numb];
                 // The gold read's count is overwritten, so only the test read's count is reported.
-                numread = JTagLib.Current.HDT_ReadBlock(m_memDisObj.core.CoreMask, (int)JTagDefs.RW_CLIENT.RW_64BIT_LOGICAL_LINEAR_RETRY_PHYS, m_start_address + (offset - m_offset), numb, memBufbackup);
+                numread = JTagLib.Current.HDT_ReadBlock(m_memDisObj.core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, m_start_address + (offset - m_offset), numb, memBufbackup);
 
                 // Bytes that differ between the two reads are set in m_xorBuffer, and bytes that
                 // match are 0.
@@ -513,13 +513,13 @@ namespace LANLETRA.HDT.Functions.Memory
                     {
                         for (int i = 0; i < numb; i++)
                         {
-                            JTagLib.Current.HDT_Write(m_memDisObj.core.CoreMask, (int)JTagDefs.RW_CLIENT.RW_64BIT_LOGICAL_LINEAR_RETRY_PHYS, (m_start_address + OffsInBuf) + (uint)(i), (int)JTagDefs.RW_WIDTH.RW_8BITS, memBuf[i]);
+                            JTagLib.Current.HDT_Write(m_memDisObj.core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, (m_start_address + OffsInBuf) + (uint)(i), JTagLibWrapper.SIZE_8BIT, memBuf[i]);
                         }
                         bytesWritten = numb;
                     }
                     else
                     {
-                        bytesWritten = JTagLib.Current.HDT_WriteBlock(m_memDisObj.core.CoreMask, (int)JTagDefs.RW_CLIENT.RW_64BIT_LOGICAL_LINEAR_RETRY_PHYS, m_start_address + OffsInBuf, numb, memBuf);
+                        bytesWritten = JTagLib.Current.HDT_WriteBlock(m_memDisObj.core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, m_start_address + OffsInBuf, numb, memBuf);
                     }
                 }
                 catch (Exception)

@@ -590,7 +590,7 @@ namespace LANLETRA.HDT.Functions.Memory
                 MemMap = new SMM_TSEG();
             }
             else if ((RegCpuIdExtFeatures.Value & FIXEDMTRR64K_INV) > 0 &&
-                originalAddrType != ADDRESS_TYPE.SYSTEM_PHYSICAL && RegCR0_MSR.GetFieldValue("CR0_PG") > 0)
+                originalAddrType != ADDRESS_TYPE.PHYSICAL && RegCR0_MSR.GetFieldValue("CR0_PG") > 0)
             {
                 MemMap = new PAT4MemType();
             }

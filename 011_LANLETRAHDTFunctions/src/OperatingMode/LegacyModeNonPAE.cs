@@ -1,8 +1,5 @@
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.JTAG;
-using LANLETRA.HDT.Functions.Directives;
-using LANLETRA.HDT.Functions.CPUID;
-using LANLETRA.HDT.Functions.Model;
 
 namespace LANLETRA.HDT.Functions.OperatingMode
 {

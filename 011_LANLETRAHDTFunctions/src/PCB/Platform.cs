@@ -6,7 +6,6 @@ using LANLETRA.HDT.Functions.HDTProperties;
 using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.Functions.JTAG;
 using LANLETRA.HDT.Functions.DB;
-using LANLETRA.HDT.Functions.Misc;
 using LANLETRA.HDT.Functions.PCIDevices;
 
 namespace LANLETRA.HDT.Functions.PCB

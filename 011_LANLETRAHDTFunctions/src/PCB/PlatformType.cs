@@ -1,5 +1,3 @@
-using LANLETRA.HDT.Functions.Configuration;
-using LANLETRA.HDT.Functions.Processors;
 
 namespace LANLETRA.HDT.Functions.PCB
 {

@@ -108,7 +108,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
                     OffSetIns = OffSetIns & 0x000000000FFC;
 
                     addressIns += BusNumberIns + DevNumberIns + FunNumberIns + OffSetIns;
-                    JTagLib.Current.HDT_Write(m_cpuMask, (ulong)WRITE_TYPE.MEMORY, addressIns, 32, m_value);
+                    JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, addressIns, 32, m_value);
                 }
                 else
                 {
@@ -126,8 +126,8 @@ namespace LANLETRA.HDT.Functions.PCIDevices
                     // The address dword must reach port CF8 before the data is written to CFC,
                     // because CFC acts on the last address latched. The CPU mask 1 is fixed here
                     // rather than m_cpuMask.
-                    JTagLib.Current.HDT_Write(1, (ulong)WRITE_TYPE.IO, 0xCF8, 32, addressIns);
-                    JTagLib.Current.HDT_Write(1, (ulong)WRITE_TYPE.IO, 0xCFC, 32, m_value);
+                    JTagLib.Current.HDT_Write(1, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, addressIns);
+                    JTagLib.Current.HDT_Write(1, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32, m_value);
                     
                     // Set only on the standard-space path. After an extended write, the status
                     // stays as it was.
@@ -170,7 +170,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
                     OffSetIns = OffSetIns & 0x000000000FFC; 
 
                     addressIns += BusNumberIns + DevNumberIns + FunNumberIns + OffSetIns;
-                    buffer = JTagLib.Current.HDT_Read(m_cpuMask, (ulong)WRITE_TYPE.MEMORY, addressIns, 32);
+                    buffer = JTagLib.Current.HDT_Read(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, addressIns, 32);
                 }
                 else
                 {

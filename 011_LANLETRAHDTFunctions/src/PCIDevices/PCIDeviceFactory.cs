@@ -184,14 +184,14 @@ namespace LANLETRA.HDT.Functions.PCIDevices
 
 					// Write the DIPSADR_ENA_R
 					JTagLib.Current.HDT_Write(cpuMask, 
-						PCIDeviceConstants.TAP_5, 
+						JTagLibWrapper.ADDRTYPE_IO, 
 						0xCF8, 
 						32, 
 						regValue);
 					
 					// Read out the DIPADR_RSLT_R
 					regValue = JTagLib.Current.HDT_Read(cpuMask, 
-						PCIDeviceConstants.TAP_5, 
+						JTagLibWrapper.ADDRTYPE_IO, 
 						0xCFC, 
 						32); 
 

@@ -1,5 +1,3 @@
-using LANLETRA.HDT.Utils;
-using LANLETRA.HDT.Functions.Processors;
 using LANLETRA.HDT.Functions.DataType;
 using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.Functions.HDTProperties;

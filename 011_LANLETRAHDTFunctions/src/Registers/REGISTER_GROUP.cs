@@ -1,7 +1,4 @@
-using LANLETRA.HDT.Utils;
-using LANLETRA.HDT.Functions.Configuration;
 using LANLETRA.HDT.Functions.Registers;
-using LANLETRA.HDT.Functions.Processors;
 
 namespace LANLETRA.HDT.Functions.Registers
 {

@@ -1,7 +1,4 @@
 using System;
-using LANLETRA.HDT.DataCenter;
-using LANLETRA.HDT.Functions.Stream;
-using LANLETRA.HDT.Functions.Messages;
 
 namespace LANLETRA.HDT.Functions.Registers
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using LANLETRA.HDT.Functions.Structures;
 
 namespace LANLETRA.HDT.Functions.Registers
 {

@@ -145,7 +145,7 @@ namespace LANLETRA.HDT.Functions.Registers
 					}
 					catch (Exception)
 					{
-						HDT.Functions.Registers.Logger.log.Error("Unable to convert hex string " + value + " to hex");
+						Logger.log.Error("Unable to convert hex string " + value + " to hex");
 					}
 				}
 			}

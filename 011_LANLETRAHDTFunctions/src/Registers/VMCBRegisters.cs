@@ -82,11 +82,11 @@ namespace LANLETRA.HDT.Functions.Registers
 			if (read)
 			{
 				m_memObj = ReadMemory();
-				if (m_memObj.WarningCode == MEMORY_WARNING_CODE.MEMORY_ACCESS_OK)
+				if (m_memObj.WarningCode == MEM_WARNING_CODE.ACCESS_OK)
 				{
 					UpdateRegisters(m_memObj);
 				} else {
-					HDT.Functions.Registers.Logger.log.Error(m_memObj.ErrorMessage);
+					Logger.log.Error(m_memObj.ErrorMessage);
 					read = false;
 				}
 			}
@@ -109,7 +109,7 @@ namespace LANLETRA.HDT.Functions.Registers
 			{
 				ApplyRegisters(m_memObj);
 
-				if (m_memObj.WriteTarget() == MEMORY_WARNING_CODE.MEMORY_ACCESS_OK)
+				if (m_memObj.WriteTarget() == MEM_WARNING_CODE.ACCESS_OK)
 				{
 					write = true;
 
@@ -129,11 +129,11 @@ namespace LANLETRA.HDT.Functions.Registers
 					m_memObj = ReadMemory();
 					// A failed re-read is only logged; the write already succeeded, so the result
 					// stays true.
-					if (m_memObj.WarningCode == MEMORY_WARNING_CODE.MEMORY_ACCESS_OK)
+					if (m_memObj.WarningCode == MEM_WARNING_CODE.ACCESS_OK)
 					{
 						UpdateRegisters(m_memObj);
 					} else {
-						HDT.Functions.Registers.Logger.log.Error(m_memObj.ErrorMessage);
+						Logger.log.Error(m_memObj.ErrorMessage);
 					}
 
 					// Call the client handler.
@@ -148,7 +148,7 @@ namespace LANLETRA.HDT.Functions.Registers
 					}
 
 				} else {
-					HDT.Functions.Registers.Logger.log.Error(m_memObj.ErrorMessage);
+					Logger.log.Error(m_memObj.ErrorMessage);
 				}
 			}
 
