@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/install.sh
+bash db/setup.sh
 dotnet build tests/HDT.Tests -c Release -nologo -v q
 out=tests/HDT.Tests/bin/Release/net48
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)

@@ -34,9 +34,7 @@ namespace LANLETRA.HDT.Functions.DB
         {
             MemoryStream mStream = new MemoryStream();
             ds.WriteXml(mStream);
-            // GetBuffer returns the whole underlying buffer, which can have unused trailing bytes
-            // after the written XML.
-            string xmlData = System.Text.Encoding.UTF8.GetString(mStream.GetBuffer());
+            string xmlData = System.Text.Encoding.UTF8.GetString(mStream.ToArray());
             Object o = Create(t, xmlData);
 
             return o;
