@@ -5,7 +5,6 @@ using System.Collections;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.BTHB;
-using LANLETRA.HDT.HDTLib.Merge;
 using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.HDTLib.SmartProgressBar;
@@ -459,7 +458,7 @@ namespace LANLETRA.HDT.HDTLib
 
 			MemoryAccess memData = new MemoryAccess(m_core, m_startAddress, m_physType);
 			MEM_WARNING_CODE returnCode = memData.ReadTarget((uint)bytesWanted);
-			if (returnCode == MEM_WARNING_CODE.CMD_OK)
+			if (returnCode == MEM_WARNING_CODE.ACCESS_OK)
 			{
 				ArrayList l = new ArrayList(memData.GetMemBytes());
 				ReadByteData(l);
@@ -487,7 +486,7 @@ namespace LANLETRA.HDT.HDTLib
 					BTHBEntry entry = new BTHBEntry(entryData, m_startAddress);				
 					// A tag-10 entry is only kept once pending first entries exist; otherwise it
 					// is written only when the file is still empty.
-					if (entry.Tag != BTHB_ENTRY_TAG.BTHB_TAG_10 || m_firstEntries.Count > 0)	//if entry is just tag 10 => trash, it's just an entry in the trace buffer	(only gets written once in one pass)
+					if (entry.Tag != BTHB_ENTRY_TAG.TSC || m_firstEntries.Count > 0)	//if entry is just tag 10 => trash, it's just an entry in the trace buffer	(only gets written once in one pass)
 					{
 						// Leading entries that need DataHigh are buffered as pairs so
 						// WriteFirstDblEntries can write them as entry + DataHigh.
@@ -522,7 +521,7 @@ namespace LANLETRA.HDT.HDTLib
 				else
 				{
 					BTHBEntry entry = new BTHBEntry(entryData, m_startAddress);
-					if (entry.Tag == BTHB_ENTRY_TAG.BTHB_TAG_10)
+					if (entry.Tag == BTHB_ENTRY_TAG.TSC)
 					{
 						//if it gets reached, the temp entries are already full, => set the timestamp correctly on first entry, and then write
 						((BTHBEntry)m_tempEntries[0]).Timestamp = BitConverter.ToUInt64(entry.Data, 0);
@@ -530,7 +529,7 @@ namespace LANLETRA.HDT.HDTLib
 					else
 					{
 						entry.MarkDifferences((BTHBEntry)m_tempEntries[0]);
-						if (m_regLoadEntries != null && ((BTHBEntry)m_tempEntries[0]).Tag == BTHB_ENTRY_TAG.BTHB_TAG_08)
+						if (m_regLoadEntries != null && ((BTHBEntry)m_tempEntries[0]).Tag == BTHB_ENTRY_TAG.REG_LOAD)
 						{
 							// Records the index of the last entry written so far, i.e. before this
 							// tag-08 group is written.
@@ -582,7 +581,7 @@ namespace LANLETRA.HDT.HDTLib
 		{
 			// Only full entries count toward the requested limit; DataHigh halves and tag-10
 			// entries are written but not counted.
-			if (!entry.NeedDataHigh && entry.Tag != BTHB_ENTRY_TAG.BTHB_TAG_10)	//if it's either not just a entry (singles that always exist,
+			if (!entry.NeedDataHigh && entry.Tag != BTHB_ENTRY_TAG.TSC)	//if it's either not just a entry (singles that always exist,
 																				//and are needed for DataHigh) or a tag 10 entry
 				m_bthbEntries++;
 			entry.Write(m_bw);

@@ -20,13 +20,13 @@ namespace LANLETRA.HDT.HDTLib
 		public DisplayByte() 
 		{ 
 			m_hexData = "";
-			m_dataState = VALUE_STATUS.NOT_INITIALIZED;
+			m_dataState = VALUE_STATUS.INITIAL;
 		}
 
 		public DisplayByte(String val) 
 		{
 			m_hexData = val;
-			m_dataState = VALUE_STATUS.NOT_INITIALIZED;
+			m_dataState = VALUE_STATUS.INITIAL;
 		}
 
 		public virtual VALUE_STATUS DataState
@@ -57,7 +57,7 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				// Any write through Value or StrValue marks the byte CHANGED, whatever its earlier
 				// state.
-				m_dataState = VALUE_STATUS.CHANGED;
+				m_dataState = VALUE_STATUS.DIRTY;
 				m_hexData = value.ToString();
 				if(OnDataChanged != null)
 				{
@@ -87,7 +87,7 @@ namespace LANLETRA.HDT.HDTLib
 			}
 			set
 			{
-				m_dataState = VALUE_STATUS.CHANGED;
+				m_dataState = VALUE_STATUS.DIRTY;
 				m_hexData = value;
 				if(OnDataChanged != null)
 				{
@@ -100,7 +100,7 @@ namespace LANLETRA.HDT.HDTLib
 		{
 			get
 			{
-				return REG_WARNING_CODE.GOOD;
+				return REG_WARNING_CODE.ACCESS_OK;
 			}
 		}
 
@@ -116,7 +116,7 @@ namespace LANLETRA.HDT.HDTLib
 		{
 			get
 			{
-				return ACCESS_RIGHT.READ;
+				return ACCESS_RIGHT.READWRITE;
 			}
 		}
 

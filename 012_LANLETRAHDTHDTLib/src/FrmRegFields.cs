@@ -201,7 +201,7 @@ namespace LANLETRA.HDT.HDTLib
 				if(dialog.ShowDialog() == DialogResult.OK)
 				{
 					// Null is returned on Cancel and also when OK is pressed with no change.
-					if(dialog.m_gridObject.DataState == VALUE_STATUS.MODIFIED)
+					if(dialog.m_gridObject.DataState == VALUE_STATUS.DIRTY)
 						return dialog.m_gridObject.Data;
 				}
 			}

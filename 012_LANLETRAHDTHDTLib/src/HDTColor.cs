@@ -16,7 +16,7 @@ namespace LANLETRA.HDT.HDTLib
 
 			//default to black for any other state
 			returnColor = Color.Black;
-			if(state == VALUE_STATUS.VALID)
+			if(state == VALUE_STATUS.REFRESHED)
 			{
 				// Each colour comes from the "General" property page. An unset (Empty) entry falls
 				// back to a built-in default.
@@ -34,7 +34,7 @@ namespace LANLETRA.HDT.HDTLib
 					returnColor = Color.Blue;
 				}
 			}
-			else if(state == VALUE_STATUS.CHANGED)
+			else if(state == VALUE_STATUS.DIRTY)
 			{
 				returnColor = PropertyPage.GetColor("General", "Changed Color");
 				if(returnColor == Color.Empty)

@@ -45,7 +45,7 @@ namespace LANLETRA.HDT.HDTLib
 
 			if(style.CellModel is HDTGridCheckBox && style.Tag is HDTGridCheckBoxObject)
 			{
-				if ((style.Tag as HDTGridCheckBoxObject).AccessPriv != ACCESS_RIGHT.HDT_ACCESS_R)
+				if ((style.Tag as HDTGridCheckBoxObject).AccessPriv != ACCESS_RIGHT.READONLY)
 				{
 					if(style.Text.Equals(""))
 						style.Text = "0";
@@ -141,7 +141,7 @@ namespace LANLETRA.HDT.HDTLib
 			set
 			{
 				// AccessRights allowed? (RAB/RBA?)
-				if(m_targetData.AccessRight == ACCESS_RIGHT.HDT_ACCESS_R)
+				if(m_targetData.AccessRight == ACCESS_RIGHT.READONLY)
 					return;
 
 				// Any other value is only logged. The object is still marked modified and
@@ -152,7 +152,7 @@ namespace LANLETRA.HDT.HDTLib
 					Logger.log.Error("Attempting to set a value of " + value + " to a bit value");
 
 
-				DataState = VALUE_STATUS.MODIFIED;
+				DataState = VALUE_STATUS.DIRTY;
 				DataChanged();
 				RefreshView();
 			}

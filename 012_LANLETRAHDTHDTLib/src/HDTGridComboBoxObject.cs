@@ -108,7 +108,7 @@ namespace LANLETRA.HDT.HDTLib
                 if (m_descKeys.Contains(value))
                 {
                     m_viewData = (String)m_descKeys[value];
-                    this.DataState = VALUE_STATUS.VALID_VALUE;
+                    this.DataState = VALUE_STATUS.DIRTY;
                     DataChanged();
                     RefreshView();
                 }
@@ -128,7 +128,7 @@ namespace LANLETRA.HDT.HDTLib
                 if (m_hexKeys.Contains(value))
                 {
                     m_viewData = value;
-                    this.DataState = VALUE_STATUS.VALID_VALUE;
+                    this.DataState = VALUE_STATUS.DIRTY;
                     DataChanged();
                     RefreshView();
                 }

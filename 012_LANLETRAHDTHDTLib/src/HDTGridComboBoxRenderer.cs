@@ -29,7 +29,7 @@ namespace LANLETRA.HDT.HDTLib
 			if (si.CellModel is HDTGridComboBox && si.Tag != null && si.Tag is HDTGridComboBoxObject)
 			{
 				ACCESS_RIGHT priv = ((HDTGridComboBoxObject)si.Tag).AccessPriv;
-				if (priv == ACCESS_RIGHT.READ_ONLY)
+				if (priv == ACCESS_RIGHT.READONLY)
 				{
 					e.Cancel = true;
 				}
@@ -53,7 +53,7 @@ namespace LANLETRA.HDT.HDTLib
 					string val = base.ListBoxPart.SelectedItem.ToString();
 					// Writes the value again even if the text is unchanged when the state is
 					// invalid, so picking the same entry marks the value valid once more.
-					if (!o.ComboBoxText.Equals(val) || o.DataState == VALUE_STATUS.INVALID_VALUE)
+					if (!o.ComboBoxText.Equals(val) || o.DataState == VALUE_STATUS.INITIAL)
 					{
 						o.ComboBoxText = val;
 					}

@@ -392,7 +392,7 @@ namespace LANLETRA.HDT.HDTLib
 				if ( mask == null || mask.Length == 0 )
 					mask = dataObject.Mask;
 
-				if ( dataObject.DataState == VALUE_STATUS.DETERMINING )
+				if ( dataObject.DataState == VALUE_STATUS.INITIAL )
 				{
 					cell.Text = "";
 				}
@@ -454,7 +454,7 @@ namespace LANLETRA.HDT.HDTLib
                     cell.BackColor = this.BackColor;
                 }
 
-                if ( dataObject.XORData != null && dataObject.DataState != VALUE_STATUS.MATCHING )
+                if ( dataObject.XORData != null && dataObject.DataState != VALUE_STATUS.DIRTY )
                 {
                     cell.BackColor = HDTColor.DifferenceColor;
                 }
@@ -469,15 +469,15 @@ namespace LANLETRA.HDT.HDTLib
                     cell.ReadOnly = true;
                 }
 
-                if ( (dataObject.WarningCode & LANLETRA.HDT.Functions.WARNING_CODE.EXECUTION_ERROR) > 0 ||
-                  (dataObject.WarningCode & LANLETRA.HDT.Functions.WARNING_CODE.BAD_SEQUENCE) > 0 )
+                if ( (dataObject.WarningCode & LANLETRA.HDT.Functions.REG_WARNING_CODE.ACCESS_ERROR) > 0 ||
+                  (dataObject.WarningCode & LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW) > 0 )
                 {
                     cell.BackColor = HDTColor.GetErrorColor( true );
                 }
 
                 // A qualification error blanks the text after every other setting, so no value is
                 // shown for such a cell.
-                if ( (dataObject.WarningCode & LANLETRA.HDT.Functions.WARNING_CODE.QUALIFICATION_ERROR) > 0 )
+                if ( (dataObject.WarningCode & LANLETRA.HDT.Functions.REG_WARNING_CODE.INVALID_ACCESS_WO) > 0 )
                 {
                     cell.Text = "";
                 }
@@ -601,7 +601,7 @@ namespace LANLETRA.HDT.HDTLib
 
                             if ( dataObject.TargetData != null && (dataObject.TargetData is ITargetValueWithSubFields) &&
                                 (dataObject.TargetData as ITargetValueWithSubFields).DisplayableFields.Count > 0 &&
-                                dataObject.DataState != VALUE_STATUS.DETERMINING )
+                                dataObject.DataState != VALUE_STATUS.INITIAL )
                             {
                                 miRegFields.Visible = true;
                             }
@@ -744,7 +744,7 @@ namespace LANLETRA.HDT.HDTLib
 
                 // When the value partly differs from a compared value, the difference bitmap is
                 // shown with the XOR data; otherwise the plain bitmap is shown.
-                if ( dataObject.XORData != null && dataObject.DataState == VALUE_STATUS.PARTIAL )
+                if ( dataObject.XORData != null && dataObject.DataState == VALUE_STATUS.REFRESHED )
                 {
                     if ( HDTDiffBitmapForm.ShowDiffBitmap( ref data, dataObject.XORData ) == DialogResult.OK )
                     {

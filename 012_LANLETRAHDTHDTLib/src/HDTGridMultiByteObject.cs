@@ -145,12 +145,12 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				// CHANGED takes priority over WRITTEN, and WRITTEN over VALID. Any other per-byte
 				// state reports as VALID.
-				VALUE_STATUS state = VALUE_STATUS.VALID;
+				VALUE_STATUS state = VALUE_STATUS.REFRESHED;
 				foreach(DisplayByte byteObj in m_displayBytes)
 				{
-					if(byteObj.DataState == VALUE_STATUS.CHANGED)
+					if(byteObj.DataState == VALUE_STATUS.DIRTY)
 					{
-						state = VALUE_STATUS.CHANGED;
+						state = VALUE_STATUS.DIRTY;
 						break;
 					}
 					else if(byteObj.DataState == VALUE_STATUS.WRITTEN)

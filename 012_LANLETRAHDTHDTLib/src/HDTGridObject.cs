@@ -54,7 +54,7 @@ namespace LANLETRA.HDT.HDTLib
       m_showStateInfo = true;
       m_viewData = "";
       m_targetName = "";
-      m_accessPriv = ACCESS_RIGHT.UNDEFINED;
+      m_accessPriv = ACCESS_RIGHT.INVALID;
       m_targetData = targetData;
       if ( m_targetData != null )
       {
@@ -121,7 +121,7 @@ namespace LANLETRA.HDT.HDTLib
       {
         if ( m_targetData != null )
           return m_targetData.WarningCode;
-        return REG_WARNING_CODE.NONE;
+        return REG_WARNING_CODE.ACCESS_OK;
       }
     }
 
@@ -137,7 +137,7 @@ namespace LANLETRA.HDT.HDTLib
         // When state display is off, every cell reports SYNCHRONIZED. This also hides MODIFIED
         // from IsDirty and from the batch and change-write filters, which read DataState.
         if ( m_showStateInfo == false )
-          return VALUE_STATUS.SYNCHRONIZED;
+          return VALUE_STATUS.REFRESHED;
         return m_viewState; 
       }
       set
@@ -315,7 +315,7 @@ namespace LANLETRA.HDT.HDTLib
       // reading batch options
       Register register;
       foreach( HDTGridObject gridObject in gridObjects )
-        if ( gridObject is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObject).DataState == VALUE_STATUS.MODIFIED && (((HDTGridTextBoxObject)gridObject).TargetData is Register) )
+        if ( gridObject is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObject).DataState == VALUE_STATUS.DIRTY && (((HDTGridTextBoxObject)gridObject).TargetData is Register) )
         {
           register = (Register)gridObject.TargetData;
           // The view text is moved into the register before the batch write, because BatchWrite
@@ -362,7 +362,7 @@ namespace LANLETRA.HDT.HDTLib
         if ( gridObjects != null )
         {
           foreach( Object gridObject in gridObjects[ node ][ core ] )
-            if ( gridObject is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObject).DataState == VALUE_STATUS.MODIFIED )
+            if ( gridObject is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObject).DataState == VALUE_STATUS.DIRTY )
               ((HDTGridTextBoxObject)gridObject).WriteReadTarget();
         }
       }
@@ -403,7 +403,7 @@ namespace LANLETRA.HDT.HDTLib
                 // assumes every core's array has the same layout as the source core's. If a core's
                 // array is longer than the source core's, the index goes past the end of the
                 // source array.
-                if ( gridObjects[ node ][ i ][ j ] is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ j ]).DataState == VALUE_STATUS.MODIFIED )
+                if ( gridObjects[ node ][ i ][ j ] is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ j ]).DataState == VALUE_STATUS.DIRTY )
                 {
                   ((HDTGridTextBoxObject)gridObjects[ node ][ i ][ j ]).Data = ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ j ]).Data;
                   ((HDTGridTextBoxObject)gridObjects[ node ][ i ][ j ]).WriteReadTarget();
@@ -475,7 +475,7 @@ namespace LANLETRA.HDT.HDTLib
                 {
                   for ( k = 0; k < gridObjects[ node ][ core ].Length; k++ )
                   {
-                    if ( gridObjects[ i ][ j ][ k ] is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ k ]).DataState == VALUE_STATUS.MODIFIED )
+                    if ( gridObjects[ i ][ j ][ k ] is HDTGridTextBoxObject && ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ k ]).DataState == VALUE_STATUS.DIRTY )
                     {
                       ((HDTGridTextBoxObject)gridObjects[ i ][ j ][ k ]).Data = ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ k ]).Data;
                       ((HDTGridTextBoxObject)gridObjects[ i ][ j ][ k ]).WriteReadTarget();
@@ -491,7 +491,7 @@ namespace LANLETRA.HDT.HDTLib
                     {
                       if ( gridObjects[ node ][ core ][ m ].TargetData is Register && gridObjects[ i ][ j ][ n ].TargetData is Register &&
                            ((Register)gridObjects[ node ][ core ][ m ].TargetData).ID == ((Register)gridObjects[ i ][ j ][ n ].TargetData).ID &&
-                           ( ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ m ]).DataState == VALUE_STATUS.MODIFIED ) )
+                           ( ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ m ]).DataState == VALUE_STATUS.DIRTY ) )
                       {
                         ((HDTGridTextBoxObject)gridObjects[ i ][ j ][ n ]).Data = ((HDTGridTextBoxObject)gridObjects[ node ][ core ][ m ]).Data;
                         ((HDTGridTextBoxObject)gridObjects[ i ][ j ][ n ]).WriteReadTarget();
@@ -622,7 +622,7 @@ namespace LANLETRA.HDT.HDTLib
         {
           foreach( HDTGridObject gridObject in gridObjects[ nodeIndex ][ coreIndex ] )
           {
-            if ( gridObject is HDTGridTextBoxObject && gridObject.DataState == VALUE_STATUS.MODIFIED && gridObject.TargetData is Register )
+            if ( gridObject is HDTGridTextBoxObject && gridObject.DataState == VALUE_STATUS.DIRTY && gridObject.TargetData is Register )
             {
               perlCode = ((Register)gridObject.TargetData).GetPerlCodeWrite( gridObject.Data );
               if ( perlCode != "" )
@@ -744,7 +744,7 @@ namespace LANLETRA.HDT.HDTLib
             {
               // Returns on the first MODIFIED cell. An empty collection or all-null arrays give
               // false.
-              if ( gridObject.DataState == VALUE_STATUS.MODIFIED )
+              if ( gridObject.DataState == VALUE_STATUS.DIRTY )
                 return true;
             }
           }
@@ -839,11 +839,11 @@ namespace LANLETRA.HDT.HDTLib
     internal virtual void ChangeData( string data, int position )
     {
       // Read-only cells ignore edits, so they never become MODIFIED and are never written.
-      if ( AccessPriv == ACCESS_RIGHT.READ )
+      if ( AccessPriv == ACCESS_RIGHT.READONLY )
         return;
       
       m_viewData = data;
-      DataState = VALUE_STATUS.MODIFIED;
+      DataState = VALUE_STATUS.DIRTY;
 
       DataChanged();
     }
@@ -894,10 +894,10 @@ namespace LANLETRA.HDT.HDTLib
       {
         // Writes to read-only cells are ignored, so a copy to other cores leaves read-only targets
         // unchanged.
-        if ( AccessPriv != ACCESS_RIGHT.READ ) 
+        if ( AccessPriv != ACCESS_RIGHT.READONLY ) 
         {
           m_viewData = value;
-          DataState = VALUE_STATUS.MODIFIED;
+          DataState = VALUE_STATUS.DIRTY;
 
           DataChanged();
           RefreshView();

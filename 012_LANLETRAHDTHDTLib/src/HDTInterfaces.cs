@@ -144,4 +144,12 @@ namespace LANLETRA.HDT.HDTLib
     {
         FormDataObject FormData { get; set; }
     }
+
+    /// <summary>
+    /// Marks a feature controller; the main window creates one per feature window and passes it
+    /// to the form's constructor.
+    /// </summary>
+    public interface IHDTController
+    {
+    }
 }

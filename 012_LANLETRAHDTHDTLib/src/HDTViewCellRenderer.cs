@@ -20,7 +20,7 @@ namespace LANLETRA.HDT.HDTLib {
                 if (cell.Tag != null && cell.Tag is HDTGridTextBoxObject) cellInfo = cell.Tag as HDTGridTextBoxObject;
 
                 if (!cell.ReadOnly && cell.CellModel is HDTViewCell) {
-                    if (cellInfo == null || cellInfo.AccessPriv != ACCESS_RIGHT.R) {
+                    if (cellInfo == null || cellInfo.AccessPriv != ACCESS_RIGHT.READONLY) {
                         string mask = cell.MaskEdit.Mask;
                         if (mask == null || mask.Length == 0) if (cellInfo != null) mask = cellInfo.Mask;
                         if (mask != null && mask.Length > 0) {
@@ -74,7 +74,7 @@ namespace LANLETRA.HDT.HDTLib {
             HDTGridTextBoxObject cellInfo = null;
             if (cell.Tag != null && cell.Tag is HDTGridTextBoxObject) cellInfo = cell.Tag as HDTGridTextBoxObject;
 
-            if (!cell.ReadOnly && cell.CellModel is HDTViewCell && (cellInfo == null || cellInfo.AccessPriv != ACCESS_RIGHT.R)) {
+            if (!cell.ReadOnly && cell.CellModel is HDTViewCell && (cellInfo == null || cellInfo.AccessPriv != ACCESS_RIGHT.READONLY)) {
                 string mask = cell.MaskEdit.Mask;
                 if (mask == null || mask.Length == 0) if (cellInfo != null) mask = cellInfo.Mask;
 
@@ -112,7 +112,7 @@ namespace LANLETRA.HDT.HDTLib {
                             cell.TextColor = HDTColor.GetTextColor(cellInfo.DataState);
                             // Editing a cell that was marked as different clears that marking,
                             // because the typed value now defines the cell's state.
-                            if (cellInfo.DataState == VALUE_STATUS.MODIFIED && cell.BackColor == HDTColor.DifferenceColor) cell.BackColor = Color.White;
+                            if (cellInfo.DataState == VALUE_STATUS.DIRTY && cell.BackColor == HDTColor.DifferenceColor) cell.BackColor = Color.White;
                         }
 
                         cell.Text = TextBox.Text;
@@ -148,7 +148,7 @@ namespace LANLETRA.HDT.HDTLib {
                 if (mask != null && (mask.Length > 0 || TextBox.Text.Length != mask.Length)) {
                     // A cell whose data state is EMPTY is left untouched, so it is not filled with
                     // a masked template.
-                    if (cellInfo == null || cellInfo.DataState != VALUE_STATUS.EMPTY) {
+                    if (cellInfo == null || cellInfo.DataState != VALUE_STATUS.INITIAL) {
                         int pos = 0;
                         string txt = HDTMaskEdit.UnmaskPartialData(TextBox.Text, mask, ref pos);
                         txt = HDTMaskEdit.MaskData(txt, mask);
@@ -197,7 +197,7 @@ namespace LANLETRA.HDT.HDTLib {
                 cellInfo = cell.Tag as HDTGridTextBoxObject;
                 // For cells with the R access right the mask becomes empty, so neither branch
                 // below matches and the paste changes nothing.
-                if (cellInfo.AccessPriv == ACCESS_RIGHT.R)
+                if (cellInfo.AccessPriv == ACCESS_RIGHT.READONLY)
                     mask = "";
                 else
                     mask = cellInfo.Mask;

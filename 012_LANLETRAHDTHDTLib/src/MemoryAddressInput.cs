@@ -820,15 +820,15 @@ namespace LANLETRA.HDT.HDTLib
                         if (m_OffsRegIdx < 0) m_OffsRegIdx = 8;
                         switch (SelIdx)
                         {
-                            case (int)LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.CS_rIP:
+                            case (int)ADDR_TYPE.CS_RIP:
                                 m_SegRegIdx = 0;
                                 m_OffsRegIdx = 8;
                                 break;
-                            case (int)LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.SS_rSP:
+                            case (int)ADDR_TYPE.SS_RSP:
                                 m_SegRegIdx = 5;
                                 m_OffsRegIdx = 4;
                                 break;
-                            case (int)LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.CS_LBR:
+                            case (int)ADDR_TYPE.CS_LBR:
                                 m_SegRegIdx = 0;
                                 m_OffsRegIdx = 17;
                                 break;

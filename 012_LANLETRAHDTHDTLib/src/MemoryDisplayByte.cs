@@ -28,7 +28,7 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				if(m_memObj == null)
 				{
-					return VALUE_STATUS.VALID;
+					return VALUE_STATUS.REFRESHED;
 				}
 				else
 				{

@@ -124,7 +124,7 @@ namespace LANLETRA.HDT.HDTLib
                 m_warningCode = buffer.WritePhysType(
                                                     m_phystype_reg, m_phys_type);
 
-                if (m_warningCode != MEM_WARNING_CODE.NONE)
+                if (m_warningCode != MEM_WARNING_CODE.ACCESS_OK)
                 {
                     UpdateWarningCode(m_phystype_reg);
                     return false;
@@ -244,7 +244,7 @@ namespace LANLETRA.HDT.HDTLib
                 m_warningCode = buffer.WritePhysType(
                                             m_phystype_reg, m_phys_type);
 
-                if (m_warningCode != MEM_WARNING_CODE.NONE)
+                if (m_warningCode != MEM_WARNING_CODE.ACCESS_OK)
                 {
                     UpdateWarningCode(m_phystype_reg);
                     return false;

@@ -71,7 +71,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 
 				// Change Way
 				if(m_physAddr != m_startAddr && (m_physAddr - m_startAddr) %
-					((Platform.Current[node,core].DieCoreOn.L2CacheSizeInKB * 1024) / (ulong)m_caData.MaxWay) == 0)
+					(((ulong)Platform.Current[node,core].DieCoreOn.L2CacheSizeInKB * 1024) / (ulong)m_caData.MaxWay) == 0)
 					m_way++;
 
 				if(m_bestFit){

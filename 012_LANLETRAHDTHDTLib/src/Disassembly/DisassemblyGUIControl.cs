@@ -9,12 +9,10 @@ using System.Windows.Forms;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.Breakpoints;
-using LANLETRA.HDT.Functions.Command;
 using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.HDTLib.Memory;
 using LANLETRA.HDT.HDTLib.SmartProgressBar;
 using LANLETRA.HDT.Functions.JTAG;
-using LANLETRA.HDT.Utilities.InputOutput;
 using Syncfusion.Windows.Forms.Grid;
 
 namespace LANLETRA.HDT.HDTLib.Disassembly
@@ -183,7 +181,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			ulong ripValue = 0;
 			// Virtual mode fills rows on demand: buffer row i shows instruction TopRow + i, and
 			// its grid row is one higher because grid row 0 is the column header.
-			ulong currentCSrIPAddress = m_controller.GetCSrIPAddress(ADDRESS_TYPE.ADDR_VIRTUAL, true, out csBase, out ripValue);
+			ulong currentCSrIPAddress = m_controller.GetCSrIPAddress(ADDRESS_TYPE.LINEAR, true, out csBase, out ripValue);
 
 			ArrayList hwbps = new ArrayList();
 			// The breakpoint addresses are collected once per buffer fill, so each row needs only
@@ -510,7 +508,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 		/// </summary>
 		public bool UpdateCellImage(int row, ulong csripAddr)
 		{
-			PCB.Core core = m_controller.core;
+			LANLETRA.HDT.Functions.PCB.Core core = m_controller.core;
 			bool isHwBp = false;
 			bool hwbpEnabled = false;
 			bool isSwBp = false;
@@ -705,7 +703,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 
 			// With physical addresses, only Step Into and Jump rIP stay available, and only when
 			// auto track is on, since both need the tracked CS:rIP.
-			if (MemAddrInput.AddrType == ADDRESS_TYPE.ADDR_PHYSICAL)
+			if (MemAddrInput.AddrType == ADDRESS_TYPE.PHYSICAL)
 			{
 				// This only works for linear and virtual addresses.
 				m_miInsertHWBP.Enabled = false;
@@ -778,7 +776,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			ulong row = (ulong)GridMemData[GridMemData.CurrentCell.RowIndex, c_BpCol].Tag;
 			// The breakpoint state comes from the platform's current core for this node and core,
 			// not from the controller.
-			PCB.Core core = Platform.Current[m_currentNode, m_currentCore];
+			LANLETRA.HDT.Functions.PCB.Core core = Platform.Current[m_currentNode, m_currentCore];
 			HardwareBreakpoint hwbp = core.Breakpoints.GetHardwareBreakpoint(row);
 			SoftwareBreakpoint swbp = core.Breakpoints.GetSoftwareBreakpoint(row);
 			if (hwbp != null)
@@ -968,11 +966,11 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			this.buBrowse = new System.Windows.Forms.Button();
 			this.tbSymbolPath = new System.Windows.Forms.TextBox();
 			this.cbEnableSymbol = new System.Windows.Forms.CheckBox();
-			this.GridMemData = new LANLETRA.HDT.HDTLib.Memory.HDTGridControl();
+			this.GridMemData = new LANLETRA.HDT.HDTLib.HDTGridControl();
 			this.imageBPIcons = new System.Windows.Forms.ImageList(this.components);
 			this.paInput = new System.Windows.Forms.Panel();
-			this.GridAutoTrack = new LANLETRA.HDT.HDTLib.Memory.HDTGridControl();
-			this.MemAddrInput = new LANLETRA.HDT.HDTLib.Disassembly.MemoryAddressInput();
+			this.GridAutoTrack = new LANLETRA.HDT.HDTLib.HDTGridControl();
+			this.MemAddrInput = new LANLETRA.HDT.HDTLib.MemoryAddressInput();
 			this.buMemOperandInfo = new System.Windows.Forms.Button();
 			this.buBreakpoints = new System.Windows.Forms.Button();
 			this.paView = new System.Windows.Forms.Panel();
@@ -1034,7 +1032,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			this.GridMemData.ActivateCurrentCellBehavior = Syncfusion.Windows.Forms.Grid.GridCellActivateAction.None;
 			this.GridMemData.AllowDrop = true;
 			this.GridMemData.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.GridMemData.DisplayType = LANLETRA.HDT.HDTLib.Memory.DataDisplayType.DISP_NORMAL;
+			this.GridMemData.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.GridMemData.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.GridMemData.Location = new System.Drawing.Point(0, 0);
 			this.GridMemData.Name = "GridMemData";
@@ -1067,7 +1065,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			this.GridAutoTrack.AllowDrop = true;
 			this.GridAutoTrack.ColCount = 2;
 			this.GridAutoTrack.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.GridAutoTrack.DisplayType = LANLETRA.HDT.HDTLib.Memory.DataDisplayType.DISP_NORMAL;
+			this.GridAutoTrack.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.GridAutoTrack.Location = new System.Drawing.Point(560, 32);
 			this.GridAutoTrack.Name = "GridAutoTrack";
 			this.GridAutoTrack.RowCount = 1;
@@ -1077,10 +1075,10 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			// 
 			// MemAddrInput
 			// 
-			this.MemAddrInput.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.ADDR_LINEAR;
+			this.MemAddrInput.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.LINEAR;
 			this.MemAddrInput.AutoPhysType = false;
 			this.MemAddrInput.core = null;
-			this.MemAddrInput.DisplaySize = LANLETRA.HDT.HDTLib.Memory.DataDisplayType.DISP_8BIT;
+			this.MemAddrInput.DisplaySize = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_8BIT;
 			this.MemAddrInput.EnableInputs = true;
 			this.MemAddrInput.Location = new System.Drawing.Point(1, 1);
 			this.MemAddrInput.Name = "MemAddrInput";
@@ -1217,7 +1215,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 						//peek memory
 						ulong mem = 0xFFFFFFFFFFFFFFFF;
                         MemoryAccess mem_tool = new MemoryAccess(m_controller.core, (dialog as IAddrTransForm).PhysicalAddress, 576);
-						if (mem_tool.ReadTarget(8) == MEM_WARNING_CODE.NO_WARNING)
+						if (mem_tool.ReadTarget(8) == MEM_WARNING_CODE.ACCESS_OK)
 						{
 							mem = BitConverter.ToUInt64(mem_tool.GetMemBytes(), 0);
 						}
@@ -1284,7 +1282,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 		private void GridMemData_CurrentCellActivated(object sender, EventArgs e)
 		{
 			if (OnGridCellActivated != null)
-				OnGridCellActivated((object)GridMemData, m_controller.GetAddrPageInfo((ulong)GridMemData[GridMemData.CurrentCell.RowIndex, c_BpCol].Tag));
+				OnGridCellActivated(GridMemData, m_controller.GetAddrPageInfo((ulong)GridMemData[GridMemData.CurrentCell.RowIndex, c_BpCol].Tag));
 		}
 
 		// Make sure that the cells in the mnemonic column are skipped
@@ -1476,7 +1474,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 		{
 			// The empty string clears the page info shown for the last activated cell.
 			if (OnGridCellActivated != null)
-				OnGridCellActivated((object)GridMemData, "");
+				OnGridCellActivated(GridMemData, "");
 
 			// A zero byte count keeps the previous size in the address input.
 			if (m_controller.NumBytes > 0)

@@ -10,7 +10,6 @@ using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.Functions.Breakpoints;
 using System.IO;
 using System.Collections.Specialized;
-using LANLETRA.HDT.Functions.OperatingSystems.Windows;
 
 
 namespace LANLETRA.HDT.HDTLib.Disassembly
@@ -263,7 +262,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             bool bRefresh = false;
             if (m_memDisasm.Instructions.Count > 0)
             {
-                if (m_memDisasm.WriteTarget() == MEM_WARNING_CODE.NONE)
+                if (m_memDisasm.WriteTarget() == MEM_WARNING_CODE.ACCESS_OK)
                 {
                     // The buffer is disassembled again from row 0 after a successful write, using
                     // the code size of the first row. The grid is refreshed only in that case.
@@ -322,11 +321,11 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             if (exitHDTStr == DisassemblyConstants.EXIT_HDT)
             {
                 // These two exits act on all CPUs, not only on the selected core.
-                return JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.EXIT_HDTC_MODE);
+                return JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME);
             }
             else if (exitHDTStr == DisassemblyConstants.EXIT_RIP)
             {
-                return JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.EXIT_HDTC_MODE_RIP);
+                return JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
             }
             else
             {
@@ -343,7 +342,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
                 //used for stepping and running to cursor
                 //set bkpts
                 //exit hdt scripts
-                return JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.EXIT_HDTC_MODE_RIP);
+                return JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
             }
         }
         #endregion
@@ -507,7 +506,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
         /// <returns></returns>
         public bool SingleStep()
         {
-            return JTagOperation.MiscFunction(m_core.CoreMask, MISC_FUNCTION.STEP_TARGET);
+            return JTagOperation.MiscFunction(m_core.CoreMask, MISC_FUNCTION.SINGLE_STEP);
         }
 
         public bool CalculateEffectiveAddress(InstructionData instr, out ulong instrEffectiveAddr)
@@ -537,10 +536,10 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             //check if the instruction is a call or a ret, if not set a hwbp at next
             //instruction
             INSTRUCTION_TYPE instrType = m_memDisasm.InstructionType(instr);
-            if (instrType == INSTRUCTION_TYPE.JMP || //eg jmp 0x123
-                instrType == INSTRUCTION_TYPE.JMP_INDIRECT || //eg jmp qword ptr rax
-                instrType == INSTRUCTION_TYPE.CODE_INT || //eg int 0x41
-                instrType == INSTRUCTION_TYPE.RETURN) //eg ret
+            if (instrType == INSTRUCTION_TYPE.JMP_NEAR_REL || //eg jmp 0x123
+                instrType == INSTRUCTION_TYPE.JMP_INDIR || //eg jmp qword ptr rax
+                instrType == INSTRUCTION_TYPE.SYSCALL || //eg int 0x41
+                instrType == INSTRUCTION_TYPE.RET) //eg ret
             {
                 //calculate branch address for non indirect
                 ulong branch = startAddress + instr.Offset + (ulong)instr.NumBytes;
@@ -581,9 +580,9 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             // breakpoint. On the last row no temporary breakpoint is set, and the target still
             // exits debug mode.
             if (ret && 
-                instrType != INSTRUCTION_TYPE.JMP &&
-                instrType != INSTRUCTION_TYPE.JMP_INDIRECT &&
-                instrType != INSTRUCTION_TYPE.CODE_INT &&
+                instrType != INSTRUCTION_TYPE.JMP_NEAR_REL &&
+                instrType != INSTRUCTION_TYPE.JMP_INDIR &&
+                instrType != INSTRUCTION_TYPE.SYSCALL &&
                 m_memDisasm.Instructions.Count > index + 1 &&
                 !SetTempHwBp(startAddress + InstrNode(index + 1).Offset))
             {
@@ -802,10 +801,10 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
         public InstructionData GetCSrIPInstr(ADDRESS_TYPE addrType, bool refreshRegs, ref int instrIdx)
         {
             ulong instrAddress = ulong.MaxValue;
-            if (addrType == ADDRESS_TYPE.COLUMN_HEADER)
+            if (addrType == ADDRESS_TYPE.PHYSICAL)
             {
                 ulong csVal, ripVal;
-                instrAddress = GetCSrIPAddress(ADDRESS_TYPE.COLUMN_HEADER, refreshRegs, out csVal, out ripVal);
+                instrAddress = GetCSrIPAddress(ADDRESS_TYPE.PHYSICAL, refreshRegs, out csVal, out ripVal);
             }
             else
             {
@@ -817,7 +816,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
         public virtual ulong GetLinearCSrIPAddress(bool refreshRegs)
         {
             ulong csVal, ripVal;
-            return GetCSrIPAddress(ADDRESS_TYPE.LINEAR_ADDRESS, refreshRegs, out csVal, out ripVal);
+            return GetCSrIPAddress(ADDRESS_TYPE.LINEAR, refreshRegs, out csVal, out ripVal);
         }
 
         public bool ReadTarget(MemoryInputs inputs, WinSymbolSupportInfo symbolInfo)
@@ -825,11 +824,11 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             // The previous buffer is replaced even when reading fails. The error message is
             // updated only on a warning.
             m_memDisasm = MemoryController.ReadAndDisassemble(inputs, symbolInfo);
-            if (m_memDisasm.WarningCode != MEM_WARNING_CODE.NONE)
+            if (m_memDisasm.WarningCode != MEM_WARNING_CODE.ACCESS_OK)
             {
                 m_errorMsg = m_memDisasm.ErrorMessage;
             }
-            return (m_memDisasm.WarningCode == MEM_WARNING_CODE.NONE);
+            return (m_memDisasm.WarningCode == MEM_WARNING_CODE.ACCESS_OK);
         }
 
         /// <summary>

@@ -459,13 +459,14 @@ namespace LANLETRA.HDT.HDTLib.Memory
 		private MemoryDisasm LoadDisassembleData(LANLETRA.HDT.Functions.Memory.MemoryInputs inputs, FileStream fs)
 		{
 			this.m_memObj = new MemoryDisasm(inputs);
+			this.m_codeSize = inputs.Core.OpMode.CodeSize; // set the code size using the HI values for the core
 			int numBytes = (int)fs.Length;
 			if (!m_useSPB || numBytes < SPB_THRESHOLD)
 			{
 				byte[] data = new byte[numBytes];
 				fs.Read(data, 0, numBytes);
 				m_memObj.AddMemBytes(data);
-				(this.m_memObj as MemoryDisasm).Disassemble(CODE_SIZE.CORE_AUTO, 0);
+				(this.m_memObj as MemoryDisasm).Disassemble(this.m_codeSize, 0);
 				return (this.m_memObj as MemoryDisasm);
 			}
 
@@ -491,7 +492,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 			byte[] data = new byte[numBytes];
 			this.m_stream.Read(data, 0, numBytes);
 			this.m_memObj.AddMemBytes(data);
-			(this.m_memObj as MemoryDisasm).Disassemble(CODE_SIZE.CORE_AUTO, e.OverallCompletedWork);
+			(this.m_memObj as MemoryDisasm).Disassemble(this.m_codeSize, e.OverallCompletedWork);
 		}
 
 		/// <summary>

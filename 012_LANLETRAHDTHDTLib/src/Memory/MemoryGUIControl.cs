@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.IO;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.Memory;
-using LANLETRA.HDT.Formats;
 using Syncfusion;
 using Syncfusion.Windows.Forms;
 using Syncfusion.Windows.Forms.Grid;
@@ -62,7 +61,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 		private bool m_showPhysicalAddr;
 
 		private bool m_ShowGridline = true;
-		private ACCESS_RIGHT m_dataAccess = ACCESS_RIGHT.NONE;
+		private ACCESS_RIGHT m_dataAccess = ACCESS_RIGHT.INVALID;
 
 		private HDTFeatureController m_ncController = null;
 
@@ -644,7 +643,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 			this.components = new System.ComponentModel.Container();
 			System.Resources.ResourceManager resources = new System.Resources.ResourceManager(typeof(MemoryGUIControl));
 			this.paInput = new System.Windows.Forms.Panel();
-			this.MemAddrInput = new LANLETRA.HDT.HDTLib.Memory.MemoryAddressInput();
+			this.MemAddrInput = new LANLETRA.HDT.HDTLib.MemoryAddressInput();
 			this.ctrlNumColumns = new System.Windows.Forms.NumericUpDown();
 			this.lblNumColumns = new System.Windows.Forms.Label();
 			this.buFillMem_BP = new System.Windows.Forms.Button();
@@ -777,7 +776,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 		{
 			// Only a user edit locks the inputs and node/core selection. The displayed data no
 			// longer matches a fresh read from the current address.
-			if (gridObject.DataState == VALUE_STATUS.User_Set &&
+			if (gridObject.DataState == VALUE_STATUS.DIRTY &&
 				MemAddrInput.EnableInputs)
 			{
 				MemAddrInput.EnableInputs = false;
@@ -859,7 +858,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 
 				// After a fill the cells become non-editable until the address input changes
 				// again. MemAddrInputChanged restores READ access once data exists.
-				m_dataAccess = ACCESS_RIGHT.NONE;
+				m_dataAccess = ACCESS_RIGHT.INVALID;
 
 				RefreshGrid();
 
@@ -881,9 +880,9 @@ namespace LANLETRA.HDT.HDTLib.Memory
 		{
 			// Access is raised to READ only once there is data. The grid refresh runs only on the
 			// transition, not on every input change.
-			if (m_controller.MemNumBytes > 0 && m_dataAccess != ACCESS_RIGHT.READ)
+			if (m_controller.MemNumBytes > 0 && m_dataAccess != ACCESS_RIGHT.READONLY)
 			{
-				m_dataAccess = ACCESS_RIGHT.READ;
+				m_dataAccess = ACCESS_RIGHT.READONLY;
 				RefreshGrid();
 			}
 		}
@@ -898,7 +897,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 				m_ncController.NodeCoreEnabled = true;
 			}
 
-			m_dataAccess = ACCESS_RIGHT.NONE;
+			m_dataAccess = ACCESS_RIGHT.INVALID;
 
 			return m_controller.ReadTarget(MemAddrInput.GetMemInputs());
 		}
@@ -914,7 +913,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 				m_ncController.NodeCoreEnabled = false;
 			}
 
-			m_dataAccess = ACCESS_RIGHT.NONE;
+			m_dataAccess = ACCESS_RIGHT.INVALID;
 		}
 
 		/// <summary>

@@ -227,7 +227,7 @@ namespace LANLETRA.HDT.HDTLib.SmartProgressBar
 				// calculate remaining time by taking how long it took to get this far:
 				// ---> then finding how much time
 				//		is needed for the remaining percentage
-				long tRemaining = tCurrentTime.Ticks * ( m_progressForm.GetRemainingOverall() / ( m_workIncrement  )* m_totalWork );
+				long tRemaining = (long)( tCurrentTime.Ticks * ( m_progressForm.GetRemainingOverall() / ( m_workIncrement  )* m_totalWork ) );
 				tCurrentTime = new TimeSpan( tRemaining );
 				// The shown estimate only goes down; a larger new estimate is ignored, so the
 				// displayed time does not jump upward.

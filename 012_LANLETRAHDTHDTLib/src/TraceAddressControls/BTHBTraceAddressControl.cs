@@ -97,7 +97,7 @@ namespace LANLETRA.HDT.HDTLib.TraceAddressControls
 			}
 			else
 			{
-				if( register.WarningCode == LANLETRA.HDT.Functions.Warning.NotInHDT )
+				if( register.WarningCode == LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW )
 				{
 					errorMsg = "The target is not in HDT mode!";
 				}
@@ -166,26 +166,26 @@ namespace LANLETRA.HDT.HDTLib.TraceAddressControls
 		{
 			// Only the not-in-HDT-mode failure aborts; other read failures go on with the stale
 			// register values.
-			if( m_regBase.ReadTarget() == false && m_regBase.WarningCode == LANLETRA.HDT.Functions.Warning.NotInHDT )
+			if( m_regBase.ReadTarget() == false && m_regBase.WarningCode == LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW )
 			{
 				m_errorMsg = "The target is not in HDT mode!";
 				return new ArrayList();
 			}
 
-			if( m_regLimit.ReadTarget() == false && m_regLimit.WarningCode == LANLETRA.HDT.Functions.Warning.NotInHDT )
+			if( m_regLimit.ReadTarget() == false && m_regLimit.WarningCode == LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW )
 			{
 				m_errorMsg = "The target is not in HDT mode!";
 				return new ArrayList();
 			}
 
-			if( m_regPointer.ReadTarget() == false && m_regPointer.WarningCode == LANLETRA.HDT.Functions.Warning.NotInHDT )
+			if( m_regPointer.ReadTarget() == false && m_regPointer.WarningCode == LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW )
 			{
 				m_errorMsg = "The target is not in HDT mode!";
 				return new ArrayList();
 			}
 
 			LANLETRA.HDT.Functions.Registers.Register controlReg = m_core.RegisterArray.RegByID( "300C0011010" );
-			if( controlReg.ReadTarget() == false && controlReg.WarningCode == LANLETRA.HDT.Functions.Warning.NotInHDT )
+			if( controlReg.ReadTarget() == false && controlReg.WarningCode == LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW )
 			{
 				m_errorMsg = "The target is not in HDT mode!";
 				return new ArrayList();
