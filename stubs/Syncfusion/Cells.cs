@@ -694,10 +694,19 @@ namespace Syncfusion.Windows.Forms.Grid
 	}
 
 	// The popup window of drop-down cells (a borderless form below the cell).
-	public class GridDropDownContainer
+	public class GridDropDownContainer : IMessageFilter
 	{
 		Form popup;
 		Action<PopupCloseType> closed;
+
+		// A mouse press outside the popup closes it (window managers may not deactivate it).
+		bool IMessageFilter.PreFilterMessage(ref Message m)
+		{
+			if (m.Msg != 0x201 && m.Msg != 0x204 && m.Msg != 0xA1 && m.Msg != 0xA4) return false;
+			for (var c = Control.FromHandle(m.HWnd); c != null; c = c.Parent) if (c == popup) return false;
+			Close(PopupCloseType.Deactivated);
+			return false;
+		}
 
 		// When true, dialog keys (Enter, Tab) go to the inner control.
 		public bool IgnoreDialogKey { get; set; }
@@ -719,6 +728,7 @@ namespace Syncfusion.Windows.Forms.Grid
 			if (form != null) popup.Show(form); else popup.Show();
 			popup.Activate();
 			inner.Focus();
+			Application.AddMessageFilter(this);
 		}
 
 		internal void Close(PopupCloseType r)
@@ -726,6 +736,7 @@ namespace Syncfusion.Windows.Forms.Grid
 			var cb = closed;
 			if (cb == null) return;
 			closed = null;
+			Application.RemoveMessageFilter(this);
 			popup.Hide();
 			cb(r);
 		}
