@@ -29,6 +29,10 @@ namespace HDT.Tests
 			Assert.NotNull(rip);
 			Assert.NotNull(c0.RegisterArray.RegByID("20000000000").GetRegisterField("CR0_PE"));
 			Assert.NotNull(c0.CacheArray.CacheArrayByID(1));
+			Assert.NotEmpty(DataStore.PCIHeader0);
+			Assert.NotEmpty(DataStore.PCIHeader1);
+			Assert.NotEmpty(DataStore.Device11001022);
+			Assert.NotEmpty(DataStore.Device11031022);
 		}
 
 		[Fact]
