@@ -144,7 +144,7 @@ namespace LANLETRA.HDT.Features.AddressTranslator
 
             // Trigger the translation depending on what is the current
             // mode.
-            opmode.GetPhysicalAddress(linearAddress, ref resultAdd, ref errorMsg);
+            opmode.GetPhysicalAddress(linearAddress, out resultAdd, out errorMsg);
 
             // Show the page tables in grid only if we are in
             // a paged mode and therefore have some page tables. 
@@ -333,14 +333,14 @@ namespace LANLETRA.HDT.Features.AddressTranslator
             foreach (HDTGridObject hdtObject in m_gridObjects)
             {
                 // Only edited cells are written; unchanged entries never cause a target write.
-                if (hdtObject.DataState == VALUE_STATUS.CHANGED)
+                if (hdtObject.DataState == VALUE_STATUS.DIRTY)
                 {
                     ((MemoryLocation)hdtObject.TargetData).StrValue = hdtObject.Data;
                     ((MemoryLocation)hdtObject.TargetData).WriteTarget();
 
-                    // this reload ensures that new data in CHANGED state gets re-read
+                    // this reload ensures that new data in DIRTY state gets re-read
                     // so that edit + tab + write sequence does not end up
-                    // leaving the data cell in CHANGED state, even after write.
+                    // leaving the data cell in DIRTY state, even after write.
                     hdtObject.ReloadData();
                 }
             }

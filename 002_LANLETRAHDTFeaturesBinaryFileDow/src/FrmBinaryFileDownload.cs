@@ -112,7 +112,7 @@ namespace LANLETRA.HDT.Features.BinaryFileDownload
             // comboBoxBFD
             // 
             this.comboBoxBFD.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
-            if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == LANLETRA.HDT.Functions.BUILD_PRIVILEGE.HDT_PRIVILEGE)
+            if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == LANLETRA.HDT.Functions.BUILD_PRIVILEGE.INTERNAL)
             {
                 this.comboBoxBFD.Items.AddRange(new object[] {
             "Dump target memory to host binary file",
@@ -145,7 +145,7 @@ namespace LANLETRA.HDT.Features.BinaryFileDownload
             this.hdtGridControl1.ColWidths = ((Syncfusion.Windows.Forms.Grid.GridModelRowColSizeIndexer)(resources.GetObject("hdtGridControl1.ColWidths")));
             this.hdtGridControl1.Data = ((Syncfusion.Windows.Forms.Grid.GridData)(resources.GetObject("hdtGridControl1.Data")));
             this.hdtGridControl1.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.FlatTrackBar;
-            this.hdtGridControl1.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.HDT_DISPLAY_HEX;
+            this.hdtGridControl1.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
             this.hdtGridControl1.Font = new System.Drawing.Font("Courier New", 9F);
             this.hdtGridControl1.Location = new System.Drawing.Point(40, 48);
             this.hdtGridControl1.Name = "hdtGridControl1";
@@ -194,10 +194,10 @@ namespace LANLETRA.HDT.Features.BinaryFileDownload
             // 
             // memoryAddressInput1
             // 
-            this.memoryAddressInput1.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.HDT_ADDR_TYPE_ALL;
+            this.memoryAddressInput1.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.NUM_ITEMS;
             this.memoryAddressInput1.AutoPhysType = false;
             this.memoryAddressInput1.core = null;
-            this.memoryAddressInput1.DisplaySize = LANLETRA.HDT.HDTLib.DataDisplayType.HDT_DISPLAY_NONE;
+            this.memoryAddressInput1.DisplaySize = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
             this.memoryAddressInput1.Location = new System.Drawing.Point(40, 48);
             this.memoryAddressInput1.Name = "memoryAddressInput1";
             this.memoryAddressInput1.Size = new System.Drawing.Size(538, 59);
@@ -394,7 +394,7 @@ namespace LANLETRA.HDT.Features.BinaryFileDownload
 			// Non-privileged builds omit the L2Cache entry, so their index 4 is "Load Microcode
 			// File". It is remapped to 5 so the cases below use the privileged numbering. The
 			// inner if binds to this condition, so privileged builds keep 4 as L2Cache.
-			if(LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE != LANLETRA.HDT.Functions.BUILD_PRIVILEGE.HDT_PRIVILEGE)
+			if(LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE != LANLETRA.HDT.Functions.BUILD_PRIVILEGE.INTERNAL)
 			if(4==selectedIndex)
 				selectedIndex = 5;
 			if(0==selectedIndex)
@@ -475,7 +475,7 @@ namespace LANLETRA.HDT.Features.BinaryFileDownload
 			int selectedIndex = comboBoxBFD.SelectedIndex;
 			// Same remap as in the selection handler. Without it, a non-privileged microcode
 			// request would run the L2 case.
-			if(LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE != LANLETRA.HDT.Functions.BUILD_PRIVILEGE.HDT_PRIVILEGE)
+			if(LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE != LANLETRA.HDT.Functions.BUILD_PRIVILEGE.INTERNAL)
 			if(4==selectedIndex)
 				selectedIndex = 5;
 			byte[] fileData;

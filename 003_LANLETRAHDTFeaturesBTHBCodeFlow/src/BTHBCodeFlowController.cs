@@ -9,6 +9,8 @@ using LANLETRA.HDT.Functions.PCB;
 
 namespace LANLETRA.HDT.Features.BTHBCodeFlow
 {
+	using BTHBTraceEntry = LANLETRA.HDT.Functions.BTHB.BTHBTraceEntry; // the namespace Features.BTHBTraceEntry hides the class
+
 	public class BTHBCodeFlowController : IHDTController
     {
         #region Fields
@@ -168,7 +170,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                 {
                     m_memObj.SetupMemTypeRegs = false;
                 }
-                if (m_memObj.Create(m_core, selector, segOffset, ADDRESS_TYPE.PHYSICAL_ADDRESS, DEFAULT_NUM_BYTES, true, 0, 0))
+                if (m_memObj.Create(m_core, selector, segOffset, ADDRESS_TYPE.LOGICAL, DEFAULT_NUM_BYTES, true, 0, 0))
                 {
                     m_memObj.ReadTarget();
                 }
@@ -190,7 +192,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 
             ushort pageSize = 0;
             ushort physAddrLen = 0;
-            m_memObj.GetPageInfo(ref pageSize, ref physAddrLen);
+            m_memObj.GetPageInfo(out pageSize, out physAddrLen);
             string memType = m_memObj.GetMemType(dataOffset);
 
             instr = new BTHBInstructionNode(
@@ -314,7 +316,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                 INSTRUCTION_TYPE insType = currInstr.InstructionType();
                 switch (insType)
                 {
-                    case INSTRUCTION_TYPE.BRANCH_COND:
+                    case INSTRUCTION_TYPE.COND_BRANCH:
                     case INSTRUCTION_TYPE.LOOP:
                         // update next PC
                         if (condBranchTaken)
@@ -335,13 +337,9 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                             return null;
                         }
                         break;
-                    case INSTRUCTION_TYPE.CALLF:
-                    case INSTRUCTION_TYPE.JMPF:
-                    case INSTRUCTION_TYPE.INT:
-                    case INSTRUCTION_TYPE.INT3:
-                    case INSTRUCTION_TYPE.INTO:
+                    case INSTRUCTION_TYPE.CALL_FAR_DIR:
+                    case INSTRUCTION_TYPE.JMP_FAR_DIR:
                     case INSTRUCTION_TYPE.RET:
-                    case INSTRUCTION_TYPE.RET_IMM:
                     case INSTRUCTION_TYPE.IRET:
                         // next PC is the target of the indirect branch
                         nextAddrVal = addrFieldVal;
@@ -361,8 +359,8 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                             // other entries don't need any more instructions
                             return null;
                         }
-                    case INSTRUCTION_TYPE.JMP:
-                    case INSTRUCTION_TYPE.CALL:
+                    case INSTRUCTION_TYPE.JMP_NEAR_REL:
+                    case INSTRUCTION_TYPE.CALL_NEAR_REL:
                         nextAddrVal = addrVal + currInstr.GetJumpDisplacement();
                         UpdateEntryOffsetDisplay(currInstr, currEntryIdx, entryTag, ref doneWithThisEntry);
                         break;
@@ -382,7 +380,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                 // previous taken target closes another loop pass; the first repeat marks the loop
                 // end, and later repeats are replayed from m_instrsList instead of being appended
                 // again.
-                if ((((insType == INSTRUCTION_TYPE.BRANCH_COND) && (condBranchTaken == true)) ||
+                if ((((insType == INSTRUCTION_TYPE.COND_BRANCH) && (condBranchTaken == true)) ||
                     (insType == INSTRUCTION_TYPE.LOOP)))
                 {
                     if ((nextAddrVal == m_loopSegOffset) && (segVal == m_loopSel))
@@ -683,7 +681,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                         // Each walk stops at a conditional branch or loop instruction so that the
                         // next history bit, or the next entry, can decide its outcome.
                         while ((m_cancel == false) && (instr != null) && (currEntryDone != true) &&
-                               (instr.InstructionType() != INSTRUCTION_TYPE.BRANCH_COND) &&
+                               (instr.InstructionType() != INSTRUCTION_TYPE.COND_BRANCH) &&
                                (instr.InstructionType() != INSTRUCTION_TYPE.LOOP));
                     }
                 }

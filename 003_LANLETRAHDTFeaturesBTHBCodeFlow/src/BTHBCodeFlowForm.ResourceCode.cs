@@ -59,7 +59,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 			this.gridColors.AllowDrop = true;
 			this.gridColors.ContextMenu = this.contextMenu1;
 			this.gridColors.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Custom;
-			this.gridColors.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BTU;
+			this.gridColors.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gridColors.Location = new System.Drawing.Point(560, 0);
 			this.gridColors.Name = "gridColors";
 			this.gridColors.SelectCellsMouseButtonsMask = System.Windows.Forms.MouseButtons.Left | System.Windows.Forms.MouseButtons.Middle;
@@ -116,7 +116,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 			this.gridRegisters.ContextMenu = this.contextMenu1;
 			this.gridRegisters.Data = ((Syncfusion.Windows.Forms.Grid.GridData)(Resources.GetObject("gridRegisters.Data")));
 			this.gridRegisters.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Custom;
-			this.gridRegisters.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BTU;
+			this.gridRegisters.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gridRegisters.Location = new System.Drawing.Point(288, 0);
 			this.gridRegisters.Name = "gridRegisters";
 			this.gridRegisters.Properties.ColHeaders = false;
@@ -135,7 +135,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 			this.BTHBAddressControl.Location = new System.Drawing.Point(0, 0);
 			this.BTHBAddressControl.Name = "BTHBAddressControl";
 			this.BTHBAddressControl.Size = new System.Drawing.Size(280, 112);
-			this.BTHBAddressControl.StopAddressType = LANLETRA.HDT.HDTLib.TraceAddressControls.TRACE_ADDRESS_TYPE.LINEAR_ADDRESS_ANY_MODE;
+			this.BTHBAddressControl.StopAddressType = LANLETRA.HDT.HDTLib.TraceAddressControls.TRACE_ADDRESS_TYPE.USER_DEFINED;
 			this.BTHBAddressControl.TabIndex = 0;
 			//
 			// panel2
@@ -154,7 +154,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 			this.gridCodeFlow.AllowDrop = true;
 			this.gridCodeFlow.ContextMenu = this.contextMenu1;
 			this.gridCodeFlow.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Custom;
-			this.gridCodeFlow.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BTU;
+			this.gridCodeFlow.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gridCodeFlow.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gridCodeFlow.Location = new System.Drawing.Point(0, 0);
 			this.gridCodeFlow.Name = "gridCodeFlow";
@@ -507,10 +507,10 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 				tFound = false;
 				if (gridRegisters[i, (int)GRID_REGS_COL.TYPE].Text == "User"
 					&& ((LANLETRA.HDT.HDTLib.HDTGridObject)(gridRegisters[i, (int)GRID_REGS_COL.VALUE].Tag
-						as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).DataState == LANLETRA.HDT.Functions.VALUE_STATUS.New)
+						as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).DataState == LANLETRA.HDT.Functions.VALUE_STATUS.DIRTY)
 				{
 					((LANLETRA.HDT.HDTLib.HDTGridObject)(gridRegisters[i, (int)GRID_REGS_COL.VALUE].Tag
-						 as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).DataState = LANLETRA.HDT.Functions.VALUE_STATUS.OldKnown;
+						 as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).DataState = LANLETRA.HDT.Functions.VALUE_STATUS.REFRESHED;
 					((LANLETRA.HDT.HDTLib.HDTGridObject)(gridRegisters[i, (int)GRID_REGS_COL.VALUE].Tag
 						 as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).RefreshView();
 
@@ -838,7 +838,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 			{
 				if (((LANLETRA.HDT.HDTLib.HDTGridObject)
 					(gridRegisters[gridRegisters.CurrentCell.RowIndex, (int)GRID_REGS_COL.VALUE].Tag
-					 	as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).DataState == LANLETRA.HDT.Functions.VALUE_STATUS.New)
+					 	as LANLETRA.HDT.HDTLib.HDTGridTextBoxObject)).DataState == LANLETRA.HDT.Functions.VALUE_STATUS.DIRTY)
 				{
 					gridRegisters[gridRegisters.CurrentCell.RowIndex, (int)GRID_REGS_COL.TYPE].Text = "User";
 				}

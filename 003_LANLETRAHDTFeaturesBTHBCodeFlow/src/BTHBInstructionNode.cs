@@ -150,7 +150,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow {
 		// this method should be called only after serialization, in order to work correctly
 		public void ConvertDataForCompatibility() {
 			ushort pageSize = 0, physAddrLen = 0;
-			(m_disasmDataObj as BTHBCodeFlowMemObj).GetPageInfo(ref pageSize, ref physAddrLen);
+			(m_disasmDataObj as BTHBCodeFlowMemObj).GetPageInfo(out pageSize, out physAddrLen);
 			m_segment = (uint)((BTHBCodeFlowMemObj)m_disasmDataObj).Segment;
 			m_rip = ((BTHBCodeFlowMemObj)m_disasmDataObj).StartAddress;
 			m_physAddr = ((BTHBCodeFlowMemObj)m_disasmDataObj).PhysicalAddress(m_offset);

@@ -165,8 +165,8 @@ namespace LANLETRA.HDT.Features.BTHBControl
             // Make sure base and/or limit register has changed and align the limit register with 
             // the size of one 12byte trace packet. If the next address is not equal to the start
             // then there is an extra byte or two at the end
-            if (m_gridObjects[node][core][BTHBBaseIndex].DataState == VALUE_STATUS.WRITE ||
-                m_gridObjects[node][core][BTHBLimitIndex].DataState == VALUE_STATUS.WRITE)
+            if (m_gridObjects[node][core][BTHBBaseIndex].DataState == VALUE_STATUS.DIRTY ||
+                m_gridObjects[node][core][BTHBLimitIndex].DataState == VALUE_STATUS.DIRTY)
             {
                 // Both values are parsed as hex text from the grid. Non-hex data throws a
                 // FormatException before anything is written.
@@ -255,8 +255,8 @@ namespace LANLETRA.HDT.Features.BTHBControl
             }
 
             // get start address and buffer size
-            ulong Start = HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Start Address");
-            ulong Size  = HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Size");
+            ulong Start = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Start Address");
+            ulong Size  = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Size");
             // The size is rounded down to whole 12-byte packets. A Size below 12 becomes 0, and
             // the decrement below then wraps to ulong.MaxValue.
             if (Size % 12 > 0) {
@@ -297,8 +297,8 @@ namespace LANLETRA.HDT.Features.BTHBControl
             }
 
             // get start address and buffer size
-            ulong Start = HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Start Address");
-            ulong Size  = HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Size");
+            ulong Start = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Start Address");
+            ulong Size  = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetInt(FeatureNames.BTHBControlForm, "Trace Buffer Size");
 
             // now get buffer size per core and align it to 12 bytes            
             ulong coreBTHBSize = Size / nodesCount;                        

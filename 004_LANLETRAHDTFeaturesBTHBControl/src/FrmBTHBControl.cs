@@ -130,7 +130,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
             this.gcBTHB.ActivateCurrentCellBehavior = Syncfusion.Windows.Forms.Grid.GridCellActivateAction.DblClickOnCell;
             this.gcBTHB.ContextMenu = this.cmBTHB;
             this.gcBTHB.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-            this.gcBTHB.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.WordsDisp;
+            this.gcBTHB.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_16BIT;
             this.gcBTHB.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gcBTHB.Location = new System.Drawing.Point(0, 0);
             this.gcBTHB.Name = "gcBTHB";
@@ -248,7 +248,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 		{
 			SaveFileDialog sfd = new SaveFileDialog();
 			sfd.Filter = "BTHB file (*.bthbr)|*.bthbr|Text File (*.txt)|*.txt";
-			if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.NEWBUILD)
+			if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 			{
 				sfd.Filter += "|Perl Refresh File (*.pl)|*.pl|Perl Write Changes File (*.pl)|*.pl|" +
 				"Perl Write All File (*.pl)|*.pl";
@@ -357,13 +357,13 @@ namespace LANLETRA.HDT.Features.BTHBControl
 					m_controller.ControllerData = bthbControlData.ControllerData as BTHBControlController.BTHBControllerData;
                     if (m_controller.ReaderMode)
                     {
-                        this.gcBTHB.SetViewState(HDTGridState.ReadOnly);
+                        this.gcBTHB.SetViewState(HDTGridState.READONLY);
                         nodeCoreController.InitializeNodeCore(m_controller.CoresPerNode);
                         nodeCoreController.ButtonsEnabled = false;
                     }
                     else
                     {
-                        this.gcBTHB.SetViewState(HDTGridState.ReadWrite);
+                        this.gcBTHB.SetViewState(HDTGridState.NORMAL);
                     }
 				}
 			}
@@ -389,7 +389,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 		private void nodeCoreController_SelectedNodeCoreChanged(object sender, HDTFeatureControllerArgs e)
 		{
             // refresh anyway if Status indicates Unavailable
-            if (this.m_controller.GridObjects(e.currentNode, e.currentCore)[0].DataState == VALUE_STATUS.UNAVAILABLE)
+            if (this.m_controller.GridObjects(e.currentNode, e.currentCore)[0].DataState == VALUE_STATUS.INITIAL)
             {
                 this.nodeCoreController.WriteChangeEnabled = false;
                 this.nodeCoreController.ReadClickAction();
@@ -449,7 +449,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 			gcBTHB.RowHeights.ResizeToFit(Syncfusion.Windows.Forms.Grid.GridRangeInfo.Cols(1, 2));			
 
             // set Edit Mode on
-            this.gcBTHB.SetViewState(HDTGridState.ReadWrite);
+            this.gcBTHB.SetViewState(HDTGridState.NORMAL);
         }
 
         private void AddBlank(int row)
@@ -537,7 +537,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 		#region Event Handler Code
 		private void nodeCoreController_AllNodesOrCoresSelected(object sender, HDTFeatureControllerArgs e)
 		{
-			this.gcBTHB.SetViewState(HDTGridState.InActive);
+			this.gcBTHB.SetViewState(HDTGridState.NOT_APPLICABLE);
 		}
 
 		private void miLoad_Click(object sender, System.EventArgs e)
@@ -575,8 +575,8 @@ namespace LANLETRA.HDT.Features.BTHBControl
                 bool HDTON = PropertyPage.GetBool(m_featureName, "Refresh sync with HDT On");
                 bool HDTOFF = PropertyPage.GetBool(m_featureName, "Refresh sync with HDT Off");
 
-                if (((state == DBReadyState.DBREADY_CHANGED_LOW) && (HDTON != false)) ||
-                    ((state == DBReadyState.DBREADY_CHANGED_HIGH) && (HDTOFF != false)))
+                if (((state == DBReadyState.ALL_HIGH) && (HDTON != false)) ||
+                    ((state == DBReadyState.ALL_LOW) && (HDTOFF != false)))
                 {
                     this.nodeCoreController.ReadClickAction();
                 }
@@ -586,7 +586,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 
 		private void OnDataChanged(HDTGridObject gridObject, EventArgs e)
 		{
-			if (gridObject.DataState == VALUE_STATUS.CHANGED_LOCALLY)
+			if (gridObject.DataState == VALUE_STATUS.DIRTY)
 			{
 				nodeCoreController.WriteChangeEnabled = true;
 			}

@@ -39,13 +39,13 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 
 			if (m_useSPB)
 			{
-				SmartProgressBar.SmartProgressController spController = new SmartProgressBar.SmartProgressController(m_entries.Count, 0x1000, new SmartProgressBar.WorkDelegate(FilterDelegate), null);
+				LANLETRA.HDT.HDTLib.SmartProgressBar.SmartProgressController spController = new LANLETRA.HDT.HDTLib.SmartProgressBar.SmartProgressController(m_entries.Count, 0x1000, new LANLETRA.HDT.HDTLib.SmartProgressBar.WorkDelegate(FilterDelegate), null);
 				spController.ProgressTitle = "Filter... ";
 				spController.StartProgress();
 			}
 			else
 			{
-				SmartProgressBar.ProgressEventArgs e = new SmartProgressBar.ProgressEventArgs(m_entries.Count);
+				LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs e = new LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs(m_entries.Count);
 				e.WorkIncrement = 0x1000;
 
 				// Without the progress bar, the batches run in order, in steps of 0x1000 records.
@@ -61,7 +61,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 			return m_filteredEntries;
 		}
 
-		private void FilterDelegate(SmartProgressBar.ProgressEventArgs e)
+		private void FilterDelegate(LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs e)
 		{
 			// inIntr is reset at the start of each batch, so an interrupt sequence that crosses a
 			// 0x1000 boundary is only tracked up to that boundary.
@@ -84,11 +84,11 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 				{
 					//  0x5  SMI/INTR Interrupt entry tag
 					//  0x4  INTR Trap entry tag
-					if (!inIntr && !entry.EntryHigh && i > 0 && BTHB_ENTRY_TAG.IO_INT_TRAP == m_entries.GetEntry(i-1).Tag)
+					if (!inIntr && !entry.EntryHigh && i > 0 && BTHB_ENTRY_TAG.INTERRUPT == m_entries.GetEntry(i-1).Tag)
 					{
 						inIntr = true;
 					}
-					else if (BTHB_ENTRY_TAG.SMI_INT_ENTRY == entry.Tag)
+					else if (BTHB_ENTRY_TAG.IRET == entry.Tag)
 					{
 						inIntr = false;
 					}

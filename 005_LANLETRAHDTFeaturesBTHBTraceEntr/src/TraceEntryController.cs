@@ -136,13 +136,13 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 
 			if (m_useSPB)
 			{
-				SmartProgressBar.SmartProgressController spController = new SmartProgressBar.SmartProgressController(EntryCount, 100, new SmartProgressBar.WorkDelegate(SaveTextDelegate), null);
+				LANLETRA.HDT.HDTLib.SmartProgressBar.SmartProgressController spController = new LANLETRA.HDT.HDTLib.SmartProgressBar.SmartProgressController(EntryCount, 100, new LANLETRA.HDT.HDTLib.SmartProgressBar.WorkDelegate(SaveTextDelegate), null);
 				spController.ProgressTitle = "Saving Text File";
 				spController.StartProgress();
 			}
 			else
 			{
-				SmartProgressBar.ProgressEventArgs e = new SmartProgressBar.ProgressEventArgs(EntryCount);
+				LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs e = new LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs(EntryCount);
 				e.WorkIncrement = 100;
 				// Without the progress bar, this loop drives the same batch delegate by hand in
 				// steps of 100.
@@ -154,7 +154,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 			}
 		}
 
-		private void SaveTextDelegate(SmartProgressBar.ProgressEventArgs e)
+		private void SaveTextDelegate(LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs e)
 		{
 			string formatEntry     = @"{0,16} {1,16}   {2,1}    {3,1}  {4,1}  {5,1}  {6,1}  {7,1}  {8,1}  {9,1}  {10,1}  {11,1}     {12,1}       {13,4}   {14,16} {15}";
 			string formatNextEntry = @"{0,59}              {1,10}   {2,16}";
@@ -173,7 +173,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 					BTHBEntry prevEntry = this.GetEntry(i-1);
 					// The interrupt vector is printed only when the paired low record carries an
 					// exception or IO interrupt trap tag.
-					if (prevEntry.Tag == BTHB_ENTRY_TAG.EXCEPTION_TRAP || prevEntry.Tag == BTHB_ENTRY_TAG.IO_INT_TRAP)
+					if (prevEntry.Tag == BTHB_ENTRY_TAG.INSTBRKPT_EXP || prevEntry.Tag == BTHB_ENTRY_TAG.INTERRUPT)
 					{
 						interruptVector = entry.InterruptVector.ToString("X3");
 					}
@@ -215,10 +215,10 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 				if ((int)entry.Tag <= 11)
 				{
 					logicalAddress2 = entry.LogicalAddress.ToString("X16");
-					if (entry.Tag != BTHB_ENTRY_TAG.ADDRESS_ONLY)
+					if (entry.Tag != BTHB_ENTRY_TAG.TRACE_START)
 					{
 						// IO trap records print their flags but leave the selector column empty.
-						if (entry.Tag != BTHB_ENTRY_TAG.IO_TRAP && entry.Tag != BTHB_ENTRY_TAG.IO_TRAP_TRUNC)
+						if (entry.Tag != BTHB_ENTRY_TAG.BIT_MAP && entry.Tag != BTHB_ENTRY_TAG.TSC)
 						{
 							selector2 = entry.Selector.ToString("X4");
 						}
@@ -233,7 +233,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 						PG        = (entry.PG).ToString();
 					}
 				}
-				if (entry.Tag == BTHB_ENTRY_TAG.WAYPOINT_UPDATE)
+				if (entry.Tag == BTHB_ENTRY_TAG.REG_LOAD)
 				{
 					notUsed = ((Byte) entry.NotUsed).ToString("X");
 				}

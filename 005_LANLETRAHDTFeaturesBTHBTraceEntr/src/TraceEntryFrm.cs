@@ -542,7 +542,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
             this.hdtGridControl1.CoveredRanges.Add(Syncfusion.Windows.Forms.Grid.GridRangeInfo.Cells(2, 6, 3, 6));
             this.hdtGridControl1.Data = ((Syncfusion.Windows.Forms.Grid.GridData)(resources.GetObject("hdtGridControl1.Data")));
             this.hdtGridControl1.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.FlatTrim;
-            this.hdtGridControl1.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BTHB;
+            this.hdtGridControl1.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
             this.hdtGridControl1.Dock = System.Windows.Forms.DockStyle.Fill;
             this.hdtGridControl1.Font = new System.Drawing.Font("Courier New", 8F);
             this.hdtGridControl1.Location = new System.Drawing.Point(0, 0);
@@ -721,8 +721,8 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
             this.bthbTraceAddressControl1.Location = new System.Drawing.Point(8, 8);
             this.bthbTraceAddressControl1.Name = "bthbTraceAddressControl1";
             this.bthbTraceAddressControl1.Size = new System.Drawing.Size(280, 72);
-            this.bthbTraceAddressControl1.StartAddressType = LANLETRA.HDT.HDTLib.TraceAddressControls.TRACE_ADDRESS_TYPE.LINEAR;
-            this.bthbTraceAddressControl1.StopAddressType = LANLETRA.HDT.HDTLib.TraceAddressControls.TRACE_ADDRESS_TYPE.LINEAR;
+            this.bthbTraceAddressControl1.StartAddressType = LANLETRA.HDT.HDTLib.TraceAddressControls.TRACE_ADDRESS_TYPE.USER_DEFINED;
+            this.bthbTraceAddressControl1.StopAddressType = LANLETRA.HDT.HDTLib.TraceAddressControls.TRACE_ADDRESS_TYPE.USER_DEFINED;
             this.bthbTraceAddressControl1.TabIndex = 6;
             // 
             // gbFilters
@@ -870,7 +870,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                     {
                         hdtGridControl1.CoveredRanges.Add(GridRangeInfo.Cells(curRow + 1, 4, curRow + 1, 13));
                     }
-                    else if (entry2.Tag == BTHB_ENTRY_TAG.INTERRUPT || entry2.Tag == BTHB_ENTRY_TAG.SMI)
+                    else if (entry2.Tag == BTHB_ENTRY_TAG.INTERRUPT || entry2.Tag == BTHB_ENTRY_TAG.SYS_INTERRUPT)
                     {
                         hdtGridControl1.CoveredRanges.Add(GridRangeInfo.Cells(curRow + 1, 4, curRow + 1, 6));
                         hdtGridControl1.CoveredRanges.Add(GridRangeInfo.Cells(curRow + 1, 7, curRow + 1, 13));
@@ -887,7 +887,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                         gridData.Buffer[i, x] = CreateCell(entry);
                     }
 
-                    if (entry.Tag == BTHB_ENTRY_TAG.TIMESTAMP)
+                    if (entry.Tag == BTHB_ENTRY_TAG.TSC)
                     {
                         // Merging cells, starting from PG
                         hdtGridControl1.CoveredRanges.Add(GridRangeInfo.Cells(curRow + 1, 4, curRow + 1, 14));
@@ -912,7 +912,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                     if ((int)entry.Tag <= 0xB)
                     {
                         gridData.Buffer[i, 14].Text = entry.LogicalAddress.ToString("X16");
-                        if (entry.Tag != BTHB_ENTRY_TAG.HIGHSELECTOR && entry.Tag != BTHB_ENTRY_TAG.LOWSELECTOR)
+                        if (entry.Tag != BTHB_ENTRY_TAG.BIT_MAP && entry.Tag != BTHB_ENTRY_TAG.TSC)
                         {
                             gridData.Buffer[i, 13].Text = (entry.Selector).ToString("X4");
                         }
@@ -956,7 +956,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                         {
                             gridData.Buffer[i, 4].BackColor = Color.Yellow;
                         }
-                        if (entry.Tag != BTHB_ENTRY_TAG.TIMESTAMP)
+                        if (entry.Tag != BTHB_ENTRY_TAG.TSC)
                         {
                             gridData.Buffer[i, 3].Text = (entry.PG).ToString();
                             if (entry.FlagPG)
@@ -965,7 +965,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                             }
                         }
                     }
-                    if (entry.Tag == BTHB_ENTRY_TAG.REGISTER_LOAD)
+                    if (entry.Tag == BTHB_ENTRY_TAG.REG_LOAD)
                     {
                         gridData.Buffer[i, 12].Text = entry.NotUsed.ToString("X");
                     }
@@ -1001,18 +1001,18 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                     if (traceAddressControl.StartAddress != bthbEntries.StartAddress)
                     {
                         traceAddressControl.StartAddress = bthbEntries.StartAddress;
-                        traceAddressControl.StartAddressType = TRACE_ADDRESS_TYPE.LINEAR;
+                        traceAddressControl.StartAddressType = TRACE_ADDRESS_TYPE.USER_DEFINED;
                     }
 
-                    if (traceAddressControl.StopAddressType == TRACE_ADDRESS_TYPE.COUNT ||
-                        traceAddressControl.StopAddressType == TRACE_ADDRESS_TYPE.PERCENT)
+                    if (traceAddressControl.StopAddressType == TRACE_ADDRESS_TYPE.TRACE_BUFFER_PLUS ||
+                        traceAddressControl.StopAddressType == TRACE_ADDRESS_TYPE.TRACE_BUFFER_MINUS)
                     {
                         traceAddressControl.StopAddress = bthbEntries.EntryCount;
                     }
                     else if (traceAddressControl.StopAddress != bthbEntries.StopAddress)
                     {
                         traceAddressControl.StopAddress = bthbEntries.StopAddress;
-                        traceAddressControl.StopAddressType = TRACE_ADDRESS_TYPE.LINEAR;
+                        traceAddressControl.StopAddressType = TRACE_ADDRESS_TYPE.USER_DEFINED;
                     }
                 }
                 else

@@ -40,7 +40,7 @@ namespace LANLETRA.HDT.Features.CacheArrayFeature
          if (displayField.Name == "WAY" ||
              displayField.Name == "Index" ||
              displayField.Name == "Bank")
-            m_gridObject.DataState = VALUE_STATUS.NULL;
+            m_gridObject.DataState = VALUE_STATUS.REFRESHED;
          else
          m_gridObject.DataState = m_data.GetDataState(m_fieldIndex);
             m_gridObject.OnDataChanged += new HDTGridObject.DataChangedDelegate(OnDataChanged);

@@ -80,7 +80,7 @@ namespace LANLETRA.HDT.Features.CacheArrayFeature
          this.memoryAddressInput.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.LINEAR;
          this.memoryAddressInput.AutoPhysType = false;
          this.memoryAddressInput.core = null;
-         this.memoryAddressInput.DisplaySize = HDTLib.DataDisplayType.QWord;
+         this.memoryAddressInput.DisplaySize = HDTLib.DataDisplayType.DISP_64BIT;
          this.memoryAddressInput.Dock = System.Windows.Forms.DockStyle.Top;
          this.memoryAddressInput.Location = new System.Drawing.Point( 0, 0 );
          this.memoryAddressInput.Name = "memoryAddressInput";
@@ -175,7 +175,7 @@ namespace LANLETRA.HDT.Features.CacheArrayFeature
          MemoryInputs inputs = memoryAddressInput.GetMemInputs(true);
          ulong one = 0;
          ulong two = 0;
-         inputs.GetLinearAndPhys(ref one, ref two);
+         inputs.GetLinearAndPhys(out one, out two);
          // X8 pads to at least eight hex digits, so 0x1234 shows as 00001234. Wider values print
          // in full.
          laAddress.Text = string.Format("{0:X8} (Linear) = {1:X8} (Physical)", one, two);

@@ -12,12 +12,12 @@ using LANLETRA.HDT.Functions.JTAG;
 using LANLETRA.HDT.Functions.HDTProperties;
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.Memory;
-using LANLETRA.HDT.Features.MemoryDump.MDController;
+using static LANLETRA.HDT.Features.MemoryDump.MDController;
 
 using LANLETRA.HDT.HDTLib;
 using LANLETRA.HDT.HDTLib.Disassembly;
 using LANLETRA.HDT.HDTLib.Memory;
-using LANLETRA.HDT.HDTLib.MemoryAddressInput;
+using static LANLETRA.HDT.HDTLib.MemoryAddressInput;
 
 using Syncfusion.Windows.Forms.Grid; 
 
@@ -91,7 +91,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 
 		protected virtual void JTagOperation_OnDBReadyAssertedAll( DBReadyState state)
 		{
-			if ( state == DBReadyState.Asserted ||
+			if ( state == DBReadyState.ALL_HIGH ||
 				 (m_controller != null &&
 				 m_controller.core != null &&
 				 m_controller.core.DBReadyState) )  //node doesn't have the controller if it hit a HW breakpoint
@@ -398,7 +398,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 		{
 			SaveFileDialog saveDlg = new SaveFileDialog();
 			saveDlg.Filter = "Memory Dump file - all (*.md)|*.md|Memory Dump file - buffer only (*.bin)|*.bin|Text File (*.txt)|*.txt";
-			if( Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.LANLETRA )
+			if( Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL )
 			{
 				saveDlg.Filter += "|Perl Refresh File (*.pl)|*.pl|Perl Write Changes File (*.pl)|*.pl";
 			}
@@ -510,7 +510,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 
 		private void m_disasmGUIControl_OnGridMemDataChanged(HDTGridObject gridObject, EventArgs e)
 		{
-			if( gridObject.DataState == VALUE_STATUS.CHANGED )
+			if( gridObject.DataState == VALUE_STATUS.DIRTY )
 			{
 				//show the write change button as enabled
 				hdtFeatureController1.WriteChangeEnabled = true;

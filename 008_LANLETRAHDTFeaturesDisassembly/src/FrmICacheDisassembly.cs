@@ -93,13 +93,13 @@ namespace LANLETRA.HDT.Features.Disassembly
                     // check to see if we are in reader mode
                     if (m_controller.ReaderMode)
                     {
-                        gcICacheDisasm.SetViewState(HDTGridState.ReaderState);
+                        gcICacheDisasm.SetViewState(HDTGridState.READONLY);
                         hdtFeatureController.InitializeNodeCore(m_controller.ControllerData.m_coresPerNode);
                         hdtFeatureController.ButtonsEnabled = false;
                     }
                     else
                     {
-                        gcICacheDisasm.SetViewState(HDTGridState.NormalState);
+                        gcICacheDisasm.SetViewState(HDTGridState.NORMAL);
                         hdtFeatureController.WriteChangeEnabled = true;
                     }
 
@@ -208,9 +208,9 @@ namespace LANLETRA.HDT.Features.Disassembly
 
             streamWriter.WriteLine(this.cacheAddressControl.GetDisplayString());
 
-            SmartProgressBar.SmartProgressController controller = new SmartProgressBar.SmartProgressController(
+            LANLETRA.HDT.HDTLib.SmartProgressBar.SmartProgressController controller = new LANLETRA.HDT.HDTLib.SmartProgressBar.SmartProgressController(
                 this.gcICacheDisasm.RowCount, 50,
-                new SmartProgressBar.WorkDelegate(this.SaveToTextDelegate),
+                new LANLETRA.HDT.HDTLib.SmartProgressBar.WorkDelegate(this.SaveToTextDelegate),
                 null);
 
             // setup the progress controller
@@ -219,7 +219,7 @@ namespace LANLETRA.HDT.Features.Disassembly
             controller.StartProgress();
         }
 
-        private void SaveToTextDelegate(SmartProgressBar.ProgressEventArgs e)
+        private void SaveToTextDelegate(LANLETRA.HDT.HDTLib.SmartProgressBar.ProgressEventArgs e)
         {
             if (!(e.WorkIsDone || e.WorkIsCancelled))
             {
@@ -451,7 +451,7 @@ namespace LANLETRA.HDT.Features.Disassembly
             this.gcICacheDisasm.ActivateCurrentCellBehavior = Syncfusion.Windows.Forms.Grid.GridCellActivateAction.DblClickOnCell;
             this.gcICacheDisasm.AllowDrop = true;
             this.gcICacheDisasm.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-            this.gcICacheDisasm.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)((LANLETRA.HDT.HDTLib.DataDisplayType.Binary | LANLETRA.HDT.HDTLib.DataDisplayType.Hex)));
+            this.gcICacheDisasm.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
             this.gcICacheDisasm.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gcICacheDisasm.Location = new System.Drawing.Point(0, 0);
             this.gcICacheDisasm.Name = "gcICacheDisasm";
@@ -727,7 +727,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 
         private void gridMemObj_OnDataChanged(HDTGridObject gridObject, System.EventArgs e)
         {
-            if (gridObject.DataState == VALUE_STATUS.MODIFIED)
+            if (gridObject.DataState == VALUE_STATUS.DIRTY)
             {
                 hdtFeatureController.WriteChangeEnabled = true;
             }

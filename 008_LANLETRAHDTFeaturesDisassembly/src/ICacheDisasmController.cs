@@ -152,11 +152,11 @@ namespace LANLETRA.HDT.Features.Disassembly
         /// <returns>CodeSize of the instructions</returns>
         public CODE_SIZE GetCodeSize(int node, int core)
         {
-            CODE_SIZE codeSize = CODE_SIZE.UNDEFINED;
+            CODE_SIZE codeSize = CODE_SIZE.INVALID;
             if (m_controllerData.m_icd[node][core].DisasmInstrList.Count > 0)
             {
                 // The first instruction's code size stands for the whole core; an empty list gives
-                // UNDEFINED.
+                // INVALID.
                 codeSize = (m_controllerData.m_icd[node][core].DisasmInstrList[0] as InstructionNode).CodeSize;
             }
             return codeSize;
@@ -206,7 +206,7 @@ namespace LANLETRA.HDT.Features.Disassembly
             ulong index = HDTUtilities.GetBitsValue(address, m_icData[node][core].GetField("Index").StartBit, m_icData[node][core].GetField("Index").EndBit);
             // Bits from 0 up to the end of the Bank field give the byte offset inside the first
             // line.
-            ulong offsetInLine = HDTUtilities.GetBitsValue(address, 0UL, m_icData[node][core].GetField("Bank").EndBit); ;
+            ulong offsetInLine = HDTUtilities.GetBitsValue(address, 0, m_icData[node][core].GetField("Bank").EndBit); ;
             int way = 0;
             // This loop always runs once; its breaks are used to leave the line scan early.
             while(true)
@@ -281,7 +281,7 @@ namespace LANLETRA.HDT.Features.Disassembly
             // The model's start is aligned down to the line start, and disassembly begins at the
             // offset. For example, address 0x1234 with offset 0x34 gives start 0x1200.
             m_controllerData.m_icd[node][core].ResetValues(address - offsetInLine, offsetInLine, cacheData,
-                                CODE_SIZE.UNDEFINED, VALUE_STATUS.FROM_TARGET);
+                                CODE_SIZE.INVALID, VALUE_STATUS.REFRESHED);
             // Each chunk holds 8 bytes, so this is the chunk count divided by 8, rounded up. It is
             // not the byte count, despite the doc comment.
             return (cacheData.Count + 7) / 8;
@@ -322,7 +322,7 @@ namespace LANLETRA.HDT.Features.Disassembly
                 {
                     m_l2Data[node][core].BatchWrite(l2DataList);
                 }
-                // Moves the user-edited bytes to TO_TARGET so they no longer count as dirty. This
+                // Moves the user-edited bytes to WRITTEN so they no longer count as dirty. This
                 // runs even if a batch write did not take effect.
                 m_controllerData.m_icd[node][core].WriteTarget();
                 ret = true;
@@ -368,9 +368,9 @@ namespace LANLETRA.HDT.Features.Disassembly
                     {
                         for (int core = 0; core < m_controllerData.m_coresPerNode[node]; core++)
                         {
-                            // Every restored byte is marked FROM_USER, so after a load the whole
+                            // Every restored byte is marked DIRTY, so after a load the whole
                             // line counts as dirty and is written back on the next write.
-                            m_controllerData.m_icd[node][core].ResetValues(VALUE_STATUS.FROM_USER);
+                            m_controllerData.m_icd[node][core].ResetValues(VALUE_STATUS.DIRTY);
                         }
                     }
                 }

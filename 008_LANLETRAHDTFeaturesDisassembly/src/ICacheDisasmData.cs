@@ -38,7 +38,7 @@ namespace LANLETRA.HDT.Features.Disassembly
             m_state = new VALUE_STATUS[0];
             m_disasmInstrList = new ArrayList();
             m_num_bytes = 0;
-            m_codeSize = CODE_SIZE.UNDEFINED;
+            m_codeSize = CODE_SIZE.INVALID;
         }
 
         #region Public Members
@@ -110,13 +110,13 @@ namespace LANLETRA.HDT.Features.Disassembly
             get
             {
                 ArrayList dirtyList = new ArrayList();
-                // Chunks are 8 bytes. One FROM_USER byte marks the whole chunk dirty, and the
+                // Chunks are 8 bytes. One DIRTY byte marks the whole chunk dirty, and the
                 // chunk is rebuilt from all 8 current bytes before it is added once.
                 for (int index = 0; index < m_data.Length; index += 8)
                 {
                     for (int byteIndex = 0; byteIndex < 8; byteIndex++)
                     {
-                        if (m_state[index + byteIndex] == VALUE_STATUS.FROM_USER)
+                        if (m_state[index + byteIndex] == VALUE_STATUS.DIRTY)
                         {
                             ulong value = 0;
                             for (int bitIndex = 0; bitIndex < 8; bitIndex++)
@@ -149,7 +149,7 @@ namespace LANLETRA.HDT.Features.Disassembly
             bool retDirty = false;
             for(int index = 0; index < m_state.Length && retDirty == false; index++)
             {
-                if(m_state[index] == VALUE_STATUS.FROM_USER)
+                if(m_state[index] == VALUE_STATUS.DIRTY)
                 {
                     retDirty = true;
                 }
@@ -194,7 +194,7 @@ namespace LANLETRA.HDT.Features.Disassembly
         public override UInt32 SetMemByte(uint offset, byte memByte)
         {
             m_data[offset] = memByte;
-            m_state[offset] = VALUE_STATUS.FROM_USER;
+            m_state[offset] = VALUE_STATUS.DIRTY;
             return memByte;
         }
 
@@ -214,9 +214,9 @@ namespace LANLETRA.HDT.Features.Disassembly
         {
             for (int index = 0; index < m_state.Length; index++)
             {
-                if (m_state[index] == VALUE_STATUS.FROM_USER)
+                if (m_state[index] == VALUE_STATUS.DIRTY)
                 {
-                    m_state[index] = VALUE_STATUS.TO_TARGET;
+                    m_state[index] = VALUE_STATUS.WRITTEN;
                 }
             }
             return true;

@@ -123,7 +123,7 @@ namespace LANLETRA.HDT.Features.IOAccessFeature
 			this.gcIOHistory.ContextMenu = this.ctxIOAccess;
 			this.gcIOHistory.Data = ((Syncfusion.Windows.Forms.Grid.GridData)(resources.GetObject("gcIOHistory.Data")));
 			this.gcIOHistory.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcIOHistory.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.Hexadecimal32Bit;
+			this.gcIOHistory.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_32BIT;
 			this.gcIOHistory.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gcIOHistory.Location = new System.Drawing.Point(0, 88);
 			this.gcIOHistory.Name = "gcIOHistory";
@@ -147,7 +147,7 @@ namespace LANLETRA.HDT.Features.IOAccessFeature
 			this.gcInputValues.ColCount = 2;
 			this.gcInputValues.Data = ((Syncfusion.Windows.Forms.Grid.GridData)(resources.GetObject("gcInputValues.Data")));
 			this.gcInputValues.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcInputValues.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.Hexadecimal32Bit;
+			this.gcInputValues.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_32BIT;
 			this.gcInputValues.Location = new System.Drawing.Point(8, 8);
 			this.gcInputValues.Name = "gcInputValues";
 			this.gcInputValues.Properties.ColHeaders = false;

@@ -62,7 +62,7 @@ namespace LANLETRA.HDT.Features.MemoryDump
         {
             get
             {
-                return m_core.OpMode.CodeSize;
+                return (DataDisplayType)m_core.OpMode.CodeSize;
             }
         }
 

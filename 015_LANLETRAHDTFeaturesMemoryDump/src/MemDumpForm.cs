@@ -9,7 +9,7 @@ using System.Runtime.Serialization.Formatters.Binary;
 
 using LANLETRA.HDT.HDTLib;
 using LANLETRA.HDT.HDTLib.Memory;
-using LANLETRA.HDT.HDTLib.MemoryAddressInput;
+using static LANLETRA.HDT.HDTLib.MemoryAddressInput;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.JTAG;
 using LANLETRA.HDT.Functions.PCB;
@@ -155,7 +155,7 @@ namespace LANLETRA.HDT.Features.MemoryDump
             SaveFileDialog sd = new SaveFileDialog();
             sd.Filter = "Memory Dump file - all (*.md)|*.md|Memory Dump file - buffer only (*.bin)|*.bin";
             sd.Filter += "|Text File (*.txt)|*.txt";
-            if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.LANLETRA_INTERNAL)
+            if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 			{
 				sd.Filter += "|Perl Refresh File (*.pl)|*.pl";
 				sd.Filter += "|Perl Write Changes File (*.pl)|*.pl";
@@ -361,7 +361,7 @@ namespace LANLETRA.HDT.Features.MemoryDump
 
         protected virtual void JTagOperation_OnDBReadyAssertedAll(DBReadyState state)
         {
-            if ((PropertyPage.GetBool(m_featureName, "Refresh sync with HDT On") && state == DBReadyState.DBREADYASSERTEDALL) || (PropertyPage.GetBool(m_featureName, "Refresh sync with HDT Off") && state == DBReadyState.DBREADYDEASSERTEDALL))
+            if ((PropertyPage.GetBool(m_featureName, "Refresh sync with HDT On") && state == DBReadyState.ALL_HIGH) || (PropertyPage.GetBool(m_featureName, "Refresh sync with HDT Off") && state == DBReadyState.ALL_LOW))
             {
                 this.hdtFeatureController1.ReadClickAction();
             }
@@ -569,7 +569,7 @@ namespace LANLETRA.HDT.Features.MemoryDump
 
         private void m_memGUIControl_OnGridMemDataChanged(HDTGridObject gridObject, EventArgs e)
         {
-            if (gridObject.DataState == VALUE_STATUS.SUCCESS_MODIFIED)
+            if (gridObject.DataState == VALUE_STATUS.DIRTY)
             {
                 this.hdtFeatureController1.WriteChangeEnabled = true;
             }

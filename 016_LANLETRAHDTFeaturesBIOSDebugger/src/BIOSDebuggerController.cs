@@ -95,7 +95,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 
             if (m_isK8)
             {
-                if (bit64 || Platform.Current[node, core].OpMode.Type == OperatingMode.OP_MODE_TYPE.IA32e_64BIT)
+                if (bit64 || Platform.Current[node, core].OpMode.Type == Functions.OperatingMode.OP_MODE_TYPE.LONG_64)
                 {
                     mask = "HHHHHHHHHHHHHHHH";
                 }

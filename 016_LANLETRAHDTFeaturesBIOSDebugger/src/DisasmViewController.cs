@@ -134,7 +134,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
             //Check to see if CSRIP is within the current instruction set, 
             //if so verify to see if they see an exact instruction match.
             //This is to keep a smooth transition of CSRIP on the disassembly when single stepping
-            if (m_memDisasm.Instructions[topIndex].Offset <= offset && m_memDisasm.Instructions[botIndex].Offset >= offset)
+            if (((InstructionData)m_memDisasm.Instructions[topIndex]).Offset <= offset && ((InstructionData)m_memDisasm.Instructions[botIndex]).Offset >= offset)
             {
                 if (m_memDisasm.GetInstrIndex(offset, topIndex, botIndex) < 0)
                 {

@@ -326,7 +326,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcRegField.AllowDrop = true;
 			this.gcRegField.ColCount = 0;
 			this.gcRegField.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcRegField.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcRegField.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcRegField.Location = new System.Drawing.Point(170, 64);
 			this.gcRegField.Name = "gcRegField";
 			this.gcRegField.RowCount = 0;
@@ -349,7 +349,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcGenRegisters.AllowDrop = true;
 			this.gcGenRegisters.ColCount = 0;
 			this.gcGenRegisters.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcGenRegisters.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcGenRegisters.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcGenRegisters.Location = new System.Drawing.Point(0, 0);
 			this.gcGenRegisters.Name = "gcGenRegisters";
 			this.gcGenRegisters.RowCount = 0;
@@ -365,7 +365,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcSegRegisters.AllowDrop = true;
 			this.gcSegRegisters.ColCount = 0;
 			this.gcSegRegisters.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcSegRegisters.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcSegRegisters.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcSegRegisters.Location = new System.Drawing.Point(8, 96);
 			this.gcSegRegisters.Name = "gcSegRegisters";
 			this.gcSegRegisters.RowCount = 0;
@@ -379,7 +379,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcHotKeys.ActivateCurrentCellBehavior = Syncfusion.Windows.Forms.Grid.GridCellActivateAction.DblClickOnCell;
 			this.gcHotKeys.AllowDrop = true;
 			this.gcHotKeys.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcHotKeys.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcHotKeys.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcHotKeys.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gcHotKeys.Location = new System.Drawing.Point(0, 0);
 			this.gcHotKeys.Name = "gcHotKeys";
@@ -564,7 +564,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcPCIFuncInput.AllowDrop = true;
 			this.gcPCIFuncInput.ColCount = 1;
 			this.gcPCIFuncInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcPCIFuncInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcPCIFuncInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcPCIFuncInput.Location = new System.Drawing.Point(408, 62);
 			this.gcPCIFuncInput.Name = "gcPCIFuncInput";
 			this.gcPCIFuncInput.RowCount = 1;
@@ -579,7 +579,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcPCIDevInput.AllowDrop = true;
 			this.gcPCIDevInput.ColCount = 1;
 			this.gcPCIDevInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcPCIDevInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcPCIDevInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcPCIDevInput.Location = new System.Drawing.Point(288, 62);
 			this.gcPCIDevInput.Name = "gcPCIDevInput";
 			this.gcPCIDevInput.RowCount = 1;
@@ -594,7 +594,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcPCIBusInput.AllowDrop = true;
 			this.gcPCIBusInput.ColCount = 1;
 			this.gcPCIBusInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcPCIBusInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcPCIBusInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcPCIBusInput.Location = new System.Drawing.Point(160, 62);
 			this.gcPCIBusInput.Name = "gcPCIBusInput";
 			this.gcPCIBusInput.RowCount = 1;
@@ -609,7 +609,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcIOPortInput.AllowDrop = true;
 			this.gcIOPortInput.ColCount = 1;
 			this.gcIOPortInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcIOPortInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcIOPortInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcIOPortInput.Location = new System.Drawing.Point(160, 22);
 			this.gcIOPortInput.Name = "gcIOPortInput";
 			this.gcIOPortInput.RowCount = 1;
@@ -645,7 +645,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcPCIOffsetInput.AllowDrop = true;
 			this.gcPCIOffsetInput.ColCount = 1;
 			this.gcPCIOffsetInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcPCIOffsetInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcPCIOffsetInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcPCIOffsetInput.Location = new System.Drawing.Point(96, 14);
 			this.gcPCIOffsetInput.Name = "gcPCIOffsetInput";
 			this.gcPCIOffsetInput.RowCount = 1;
@@ -723,7 +723,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcIODataMaskInput.AllowDrop = true;
 			this.gcIODataMaskInput.ColCount = 1;
 			this.gcIODataMaskInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcIODataMaskInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcIODataMaskInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcIODataMaskInput.Location = new System.Drawing.Point(272, 16);
 			this.gcIODataMaskInput.Name = "gcIODataMaskInput";
 			this.gcIODataMaskInput.RowCount = 1;
@@ -738,7 +738,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			this.gcIODataInput.AllowDrop = true;
 			this.gcIODataInput.ColCount = 1;
 			this.gcIODataInput.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcIODataInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.BIOSDebug;
+			this.gcIODataInput.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcIODataInput.Location = new System.Drawing.Point(80, 14);
 			this.gcIODataInput.Name = "gcIODataInput";
 			this.gcIODataInput.RowCount = 1;
@@ -1288,7 +1288,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			memoryGUIControl.OnGridMemDataChanged += new HDTGridObject.DataChangedDelegate(memoryGUIControl_OnGridMemDataChanged);
 			memoryGUIControl.ButtonsVisible = false;
 			memoryGUIControl.UseDisplaySize = false;
-			memoryGUIControl.DisplaySize = DataDisplayType.DByteSize;
+			memoryGUIControl.DisplaySize = DataDisplayType.DISP_8BIT;
 
 			miDisp8.Checked = true;
 			cbMemDumpInput.SelectedIndex = 0;
@@ -1342,7 +1342,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 					InstructionData inst = m_controller.DisasmViewController.GetCSrIPInstr(ADDRESS_TYPE.LINEAR, false);
 
 					UInt64 addr = 0;
-					if(m_controller.DisasmViewController.CalculateEffectiveAddress(inst, ref addr))
+					if(m_controller.DisasmViewController.CalculateEffectiveAddress(inst, out addr))
 					{
 						memoryGUIControl.Visible = true;
 						needToRefresh = true;
@@ -1379,7 +1379,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 		#region RegisterDataChanged
 		private void RegisterDataChanged(HDTGridObject gridObject, System.EventArgs e)
 		{
-			if (gridObject.DataState == LANLETRA.HDT.Functions.VALUE_STATUS.Valid)
+			if (gridObject.DataState == LANLETRA.HDT.Functions.VALUE_STATUS.DIRTY)
 			{
 				buApplyRegister.Enabled = true;
 			}
@@ -1468,7 +1468,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 		{
 			UpdateStatusBarInfo();
 			//if this node doesn't assert dbreadyAllcpu, we don't update the features
-			if (state == DBReadyState.AllCpu || m_controller.DisasmViewController.core.DBReadyState)
+			if (state == DBReadyState.ALL_HIGH || m_controller.DisasmViewController.core.DBReadyState)
 			{
 				// The same highlighting window is used as in OnSingleStep. The temporary hardware
 				// breakpoint is removed before the views re-read the target.
@@ -1521,7 +1521,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 
 			
 
-			if (Platform.Current[m_currentNode,m_currentCore].OpMode.Type == Functions.OperatingMode.OP_MODE_TYPE.MODE_16_BIT)
+			if (Platform.Current[m_currentNode,m_currentCore].OpMode.Type == Functions.OperatingMode.OP_MODE_TYPE.REAL_16)
 			{
 				miGenReg.Checked = false;
 				miR8_R15Reg.Checked = false;
@@ -1724,7 +1724,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 				{
 					InstructionData inst = m_controller.DisasmViewController.GetCSrIPInstr(ADDRESS_TYPE.LINEAR, true);
 					UInt64 dataAddr = 0;
-					if(m_controller.DisasmViewController.CalculateEffectiveAddress(inst, ref dataAddr))
+					if(m_controller.DisasmViewController.CalculateEffectiveAddress(inst, out dataAddr))
 					{
 						memoryGUIControl.SetInputSelection(ADDRESS_TYPE.LINEAR, dataAddr, NumOfBytes);
 					}
@@ -1920,7 +1920,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 
 		private void memoryGUIControl_OnGridMemDataChanged(HDTGridObject gridObject, EventArgs e)
 		{
-			if (gridObject.DataState == Functions.VALUE_STATUS.Valid)
+			if (gridObject.DataState == Functions.VALUE_STATUS.DIRTY)
 			{
 				buMDApply.Enabled = true;
 			}
@@ -1953,19 +1953,19 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 			switch (miIndex)
 			{
 				case 0:
-					memoryGUIControl.DisplaySize = DataDisplayType.DByteSize;
+					memoryGUIControl.DisplaySize = DataDisplayType.DISP_8BIT;
 					break;
 				case 1:
-					memoryGUIControl.DisplaySize = DataDisplayType.DWordSize;
+					memoryGUIControl.DisplaySize = DataDisplayType.DISP_16BIT;
 					break;
 				case 2:
-					memoryGUIControl.DisplaySize = DataDisplayType.DDWordSize;
+					memoryGUIControl.DisplaySize = DataDisplayType.DISP_32BIT;
 					break;
 				case 3:
-					memoryGUIControl.DisplaySize = DataDisplayType.DQWordSize;
+					memoryGUIControl.DisplaySize = DataDisplayType.DISP_64BIT;
 					break;
 				default:
-					memoryGUIControl.DisplaySize = DataDisplayType.BIOSDebug;
+					memoryGUIControl.DisplaySize = DataDisplayType.DISP_NORMAL;
 					break;
 			}	
 		}

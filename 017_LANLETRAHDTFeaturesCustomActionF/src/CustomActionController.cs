@@ -84,7 +84,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
             int node = -1;
             int core = -1;
 
-            Platform.Current.GetNodeCore(register, ref node, ref core);
+            Platform.Current.GetNodeCore(register, out node, out core);
             CustomAction action = new CustomAction(Action.REGISTERACTION, register, node, core);
 
             // Node and core both -1 means the platform could not place the register on a core. A
@@ -141,7 +141,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
                         JTagOperation.EnterHDTDebugModeAll();
                         break;
                     case Action.EXIT_HDT:
-                        // Set before GO so that a Break notification raised while the cores start
+                        // Set before RESUME so that a Break notification raised while the cores start
                         // cannot be lost, which would leave the wait loop below spinning forever.
                         m_waitForHDTOn = true;
 
@@ -151,7 +151,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
                             // covers the whole run.
                             StartPolling(action.ActionValue);
                         }
-                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.GO);
+                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME);
                         break;
                         
                     case Action.EXIT_RES:
@@ -171,7 +171,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
                         {
                             StartPolling(action.ActionValue);
                         }
-                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SETRESNRESETMODE);
+                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
                         break;
                     case Action.EXIT_RIP:
                         m_waitForHDTOn = true;
@@ -181,7 +181,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
                             StartPolling(action.ActionValue);
                         }
 
-                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SETRESNRESETMODE);
+                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
                         break;
                     case Action.SINGLE_STEP:
                         if (action.ActionValue != null && action.ActionValue != string.Empty)
@@ -194,7 +194,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 
 			                // Either side reading "All Nodes" or "All Cores" steps every CPU.
 			                if(nodeText == "All Nodes" || coreText == "All Cores")
-				                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SINGLESTEP);
+				                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SINGLE_STEP);
 			                else if(nodeText!=string.Empty && coreText!=string.Empty)
 			                {
 				                // Skips a five-character prefix and parses the rest, so "Node 2"
@@ -203,7 +203,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 				                nodeIndex = int.Parse(numberText);
 				                numberText = coreText.Substring(5);
 				                coreIndex = int.Parse(numberText);
-				                JTagOperation.MiscFunction(Platform.Current[nodeIndex, coreIndex].CoreMask, MISC_FUNCTION.SINGLESTEP);
+				                JTagOperation.MiscFunction(Platform.Current[nodeIndex, coreIndex].CoreMask, MISC_FUNCTION.SINGLE_STEP);
 			                }
                         }
                         break;
@@ -445,7 +445,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 
         private void OnDBReadyAssertedAll(DBReadyState state)
         {
-            if (state == DBReadyState.Break)
+            if (state == DBReadyState.ALL_HIGH)
             {
                 m_waitForHDTOn = false;
             }

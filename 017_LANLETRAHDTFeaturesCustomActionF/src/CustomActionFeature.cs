@@ -19,6 +19,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
         EXIT_RIP,
         SINGLE_STEP,
         REGISTERACTION,
+        CONFIGURATION,
     };
 
     /// <summary>

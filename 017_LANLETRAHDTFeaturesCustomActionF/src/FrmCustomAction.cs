@@ -154,7 +154,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 			this.gcActionList.ColCount = 5;
 			this.gcActionList.ContextMenu = this.ctxCustomAction;
 			this.gcActionList.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Office2003Silver;
-			this.gcActionList.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.SingleLine;
+			this.gcActionList.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
 			this.gcActionList.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gcActionList.Location = new System.Drawing.Point(0, 0);
 			this.gcActionList.Name = "gcActionList";
@@ -376,7 +376,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 				    m_controller.ControllerData = (value as CustomActionFormData).ControllerData;
 					if (m_controller.ReaderMode)
 					{
-						gcActionList.SetViewState(HDTGridState.ReadOnly);
+						gcActionList.SetViewState(HDTGridState.READONLY);
 						buRun.Enabled = false;
 					}
                     else
@@ -870,7 +870,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 
 		private void OnDBReadyAssertedAll(DBReadyState state)
 		{
-			if (state == DBReadyState.NOTALLASSERTED)
+			if (state == DBReadyState.ALL_LOW)
 			{
 				FrmPollingDBRdy frm = new FrmPollingDBRdy();
 				frm.ShowCancel = false;

@@ -72,7 +72,7 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 		public CustomGridObject AddTargetValue(Register register) 
         {
             int node=-1, core=-1;
-            Platform.Current.GetNodeCore(register, ref node, ref core);
+            Platform.Current.GetNodeCore(register, out node, out core);
 			CustomGridObject regDetails = new CustomGridObject(node, core, register.ID);
             CustomGridObject foundGridObj = GetGridObject(regDetails, register);
 
@@ -104,7 +104,7 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
         {
             LANLETRA.HDT.Functions.Registers.Register register = regField.Register as Register;
             int node = -1, core = -1;
-            Platform.Current.GetNodeCore(register, ref node, ref core);
+            Platform.Current.GetNodeCore(register, out node, out core);
             CustomGridObject regDetails = new CustomGridObject(node, core, register.ID, regField.Name);
             CustomGridObject foundGridObj = GetGridObject(regDetails, register);                   
             
@@ -180,7 +180,7 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 				{
 					// Only values the user changed are written. WriteAll writes every register
 					// regardless of state.
-					if(regDetails.GridObject.TargetData is Register && regDetails.GridObject.DataState == VALUE_STATUS.VALUE_CHANGED)
+					if(regDetails.GridObject.TargetData is Register && regDetails.GridObject.DataState == VALUE_STATUS.DIRTY)
 					{
                         // forceRefresh also reads back after the write.
                         if(forceRefresh)

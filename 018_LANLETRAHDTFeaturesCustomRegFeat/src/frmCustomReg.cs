@@ -269,7 +269,7 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 
 				if(m_controller.ReaderMode)
 				{
-					gridControl.SetViewState(HDTGridState.ReadOnly | HDTGridState.NoContextMenu);
+					gridControl.SetViewState(HDTGridState.READONLY);
 					this.nodeCoreController.ButtonsEnabled = false;
 				}
 				else
@@ -425,7 +425,7 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 		#region Grid control methods
 		private void OnDataChanged(HDTGridObject gridObject, EventArgs e)
 		{
-			if(gridObject.DataState == VALUE_STATUS.V_WRITE_DATA)
+			if(gridObject.DataState == VALUE_STATUS.DIRTY)
 			{
 				this.nodeCoreController.WriteChangeEnabled = true;
 			}

@@ -74,8 +74,8 @@ namespace LANLETRA.HDT.HDTMain
                     // and HighKeyRev values are never consulted.
                     if (m.Assembly == "SherlockFeatures")
                     {
-                        if (JTagLib.Current.GetDeviceType() == DEVTYPE.DEVTYPE_FUSION ||
-                            JTagLib.Current.GetDeviceType() == DEVTYPE.DEVTYPE_SHERLOCK)
+                        if (JTagLib.Current.GetDeviceType() == DEVTYPE.SHERLOCK_USB_1 ||
+                            JTagLib.Current.GetDeviceType() == DEVTYPE.SHERLOCK_USB_2)
                         {
                             // Assembly.GetType returns null for a name it cannot find, so
                             // featureType or controllerType may be null here without raising an

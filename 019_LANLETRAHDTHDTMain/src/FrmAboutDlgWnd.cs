@@ -74,20 +74,20 @@ namespace LANLETRA.HDT.HDTMain
 			sharedLable.Text = "Shared Control Version: " + Syncfusion.SharedAssembly.Assembly.ToString().Substring(Syncfusion.SharedAssembly.Assembly.ToString().IndexOf("Version=")+"Version=".Length,7);
             
             // Each branch queries the adapter type again; any value not listed, including an
-            // unrecognised one, shows "Invalid Device", while CUSTOM shows "Unknown Device".
-            if (JTagLib.Current.GetDeviceType() == DEVTYPE.POSSUM_USB1)  
+            // unrecognised one, shows "Invalid Device", while UNKNOWN shows "Unknown Device".
+            if (JTagLib.Current.GetDeviceType() == DEVTYPE.POSSUM_USB_1)  
             {
                 usbLabel.Text = "Possum USB 1.1";
             }
-            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.POSSUM_USB2)  
+            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.POSSUM_USB_2)  
             {
                 usbLabel.Text = "Possum USB 2.0";
             }
-            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.SHERLOCK_USB1)  
+            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.SHERLOCK_USB_1)  
             {
                 usbLabel.Text = "Sherlock USB 1.1";
             }
-            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.SHERLOCK_USB2)
+            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.SHERLOCK_USB_2)
             {
                 usbLabel.Text = "Sherlock USB 2.0";
             }
@@ -95,11 +95,11 @@ namespace LANLETRA.HDT.HDTMain
             {
                 usbLabel.Text = "Raven";
             }
-            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.RAVEN_SPROCKET_SERIAL)
+            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.RAVEN_SPROCKET)
             {
                 usbLabel.Text = "Raven / Sprocket";
             }
-            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.CUSTOM)
+            else if (JTagLib.Current.GetDeviceType() == DEVTYPE.UNKNOWN)
             {
                 usbLabel.Text = "Unknown Device";
             }

@@ -152,7 +152,7 @@ namespace LANLETRA.HDT.HDTMain
 
             if (!m_stopApplication)
             {
-                if ((deviceType == DEVTYPE.POSSUM_USB11) || (deviceType == DEVTYPE.POSSUM_USB11_DRAGON))
+                if (deviceType == DEVTYPE.POSSUM_USB_1)
                 {
                     if (DialogResult.Cancel == MessageBox.Show("HDT is currently using USB 1.1.  While HDT was designed to work with USB 1.1, performance will be significantly increased by using USB 2.0.  If you find performance to be too slow, please use USB 2.0.", "USB 1.1 Detected", MessageBoxButtons.OKCancel, MessageBoxIcon.Information))
                     {
@@ -161,7 +161,7 @@ namespace LANLETRA.HDT.HDTMain
                 }
             }
 
-            if (deviceType != DEVTYPE.POSSUM_USB11 && deviceType != DEVTYPE.POSSUM_USB20 && deviceType != DEVTYPE.POSSUMRAVEN2PIN && deviceType != DEVTYPE.POSSUMRAVEN4PIN && deviceType != DEVTYPE.POSSUM_USB11_DRAGON && deviceType != DEVTYPE.POSSUM_USB20_DRAGON && deviceType != DEVTYPE.POSSUMRAVEN4PIN_EX && deviceType != DEVTYPE.POSSUMRAVEN2PIN_EX)
+            if (deviceType != DEVTYPE.POSSUM_USB_1 && deviceType != DEVTYPE.POSSUM_USB_2 && deviceType != DEVTYPE.RAVEN)
             {
                 if (MessageBox.Show("HDT 6 does not support this JTAG connector. Either Possum or Raven connectors is strongly recommended." + Environment.NewLine +
                     "The connector device ID: " + ((ushort)JTagLib.Current.Version).ToString("X") + Environment.NewLine +
@@ -177,7 +177,7 @@ namespace LANLETRA.HDT.HDTMain
                 {
                     m_stopApplication = true;
                 }
-                else if (Platform.Current.Status == PlatformStatus.NOT_FOUND)
+                else if (Platform.Current.Status == PlatformStatus.COMMUNICATION_ERROR)
                 {
                     if (MessageBox.Show("Communication not found between HDT and target computer.\n" +
                         "Host computer may fail to connect/power to a wiggler,\n" +
@@ -188,7 +188,7 @@ namespace LANLETRA.HDT.HDTMain
                         m_stopApplication = true;
                     }
                 }
-                else if (Platform.Current.Status == PlatformStatus.UNKNOWN)
+                else if (Platform.Current.Status == PlatformStatus.UNKNOWN_CPU)
                 {
                     if (MessageBox.Show("Unknown CPU on target computer (Please report to HDT Team).\n\n" +
                         "Do you want to continue with incorrect data?",
@@ -197,7 +197,7 @@ namespace LANLETRA.HDT.HDTMain
                         m_stopApplication = true;
                     }
                 }
-                else if (Platform.Current.Status == PlatformStatus.INVALID_CPU)
+                else if (Platform.Current.Status == PlatformStatus.INVALID_K7)
                 {
                     if (MessageBox.Show("Target is not a valid 32-bit LANLETRA Sempron™.\n" +
                         "Please check if the target is incorrectly connected to an LANLETRA64 processor.\n" +
@@ -388,7 +388,7 @@ namespace LANLETRA.HDT.HDTMain
                 return false;
             }
 
-            if (deviceType == DEVTYPE.POSSUM_USB11 || deviceType == DEVTYPE.POSSUM_USB20)
+            if (deviceType == DEVTYPE.POSSUM_USB_1 || deviceType == DEVTYPE.POSSUM_USB_2)
             {
                 #region possum firmware check
                 try
@@ -401,7 +401,7 @@ namespace LANLETRA.HDT.HDTMain
                         isWidtCommInUse = true;
 
                         int timeout = 12000;
-                        if (deviceType == DEVTYPE.POSSUM_USB11)
+                        if (deviceType == DEVTYPE.POSSUM_USB_1)
                         {
                             timeout = 30000;
                         }
@@ -495,7 +495,7 @@ namespace LANLETRA.HDT.HDTMain
                                 index = JTagLib.DeviceIndex;
                             }
 
-                             if (deviceType == DEVTYPE.POSSUM_USB11)
+                             if (deviceType == DEVTYPE.POSSUM_USB_1)
                              {
                                  m_process.StartInfo = new ProcessStartInfo(loaderParts[0], index.ToString() + " " + loaderParts[1] + " /size 64");
                              }
@@ -2778,7 +2778,7 @@ namespace LANLETRA.HDT.HDTMain
                 }
             }
 
-            if ((pollDBReady) && (dbReadyState == DBReadyState.DBRequestTrue))
+            if ((pollDBReady) && (dbReadyState == DBReadyState.ALL_LOW))
             {
                 System.Windows.Forms.Application.DoEvents();
                 JTagOperation.RemoveDBReadyChangedDelegate(m_OnDBReadyAssertedAll);
@@ -2835,12 +2835,12 @@ namespace LANLETRA.HDT.HDTMain
 
         private void biHDTOff_Click(object sender, System.EventArgs e)
         {
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.ExitHDT);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME);
         }
 
         private void biExitrIP_Click(object sender, System.EventArgs e)
         {
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.ExitRIP);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
         }
 
         private void biExitHDTResume_Click(object sender, System.EventArgs e)
@@ -2853,14 +2853,14 @@ namespace LANLETRA.HDT.HDTMain
                 }
             }
 
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.ExitRIP);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
         }
 
         private void biHDTReset_Click(object sender, System.EventArgs e)
         {
             if (MessageBox.Show("Resume Operation at Hardware Reset?", "HDT Reset Confirmation", MessageBoxButtons.OKCancel) == System.Windows.Forms.DialogResult.OK)
             {
-                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.ResetRIP);
+                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_RESET);
             }
         }
 
@@ -2868,7 +2868,7 @@ namespace LANLETRA.HDT.HDTMain
         {
             if (MessageBox.Show("Resume Operation at INIT?", "HDT Init Confirmation", MessageBoxButtons.OKCancel) == System.Windows.Forms.DialogResult.OK)
             {
-                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.InitRIP);
+                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_INIT);
             }
         }
 
@@ -2876,7 +2876,7 @@ namespace LANLETRA.HDT.HDTMain
         {
             if (MessageBox.Show("Resume Operation with SMI?", "HDT SMI Confirmation", MessageBoxButtons.OKCancel) == System.Windows.Forms.DialogResult.OK)
             {
-                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SMIRIP);
+                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_SMI);
             }
         }
 
@@ -2884,7 +2884,7 @@ namespace LANLETRA.HDT.HDTMain
         {
             if (MessageBox.Show("Resume Operation with RSM?", "HDT RSM Confirmation", MessageBoxButtons.OKCancel) == System.Windows.Forms.DialogResult.OK)
             {
-                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RSMRIP);
+                JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_RSM);
             }
         }
 
@@ -2918,7 +2918,7 @@ namespace LANLETRA.HDT.HDTMain
 
         private void biSingleStep_Click(object sender, System.EventArgs e)
         {
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SingleStepRIP);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SINGLE_STEP);
         }
 
         private void SingleStepCoreClick(object sender, System.EventArgs e)
@@ -2929,11 +2929,11 @@ namespace LANLETRA.HDT.HDTMain
                 {
                     if (bi.Tag is Core)
                     {
-                        JTagOperation.MiscFunction((bi.Tag as Core).CoreMask, MISC_FUNCTION.SingleStepRIP);
+                        JTagOperation.MiscFunction((bi.Tag as Core).CoreMask, MISC_FUNCTION.SINGLE_STEP);
                     }
                     else //if it's a "all" menu item, send single step to all cores
                     {
-                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SingleStepRIP);
+                        JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SINGLE_STEP);
                     }
                 }
             }
@@ -2983,17 +2983,17 @@ namespace LANLETRA.HDT.HDTMain
                 }
             }
 
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SingleStepRIP);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.SINGLE_STEP);
         }
 
         private void biFlushCache_Click(object sender, System.EventArgs e)
         {
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.FlushCache);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.WBINVD);
         }
 
         private void biFlushTLB_Click(object sender, System.EventArgs e)
         {
-            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.PerformMaintenance);
+            JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.FLUSH_TLB);
         }
 
         private void biResetTAP_Click(object sender, System.EventArgs e)
@@ -3032,7 +3032,7 @@ namespace LANLETRA.HDT.HDTMain
             HDTProperties.PropertyPage.SetBool("Tool Bar Buttons", "Poll DBReady", biPollDBReady.Checked);
             if ((biPollDBReady.Checked) && (!JTagOperation.IsDBReadyAssertedAll()))
             {
-                OnDBReadyAssertedAll(DBReadyState.DBRequestTrue);
+                OnDBReadyAssertedAll(DBReadyState.ALL_LOW);
             }
         }
 
@@ -3333,32 +3333,32 @@ namespace LANLETRA.HDT.HDTMain
 
                 if (item.Text == "&Off")
                 {
-                    Logger.Enable(LogState.Off);
+                    Logger.Enable(LogState.OFF);
                 }
 
                 if (item.Text == "&Fatal")
                 {
-                    Logger.Enable(LogState.Fatal);
+                    Logger.Enable(LogState.FATAL);
                 }
                 if (item.Text == "&Error")
                 {
-                    Logger.Enable(LogState.Error);
+                    Logger.Enable(LogState.ERROR);
                 }
                 if (item.Text == "&Warn")
                 {
-                    Logger.Enable(LogState.Warn);
+                    Logger.Enable(LogState.WARN);
                 }
                 if (item.Text == "&Info")
                 {
-                    Logger.Enable(LogState.Info);
+                    Logger.Enable(LogState.INFO);
                 }
                 if (item.Text == "&Debug")
                 {
-                    Logger.Enable(LogState.Debug);
+                    Logger.Enable(LogState.DEBUG);
                 }
                 if (item.Text == "&All")
                 {
-                    Logger.Enable(LogState.All);
+                    Logger.Enable(LogState.ALL);
                 }
             }
         }
@@ -3375,30 +3375,30 @@ namespace LANLETRA.HDT.HDTMain
 
             switch (Logger.EnabledState)
             {
-                case LogState.Off:
+                case LogState.OFF:
                     this.biOff.Checked = true;
                     break;
-                case LogState.Fatal:
+                case LogState.FATAL:
                     this.biFatal.Checked = true;
                     break;
-                case LogState.Error:
+                case LogState.ERROR:
                     this.biError.Checked = true;
                     break;
-                case LogState.Warn:
+                case LogState.WARN:
                     this.biWarn.Checked = true;
                     break;
-                case LogState.Info:
+                case LogState.INFO:
                     this.biInfo.Checked = true;
                     break;
-                case LogState.Debug:
+                case LogState.DEBUG:
                     this.biDebug.Checked = true;
                     break;
-                case LogState.All:
+                case LogState.ALL:
                     this.biAll.Checked = true;
                     break;
                 default:
                     this.biWarn.Checked = true;
-                    Logger.Enable(LogState.Warn);
+                    Logger.Enable(LogState.WARN);
                     break;
             }
         }
@@ -3478,7 +3478,7 @@ namespace LANLETRA.HDT.HDTMain
 
             switch (f.BaseSelector)
             {
-                case SelectorType.Base_Node_Core:
+                case SelectorType.CORE_BASED:
                     for (int i = 0; i < platformArray.Length; i++)
                     {
                         MenuItem parentNode = AddMenuItem(m_selectorMenu.MenuItems, "Node " + i);
@@ -3495,7 +3495,7 @@ namespace LANLETRA.HDT.HDTMain
                     tvFeatureList.ContextMenu = m_selectorMenu;
                     break;
 
-                case SelectorType.Base_Node:
+                case SelectorType.NODE_BASED:
                     for (int i = 0; i < platformArray.Length; i++)
                     {
                         AddMenuItem(m_selectorMenu.MenuItems, "Node " + i);
@@ -3603,7 +3603,7 @@ namespace LANLETRA.HDT.HDTMain
 
             switch (f.BaseSelector) 
             { 
-                case SelectorType.Base_Node_Core: 
+                case SelectorType.CORE_BASED: 
                     if (node == -1)
                     {
                         for (int n = 0; n < platformArray.Length; n++)
@@ -3642,7 +3642,7 @@ namespace LANLETRA.HDT.HDTMain
                     } 
                     break;
 
-                case SelectorType.Base_Node:
+                case SelectorType.NODE_BASED:
                     if (node == -1)
                     {
                         for (int n = 0; n < platformArray.Length; n++)
@@ -3984,7 +3984,7 @@ namespace LANLETRA.HDT.HDTMain
                     biPollDBReady.Checked = HDTProperties.PropertyPage.GetBool("Tool Bar Buttons", "Poll DBReady");
                     if ((biPollDBReady.Checked) && (!JTagOperation.IsDBReadyAssertedAll()))
                     {
-                        OnDBReadyAssertedAll(DBReadyState.DBRequestTrue);
+                        OnDBReadyAssertedAll(DBReadyState.ALL_LOW);
                     }
                 }
                 else if (e.Property.Name == "Set TF=1")

@@ -6,13 +6,11 @@ using System.ComponentModel;
 using System.Windows.Forms;
 using System.Timers;
 
-using LANLETRA.HDT.HDTLib.Functions;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.JTAG;
 using Syncfusion.Windows.Forms.Grid;
 using LANLETRA.HDT.HDTLib;
 using LANLETRA.HDT.Functions.PCB;
-using LANLETRA.HDT.Functions.BreakRegs;
 
 namespace LANLETRA.HDT.HDTMain
 {

@@ -360,7 +360,7 @@ namespace  LANLETRA.HDT.HDTMain
 			foreach(Property prop in list)
 			{				
 				gcProperties.RowCount += 1;
-				if(prop.GuiType == GuiType.GuiTextBox)
+				if(prop.GuiType == GuiType.TEXTBOX)
 				{											
 					gcProperties[row,col].Tag = prop;
 					gcProperties[row,col].CellType = "Header";
@@ -375,7 +375,7 @@ namespace  LANLETRA.HDT.HDTMain
 					col = 1;
 					row++;
 				}
-				else if(prop.GuiType == GuiType.GuiHDTTextBox)
+				else if(prop.GuiType == GuiType.INTEGERTEXTBOX)
 				{
 					gcProperties[row,col].Tag = prop;
 					gcProperties[row,col].CellType = "Header";
@@ -390,7 +390,7 @@ namespace  LANLETRA.HDT.HDTMain
 					col = 1;
 					row++;
 				}
-				else if(prop.GuiType == GuiType.GuiCheckBox)
+				else if(prop.GuiType == GuiType.CHECKBOX)
 				{
 					gcProperties[row,col].Tag = prop;
 					gcProperties[row,col].CellType = "Header";
@@ -407,7 +407,7 @@ namespace  LANLETRA.HDT.HDTMain
 					col = 1;
 					row++;
 				}
-				else if(prop.GuiType == GuiType.GuiCombo)
+				else if(prop.GuiType == GuiType.COMBOBOX)
 				{
 					gcProperties[row,col].Tag = prop;
 					gcProperties[row,col].CellType = "Header";
@@ -425,7 +425,7 @@ namespace  LANLETRA.HDT.HDTMain
 					col = 1;
 					row++;
 				}
-				else if(prop.GuiType == GuiType.GuiColorEdit)
+				else if(prop.GuiType == GuiType.COLOREDIT)
 				{
 					gcProperties[row,col].Tag = prop;
 					gcProperties[row,col].CellType = "Header";
@@ -440,7 +440,7 @@ namespace  LANLETRA.HDT.HDTMain
 				}					
 				// At this point row has already moved on and col is back to 1, so this addresses
 				// the value cell just filled. Masked hex cells are never disabled.
-				if(!prop.Enable && prop.GuiType != GuiType.GuiHDTTextBox)
+				if(!prop.Enable && prop.GuiType != GuiType.INTEGERTEXTBOX)
 					gcProperties[row-1,col+1].Enabled = false;
 			}
 		}

@@ -89,7 +89,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 			gBC.WeightY = 6.0;
 			gridBagLayout1.SetConstraints(panelMain, gBC);
 
-			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT)
+			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 			{
 				SetExtraGridBagWeight();
 			}
@@ -109,14 +109,14 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 		/// </summary>
 		private void SetupExtraGrid()
 		{
-			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT)
+			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 			{
 				//  NC Register support
 				this.gcExtraGrid.RowCount = 1;
 				this.gcExtraGrid.ColCount = 3;
 				this.gcExtraGrid.Name = "gcExtraGrid";
 				this.gcExtraGrid.DefaultGridBorderStyle = GridBorderStyle.ThickRecessed;
-				this.gcExtraGrid.DisplayType = DataDisplayType.HEX;
+				this.gcExtraGrid.DisplayType = DataDisplayType.DISP_NORMAL;
 				this.gcExtraGrid.Properties.RowHeaders = false;
 				this.gcExtraGrid.Properties.ColHeaders = true;
 				this.gcExtraGrid.Properties.BackgroundColor = SystemColors.ControlLight;
@@ -237,7 +237,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 				}
 
 				//add extra grid objects to the panel
-				if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT)
+				if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 				{
 					for (int i = 0; i < m_controller.info.extraBits[iNode].Length; i++)
 					{
@@ -261,11 +261,11 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             for (int i = 0; i < m_controller.info.view[0][0].Length; i++)
             {
 				gridObject = m_controller.info.view[this.fcPCIRegister.GetSelectedNode()][0][i];
-				if (gridObject.DataState == VALUE_STATUS.OBJ_DIRTY) fcPCIRegister.WriteChangeEnabled = true;
+				if (gridObject.DataState == VALUE_STATUS.DIRTY) fcPCIRegister.WriteChangeEnabled = true;
                 this.m_controller_PCIRegisterFound(gridObject as HDTGridTextBoxObject, false);
             }
 
-			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT)
+			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 			{
 				//  NC register support
 				//add extra grid objects to the panel
@@ -274,7 +274,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 					HDTGridObject hdtGridObject = m_controller.info.extraBits[this.fcPCIRegister.GetSelectedNode()][i];
 					if (hdtGridObject != null)
 					{
-                        if(hdtGridObject.DataState == VALUE_STATUS.OBJ_DIRTY) fcPCIRegister.WriteChangeEnabled = true;
+                        if(hdtGridObject.DataState == VALUE_STATUS.DIRTY) fcPCIRegister.WriteChangeEnabled = true;
 						this.gcExtraGrid.AddHDTGridObject(1, i + 1, hdtGridObject);
 					}
 					else
@@ -307,7 +307,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 			AddObjectsToGrid();
 			//read the data for the selected node - does not write out to the grid itself
 			m_controller.SetRegisterList(fcPCIRegister.GetSelectedNode());
-			if (!m_controller.ReaderMode) this.gcPCIRegister.SetViewState(HDTGridState.NORMAL_MODE);
+			if (!m_controller.ReaderMode) this.gcPCIRegister.SetViewState(HDTGridState.NORMAL);
 
             //do not auto read until form data is loaded
 			if (notLoading)
@@ -315,7 +315,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 				fcPCIRegister.ReadClickAction();
 			}
 
-			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE != BUILD_PRIVILEGE.CONSULTANT)
+			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE != BUILD_PRIVILEGE.INTERNAL)
 			{
 				//determine if write access to the register is allowed
 				EnableWrites((int)e.currentNode);
@@ -350,7 +350,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 		}
 		override protected void FrmPCIRegisters_OnDataChanged(HDTGridObject gridObject, EventArgs e)
 		{
-			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT || enableWrites)
+			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL || enableWrites)
 			{
 				base.FrmPCIRegisters_OnDataChanged(gridObject, e);
 			}
@@ -422,7 +422,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 		/// <param name="e"></param>
 		void fcPCIRegister_AllNodesSelected(object sender, HDTFeatureControllerArgs e)
 		{
-			gcPCIRegister.SetViewState(HDTGridState.READ_ONLY_MODE);
+			gcPCIRegister.SetViewState(HDTGridState.READONLY);
 			menuItem_ViewAddressPointer.Enabled = false;
 		}
 		private void SetPointersToBase(object sender, EventArgs e)
@@ -462,9 +462,9 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 
         public bool ResetTraceControl
         {
-            get { return HDTProperties.PropertyPage.GetBool(m_featureName, "Reset Trace Control before writing"); }
+            get { return LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetBool(m_featureName, "Reset Trace Control before writing"); }
             set
-            { HDTProperties.PropertyPage.SetBool(m_featureName, "Reset Trace Control before writing", value); }
+            { LANLETRA.HDT.Functions.HDTProperties.PropertyPage.SetBool(m_featureName, "Reset Trace Control before writing", value); }
         }
 
 		#region Save & Load Form
@@ -499,7 +499,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 
 					this.menuItem_SetPointers.Enabled = enableButtons;
 
-					if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT)
+					if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 					{
 						this.fcPCIRegister.ButtonsEnabled = enableButtons;
 						this.startButton.Enabled = enableButtons;
@@ -530,7 +530,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 		{
 			SaveFileDialog sfd = new SaveFileDialog();
 			sfd.Filter = "HTT Registers file (*.httrs)|*.httrs|Text File (*.txt)|*.txt";
-			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.CONSULTANT)
+			if (LANLETRA.HDT.Functions.Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 				sfd.Filter += "|Perl Refresh File (*.pl)|*.pl|Perl Write Changes File (*.pl)|*.pl|Perl Write All File (*.pl)|*.pl";
 			if (sfd.ShowDialog() == DialogResult.OK)
 			{

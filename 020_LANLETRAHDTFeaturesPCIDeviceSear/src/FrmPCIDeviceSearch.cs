@@ -12,7 +12,6 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
     using System.Drawing;
     using LANLETRA.HDT.HDTLib;
     using LANLETRA.HDT.Functions.JTAG;
-    using LANLETRA.HDT.Functions.General;
     using LANLETRA.HDT.Functions.HDTProperties;
     using Syncfusion.Windows.Forms.Grid;
     using log4net;
@@ -204,7 +203,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             this.gcPCISearch.Data = ((Syncfusion.Windows.Forms.Grid.GridData)(resources.GetObject("gcPCISearch.Data")));
             this.gcPCISearch.DefaultColWidth = 90;
             this.gcPCISearch.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-            this.gcPCISearch.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.System;
+            this.gcPCISearch.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL;
             this.gcPCISearch.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gcPCISearch.Location = new System.Drawing.Point(0, 0);
             this.gcPCISearch.Name = "gcPCISearch";

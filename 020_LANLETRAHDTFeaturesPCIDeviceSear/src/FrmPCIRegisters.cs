@@ -393,7 +393,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
            
                     if (m_controller.ReaderMode)
                     {
-                        gcPCIRegister.SetViewState(HDTGridState.ReadOnlyState);
+                        gcPCIRegister.SetViewState(HDTGridState.READONLY);
                         fcPCIRegister.ButtonsEnabled = false;
                         cmbBus.Enabled = false;
                         cmbDevice.Enabled = false;
@@ -437,7 +437,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             SaveFileDialog FileSaveAsMenu = new SaveFileDialog();
 
             FileSaveAsMenu.Filter = "PCI Registers file (*.pcir)|*.pcir|Text File (*.txt)|*.txt";
-            if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.AMDINTERNAL)
+            if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
             {
                 FileSaveAsMenu.Filter += "|Perl Refresh File (*.pl)|*.pl|Perl Write Changes File (*.pl)|*.pl|Perl Write All File (*.pl)|*.pl";
             }
@@ -579,7 +579,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 gcPCIRegister.AddHDTGridObject(m_rowIndex, 3, gridObject);
 
                 // Read if it's none and if it's a debugger read and target read.
-                if (gridObject.DataState == VALUE_STATUS.NONE)
+                if (gridObject.DataState == VALUE_STATUS.INITIAL)
                 {
                     if (readTarget)
                     {
@@ -588,7 +588,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 }
 
                 // if there's at least one writable register, allow the write all button
-                if (gridObject.AccessPriv == Functions.ACCESS_RIGHT.READ_WRITE || gridObject.AccessPriv == Functions.ACCESS_RIGHT.WRITE)
+                if (gridObject.AccessPriv == Functions.ACCESS_RIGHT.READWRITE || gridObject.AccessPriv == Functions.ACCESS_RIGHT.WRITEONLY)
                 {
                     if (!fcPCIRegister.WriteAllEnabled)
                     {
@@ -614,7 +614,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 
         protected virtual void FrmPCIRegisters_OnDataChanged(HDTGridObject gridObject, EventArgs e)
         {
-            if (gridObject.DataState == VALUE_STATUS.BTN_ORANGE)
+            if (gridObject.DataState == VALUE_STATUS.DIRTY)
             {
                 fcPCIRegister.WriteChangeEnabled = true;
             }
@@ -657,8 +657,8 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 bool enabledOff = HDTFunctions.HDTProperties.PropertyPage.GetBool(m_featureName, "Refresh sync with HDT On");
                 bool enabledOn = HDTFunctions.HDTProperties.PropertyPage.GetBool(m_featureName, "Refresh sync with HDT Off");
 
-                if( ((state == HDTFunctions.JTAG.DBReadyState.BOTH_STALLED) && enabledOff) ||
-                    ((state == HDTFunctions.JTAG.DBReadyState.BOTH_ACTIVE) && enabledOn) )
+                if( ((state == HDTFunctions.JTAG.DBReadyState.ALL_HIGH) && enabledOff) ||
+                    ((state == HDTFunctions.JTAG.DBReadyState.ALL_LOW) && enabledOn) )
                 {
                     fcPCIRegister.ReadClickAction();
                 }  

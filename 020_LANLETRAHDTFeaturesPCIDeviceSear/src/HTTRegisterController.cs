@@ -65,8 +65,44 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             subsetList.Add("1200000000EC");//NbHTTFilter0PacketMask1
             
             CreateRegisters();
-            if (m_buildPrivilege == BUILD_PRIVILEGE.PRIVILEGE_LEVEL_50) 
+            if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL) 
                 CreateExtraBits();
+        }
+
+        /// <summary>
+        /// Builds one view per HT node from the registers of subsetList on that node's HT trace
+        /// function, and binds their writes so that writes made elsewhere reload the grid. Level-50
+        /// builds also get the per-node slots that CreateExtraBits fills.
+        /// </summary>
+        private void CreateRegisters()
+        {
+            int nodeCount = Platform.Current.Count;
+            info = new HTTRegisterControllerData();
+            m_coresPerNode = Platform.Current.CoresPerNode;
+            m_registers = new HDTGridTextBoxObject[nodeCount][][];
+            if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL)
+            {
+                m_extraRegisters = new HDTGridTextBoxObject[nodeCount][][];
+                m_extraBits = new HDTGridCheckBoxObject[nodeCount][];
+            }
+            for (int node = 0; node < nodeCount; node++)
+            {
+                PCIDevice device = HTTraceUtilities.GetPCIDeviceFromNode(HTTraceUtilities.HTTRACE_BUS, node, HTTraceUtilities.HTTRACE_FUNCTION);
+                RegisterList regList = device.PCIRegisterList.CreateSubsetListByID(subsetList);
+                m_registers[node] = new HDTGridTextBoxObject[1][];
+                m_registers[node][0] = new HDTGridTextBoxObject[regList.Registers.Count];
+                for (int i = 0; i < regList.Registers.Count; i++)
+                {
+                    m_registers[node][0][i] = new HDTGridTextBoxObject(regList.Registers[i] as Register);
+                    (regList.Registers[i] as Register).OnRegisterWrite += new Register.RegisterWriteDelegate(PCIRegisterController_OnRegisterWrite);
+                }
+                if (m_extraRegisters != null)
+                    m_extraRegisters[node] = new HDTGridTextBoxObject[1][];
+            }
+            info.view = m_registers;
+            info.coresPerNode = m_coresPerNode;
+            info.busNumber = HTTraceUtilities.HTTRACE_BUS;
+            info.functionNumber = HTTraceUtilities.HTTRACE_FUNCTION;
         }
 
         public int[] CoresPerNode { get { return m_coresPerNode; } }
@@ -136,7 +172,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             HDTGridTextBoxObject[][][] arr = new HDTGridTextBoxObject[1][][];
             arr[0] = m_registers[htNode];
             m_arrayListRegisters.Add(arr);            
-            if (m_buildPrivilege == BUILD_PRIVILEGE.PRIVILEGE_LEVEL_50)
+            if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL)
             {
                 HDTGridTextBoxObject[][][] arrX = new HDTGridTextBoxObject[1][][];
                 arrX[0] = m_extraRegisters[htNode];
@@ -162,7 +198,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
         {
             ArrayList lst = new ArrayList(); 
             lst.Add(m_registers);            
-            if (m_buildPrivilege == BUILD_PRIVILEGE.PRIVILEGE_LEVEL_50) 
+            if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL) 
                 lst.Add(m_extraRegisters); 
             // Trace Control is cleared on every node whatever resetControl is; the flag is never
             // read here.
@@ -179,7 +215,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             ClearTraceControl(true, lst);
             HDTGridObject.WriteToAllNodesCores(lst, htNode, 0);
 
-            if (m_buildPrivilege == BUILD_PRIVILEGE.PRIVILEGE_LEVEL_50)
+            if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL)
             {
                 lst.Clear();
                 lst.Add(m_extraRegisters);
@@ -208,10 +244,10 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                                     // other object in the node's view passes through unchanged.
                                     if (regNode.Name == "Trace Control")
                                     {
-                                        if (writeAll || regNode.DataState == VALUE_STATUS.WRITE_MODIFIED)
+                                        if (writeAll || regNode.DataState == VALUE_STATUS.DIRTY)
                                         {
                                             //in case writeAll comes through here and the data value isn't read..
-                                            if (regNode.DataState == VALUE_STATUS.CACHED)
+                                            if (regNode.DataState == VALUE_STATUS.INITIAL)
                                                 regNode.ReadTarget();
 
                                             // Data is parsed as hex. An empty string makes
@@ -402,7 +438,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             {
                 foreach (HDTGridTextBoxObject hdt in m_registers[htNode][0])
                 {                    
-                     if (hdt != null && hdt.DataState == VALUE_STATUS.WRITE_MODIFIED)
+                     if (hdt != null && hdt.DataState == VALUE_STATUS.DIRTY)
                          dirtyCount++;
                 }
             }

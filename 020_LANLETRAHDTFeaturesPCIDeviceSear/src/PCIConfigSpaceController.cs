@@ -7,7 +7,6 @@ using System.Data;
 using LANLETRA.HDT.HDTLib;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.JTAG;
-using LANLETRA.HDT.Functions.Types;
 using LANLETRA.HDT.Functions.PCIDevices;
 using LANLETRA.HDT.Functions.DB;
 
@@ -103,7 +102,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 						
 			// The CPU mask is looked up once per read, so every cell in the list goes through the
 			// same IO access node.
-			ulong cpuMask = JTagLib.Current.GetCpuMask(HDTProperties.PropertyPage.GetNode("General", "IO Access Node"), 0);
+			ulong cpuMask = JTagLib.Current.GetCpuMask(LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetNode("General", "IO Access Node"), 0);
 
 			for (int index = 0; index < totalEntries; index ++)
 			{
@@ -159,7 +158,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                         DisplayByte ddByte = (DisplayByte)m_PCIDisplayType[j];
                         // Each byte is refreshed from the cell after the write, so the grid shows
                         // the cell's value rather than the edited text.
-                        ddByte.SetValueState(cell.HexByteAt(j - i), VALUE_STATUS.TARGET_WRITE_SUCCESS);
+                        ddByte.SetValueState(cell.HexByteAt(j - i), VALUE_STATUS.WRITTEN);
                     }
                 }
             }
@@ -333,7 +332,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 			ulong aValue = 0;
 			ulong result1 = 0;
 			ulong result = 0;
-            ulong cpuMask = JTagLib.Current.GetCpuMask(HDTProperties.PropertyPage.GetNode("General", "IO Access Node"), 0);
+            ulong cpuMask = JTagLib.Current.GetCpuMask(LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetNode("General", "IO Access Node"), 0);
 
 			if (m_objPCIDeviceFactory.BusScan(cpuMask, busNumber, deviceNumber, functionNumber, false, 0, ref aValue))
 			{
@@ -381,7 +380,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 						result1 = m_objPCIDeviceFactory.FindPCIExpressCap(busNumber, deviceNumber, functionNumber, result, cpuMask);
 
                     //Get value from Property Page to see if PCIE has to be shown
-                    bool pciePropValue = HDTProperties.PropertyPage.GetBool("General", "Show PCIe Space");
+                    bool pciePropValue = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetBool("General", "Show PCIe Space");
                     // The capability ID 0x10 marks PCI Express. Extended space is shown only when
                     // the property page also allows it.
                     if (result1 == 0x10)

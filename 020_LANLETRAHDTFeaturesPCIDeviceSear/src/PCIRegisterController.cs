@@ -196,7 +196,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 {
                     for (int c = 0; c < roSelectedView[0][0].Length; c++)
                     {
-                        if (roSelectedView[0][0][c] != null && roSelectedView[0][0][c].DataState == VALUE_STATUS.VALUE_DIRTY)
+                        if (roSelectedView[0][0][c] != null && roSelectedView[0][0][c].DataState == VALUE_STATUS.DIRTY)
                         {
                             count++;
                         }

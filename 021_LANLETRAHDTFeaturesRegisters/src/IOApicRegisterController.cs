@@ -110,7 +110,7 @@ namespace LANLETRA.HDT.Features.Registers
             groupsInfo2 = new RegisterGroupsInfo();
             registers1 = new HDTGridTextBoxObject[1][][];
             registers2 = new HDTGridTextBoxObject[1][][];
-            ArrayList regs = pCurPlatform.RegisterArray.RegistersByClass(REG_CLASS.IO);
+            ArrayList regs = pCurPlatform.RegisterArray.RegistersByClass(REG_CLASS.APIC_IO);
 
             registers1[0] = new HDTGridTextBoxObject[1][];
             registers2[0] = new HDTGridTextBoxObject[1][];

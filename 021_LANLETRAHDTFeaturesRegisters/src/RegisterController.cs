@@ -13,7 +13,7 @@ namespace LANLETRA.HDT.Features.Registers
     public class RegisterController : IHDTController, IDisposable
     {
         [NonSerialized]
-        protected static PCB.Platform pCurPlatform = PCB.Platform.Current;
+        protected static Functions.PCB.Platform pCurPlatform = Functions.PCB.Platform.Current;
 
 		protected int[] m_CoresPerNode = null;
 		protected int[] m_RevKeys = null;
@@ -123,7 +123,7 @@ namespace LANLETRA.HDT.Features.Registers
                         if (restoreFrom[j] != null && copyTo[i].Name == ((HDTGridTextBoxObject)restoreFrom[j]).Name)
                         {
                             ACCESS_RIGHT priv = copyTo[i].AccessPriv;
-                            copyTo[i].AccessPriv = ACCESS_RIGHT.NONE;
+                            copyTo[i].AccessPriv = ACCESS_RIGHT.READWRITE;
                             copyTo[i].Data = ((HDTGridTextBoxObject)restoreFrom[j]).Data;
                             copyTo[i].AccessPriv = priv;
                             restoreFrom.RemoveAt(j);
@@ -838,10 +838,10 @@ namespace LANLETRA.HDT.Features.Registers
                     
                     for (int dwAddr = 0x200; dwAddr <= 0x500; dwAddr += 4)
                     {
-                        Register register = pCurPlatform[n, c].RegisterArray.RegisterByAddress_Class((ulong)dwAddr, REG_CLASS.THSM);
+                        Register register = pCurPlatform[n, c].RegisterArray.RegisterByAddress_Class((ulong)dwAddr, REG_CLASS.SRB);
                         if (register == null)
                         {
-                            register = pCurPlatform[n].RegisterArray.RegisterByAddress_Class((ulong)dwAddr, REG_CLASS.THSM);
+                            register = pCurPlatform[n].RegisterArray.RegisterByAddress_Class((ulong)dwAddr, REG_CLASS.SRB);
                         }
 
                         if (register != null)
@@ -1685,7 +1685,7 @@ namespace LANLETRA.HDT.Features.Registers
                 registers1[n] = new HDTGridTextBoxObject[pCurPlatform[n].Count][];
                 for (int c = 0; c < pCurPlatform[n].Count; c++)
                 {
-                    ArrayList regs = pCurPlatform[n, c].RegisterArray.RegistersByClass(REG_CLASS.PCIE);
+                    ArrayList regs = pCurPlatform[n, c].RegisterArray.RegistersByClass(REG_CLASS.APIC_LOCAL);
                     regs.Insert(0, pCurPlatform[n, c].RegisterArray.RegByID("3000000001B"));
                     regs.Insert(1, null); // empty space 
                     registers1[n][c] = new HDTGridTextBoxObject[regs.Count];
@@ -1742,7 +1742,7 @@ namespace LANLETRA.HDT.Features.Registers
                 "B0000000039"
             };
 
-            if (Build.ACCESS_PRIVILEGE != BUILD_PRIVILEGE.EFTWIRELESS)
+            if (Build.ACCESS_PRIVILEGE != BUILD_PRIVILEGE.INTERNAL)
             {
                 sc_DctRegis[8] = "";
                 sc_DctRegis[21] = "";
@@ -2099,7 +2099,7 @@ namespace LANLETRA.HDT.Features.Registers
                 {
                     for (int i = 0; i < registers[n][c].Length; i++)
                     {
-                        if (registers[n][c][i] != null && registers[n][c][i].DataState == VALUE_STATUS.CHANGED)
+                        if (registers[n][c][i] != null && registers[n][c][i].DataState == VALUE_STATUS.DIRTY)
                         {
                             n_dirty++;
                         }

@@ -314,7 +314,7 @@ namespace LANLETRA.HDT.Features.SaveTextReportsFeature
 			FileMode appendMode = FileMode.Create;
 			if (appendToExistingFile) appendMode = FileMode.Append;
 
-			CODE_SIZE codeBits = CODE_SIZE.MODE_32;
+			CODE_SIZE codeBits = CODE_SIZE.CODESIZE_32;
 			string bitString = "";
 
 			if (this.DisasmOpMode == OP_MODE.AUTO)
@@ -325,15 +325,15 @@ namespace LANLETRA.HDT.Features.SaveTextReportsFeature
 			}
 			else if (this.DisasmOpMode == OP_MODE.MODE16)
 			{
-				codeBits = CODE_SIZE.MODE_16;
+				codeBits = CODE_SIZE.CODESIZE_16;
 			}
 			else if (this.DisasmOpMode == OP_MODE.MODE32)
 			{
-				codeBits = CODE_SIZE.MODE_32;
+				codeBits = CODE_SIZE.CODESIZE_32;
 			}
 			else if (this.DisasmOpMode == OP_MODE.MODE64)
 			{
-				codeBits = CODE_SIZE.MODE_64;
+				codeBits = CODE_SIZE.CODESIZE_64;
 			}
 			// The CODE_SIZE value is printed as the bit count, so this assumes its numeric value
 			// is 16, 32 or 64.

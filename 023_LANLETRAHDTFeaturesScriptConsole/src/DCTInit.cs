@@ -65,7 +65,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
             // ODBC binds the ? placeholder by position, so the "@Platform" name given below is
             // ignored; rows arrive in Index order, which becomes the line order of the file.
             cmdString = "SELECT * " +
-                 "FROM DCTInitData WHERE Platform = ?" + " ORDER BY Index";
+                 "FROM DCTInitData WHERE Platform = ?" + " ORDER BY `Index`";
 
             Encoding asciiEncoding = Encoding.ASCII;
             Encoding unicodeEncoding = Encoding.Unicode;

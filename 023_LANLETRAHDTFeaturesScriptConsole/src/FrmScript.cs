@@ -1383,7 +1383,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
                             // valLo 0x23456789 give 0x0000000123456789.
                             destReg.Value = (ulong)scriptReg.valHi;
                             destReg.Value = destReg.Value << 32;
-                            destReg.Value = destReg.Value | (ulong)scriptReg.valLo;
+                            destReg.Value = destReg.Value | (uint)scriptReg.valLo;
 
                             destReg.WriteReadTarget();
 

@@ -116,8 +116,8 @@ namespace LANLETRA.HDT.Features.ScriptConsole
 
 		private void Init()
 		{
-			// SFIZZ builds ask the engine for access level 1; all other builds ask for 0.
-			if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.SFIZZ)
+			// INTERNAL builds ask the engine for access level 1; all other builds ask for 0.
+			if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
 			{
 				seHandle = SEWrapper.InitScriptEngineEx(SEWrapper.PERL, 1, JTagLib.DeviceIndex);
 			}

@@ -79,7 +79,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 			m_currentCore = 0;
 			m_searchBy = SEARCHBY.OPCODE;
 			// Init calls SetMask with this value, so it must be set first.
-			m_dispType = DataDisplayType.Bit32;
+			m_dispType = DataDisplayType.DISP_32BIT;
 
 			Init(featureName, c);
 		}
@@ -128,7 +128,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 			this.MemAddrInput.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.PHYSICAL;
 			this.MemAddrInput.AutoPhysType = false;
 			this.MemAddrInput.core = null;
-			this.MemAddrInput.DisplaySize = LANLETRA.HDT.HDTLib.DataDisplayType.Bit8;
+			this.MemAddrInput.DisplaySize = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_8BIT;
 			this.MemAddrInput.Dock = System.Windows.Forms.DockStyle.Left;
 			this.MemAddrInput.EnableInputs = true;
 			this.MemAddrInput.Location = new System.Drawing.Point(0, 0);
@@ -175,7 +175,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 			this.gcSearchResult.AllowDrop = true;
 			this.gcSearchResult.ColCount = 2;
 			this.gcSearchResult.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Solid;
-			this.gcSearchResult.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.Bit128;
+			this.gcSearchResult.DisplayType = LANLETRA.HDT.HDTLib.DataDisplayType.DISP_128BIT;
 			this.gcSearchResult.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gcSearchResult.Location = new System.Drawing.Point(0, 173);
 			this.gcSearchResult.Name = "gcSearchResult";
@@ -476,7 +476,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 				// Splits every group into single bytes, last pair first, so "11223344 55667788"
 				// becomes "44 33 22 11 88 77 66 55 ". Regrouped for Bit16 it becomes "3344 1122
 				// 7788 5566 ".
-				string tmp = ModifyData(tmpStr, DataDisplayType.Bit8);
+				string tmp = ModifyData(tmpStr, DataDisplayType.DISP_8BIT);
 
 				if(tmp == string.Empty)
 					return;
@@ -768,7 +768,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
         {
             System.Windows.Forms.ContextMenu m = new ContextMenu();
 
-            ControlCollection controlCol = gcSearchData.Controls;
+            Control.ControlCollection controlCol = gcSearchData.Controls;
             // set the empty context menu into each mask edit control
             foreach (System.Windows.Forms.Control control in controlCol)
             {

@@ -261,7 +261,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 				memObj.ReadTarget((uint)workIncrement);
 			
 			//False if read memory failed,  return the error message, stop searching
-			if(res != MEM_WARNING_CODE.NOERROR)
+			if(res != MEM_WARNING_CODE.ACCESS_OK)
 			{
 				m_errorMsg = memObj.ErrorMessage;
 				// Cancelling stops further chunks, so m_bytesSearched counts only chunks read

@@ -12,6 +12,15 @@ namespace LANLETRA.HDT.Functions.PCIDevices
     [Serializable]
     public class PCIDevice
     {
+        /// <summary>
+        /// The capability IDs the capability search stops at.
+        /// </summary>
+        public enum SpecialCapabilityID : ulong
+        {
+            PCI_X_CAP_ID = 0x07,
+            PCI_EXPRESS_CAP_ID = 0x10
+        }
+
         #region: Class Members
 		private string m_StrVendorName;
         private string m_StrVendorID;			// VendorID

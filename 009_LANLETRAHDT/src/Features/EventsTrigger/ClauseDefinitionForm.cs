@@ -1068,9 +1068,9 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					str += " + " + string.Format("0x{0:X}", inputs.StartAddrOffset);
 				grid[nRow,nCol].Description = str;
 			}
-			else if (inputs.AddressType >= ADDRESS_TYPE.SEG16Offset64)
+			else if (inputs.AddressType >= ADDRESS_TYPE.LOGICAL)
 			{
-				// Every address type declared from SEG16Offset64 onward shows segment:offset. For
+				// Every address type declared from LOGICAL onward shows segment:offset. For
 				// example, segment 0x10 with offset 0x1234 shows "0010:00001234", and the other
 				// types show only "00001234".
 				string str = inputs.Segment.ToString("X4") + ":" + inputs.SegmentOffset.ToString("X8");
@@ -1435,7 +1435,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 
 			// The PCI list is read through the node set under General / IO Access Node. The row's
 			// node and core play no part, and PCI items disable those cells.
-			RegisterList regList = PCIRegistercontroller.GetPCIRegisters(HDTProperties.PropertyPage.GetNode("General", "IO Access Node"), bus, dev, func);
+			RegisterList regList = PCIRegistercontroller.GetPCIRegisters(LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetNode("General", "IO Access Node"), bus, dev, func);
 			
 			if (regList != null)
 			{
@@ -2305,7 +2305,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 			this.gridIf.ColWidths = ((Syncfusion.Windows.Forms.Grid.GridModelRowColSizeIndexer)(resources.GetObject("gridIf.ColWidths")));
 			this.gridIf.ContextMenu = this.contextMenu2;
 			this.gridIf.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Flat;
-			this.gridIf.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(DataDisplayType.Decimal | DataDisplayType.Input));
+			this.gridIf.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(DataDisplayType.DISP_NORMAL));
 			this.gridIf.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gridIf.Location = new System.Drawing.Point(0, 24);
 			this.gridIf.Name = "gridIf";
@@ -2353,7 +2353,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 			this.gridThen.ActivateCurrentCellBehavior = Syncfusion.Windows.Forms.Grid.GridCellActivateAction.DblClickOnCell;
 			this.gridThen.ContextMenu = this.contextMenu2;
 			this.gridThen.DefaultGridBorderStyle = Syncfusion.Windows.Forms.Grid.GridBorderStyle.Flat;
-			this.gridThen.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(DataDisplayType.Decimal | DataDisplayType.Input));
+			this.gridThen.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(DataDisplayType.DISP_NORMAL));
 			this.gridThen.Dock = System.Windows.Forms.DockStyle.Fill;
 			this.gridThen.Location = new System.Drawing.Point(0, 24);
 			this.gridThen.Name = "gridThen";

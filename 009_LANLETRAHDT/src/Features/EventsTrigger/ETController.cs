@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Specialized;
 using LANLETRA.HDT.HDTLib;
-using LANLETRA.HDT.HDTLib.Breakpoint;
 using System.Runtime.Serialization;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.PCB;
@@ -12,7 +11,6 @@ using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.Functions.PCIDevices;
 using LANLETRA.HDT.HDTLib.Memory;
-using LANLETRA.HDT.HDTLib.Files;
 using LANLETRA.HDT.Functions.JTAG;
 using LANLETRA.HDT.Features.ScriptConsole;
 using System.IO;
@@ -143,7 +141,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
             m_thenActionList.Add("Increment Counter");
             // Pulse Trigger Out is offered only for these device types.
             DEVTYPE devType = JTagLib.Current.GetDeviceType();
-            if (devType == DEVTYPE.ML || devType == DEVTYPE.CSP)
+            if (devType == DEVTYPE.POSSUM_USB_1 || devType == DEVTYPE.POSSUM_USB_2)
             {
                 m_thenActionList.Add("Pulse Trigger Out");
             }
@@ -455,6 +453,26 @@ namespace LANLETRA.HDT.Features.EventsTrigger
             }
 
             m_countersVal[nCounterNum] = 0;
+        }
+
+        public void IncrementCounter(int nCounterNum)
+        {
+            if (nCounterNum < 0 || nCounterNum >= ETConstants.NUM_COUNTERS)
+            {
+                return;
+            }
+
+            m_countersVal[nCounterNum]++;
+        }
+
+        public void DecrementCounter(int nCounterNum)
+        {
+            if (nCounterNum < 0 || nCounterNum >= ETConstants.NUM_COUNTERS)
+            {
+                return;
+            }
+
+            m_countersVal[nCounterNum]--;
         }
 
         /// <summary>
@@ -805,7 +823,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					}
 					else
 					{
-						if (((Register)(obj)).WarningCode == Register.RegWarningCode.DBRdy_low)
+						if (((Register)(obj)).WarningCode == REG_WARNING_CODE.DBRDY_LOW)
 						{
 							dbRdyLow = true;
 						}
@@ -849,7 +867,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					}
 					else
 					{
-						if (((PCIRegister)obj).WarningCode == Register.RegWarningCode.DBRdy_low)
+						if (((PCIRegister)obj).WarningCode == REG_WARNING_CODE.DBRDY_LOW)
 						{
 							dbRdyLow = true;
 						}
@@ -866,7 +884,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					}
 					else
 					{
-						if (((PCICell)obj).WarningCode == Register.RegWarningCode.DBRdy_low)
+						if (((PCICell)obj).WarningCode == REG_WARNING_CODE.DBRDY_LOW)
 						{
 							dbRdyLow = true;
 						}
@@ -908,11 +926,11 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 			MemoryAccess objMemAccess = MemoryController.Read(inputs);
 			byte[] memContent = null;
 
-			if (objMemAccess.WarningCode == MEM_WARNING_CODE.NONE)
+			if (objMemAccess.WarningCode == MEM_WARNING_CODE.ACCESS_OK)
 			{
 				memContent = objMemAccess.GetMemBytes();
 			}
-			else if (objMemAccess.WarningCode == MEM_WARNING_CODE.DBRdy_low)
+			else if (objMemAccess.WarningCode == MEM_WARNING_CODE.DBRDY_LOW)
 			{
 				dbRdyLow = true;
 			}
@@ -990,12 +1008,12 @@ namespace LANLETRA.HDT.Features.EventsTrigger
         public bool ExitRipAll(string preCondStr)
         {
             SetExitPreCondition(preCondStr);
-            return (JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.EXIT_RIP));
+            return (JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP));
         }
 
         /// <summary>
         /// Sets bit 16 (0x10000) in the same register ID on every core, then exits through the same
-        /// EXIT_RIP call as ExitRipAll.
+        /// RESUME_IP call as ExitRipAll.
         /// </summary>
         public bool ExitResumeAll(string preCondStr)
         {
@@ -1007,13 +1025,13 @@ namespace LANLETRA.HDT.Features.EventsTrigger
                     Register.SetBits(objCore.RegisterArray.RegByID("10000000008"), 0x10000);
                 }
             }
-            return (JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.EXIT_RIP));
+            return (JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP));
         }
 
         public bool ExitHDTAll(string preCondStr)
         {
             SetExitPreCondition(preCondStr);
-            return (JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.EXIT_HDT));
+            return (JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME));
         }
 
         /// <summary>

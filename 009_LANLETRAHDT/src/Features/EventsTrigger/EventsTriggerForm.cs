@@ -125,14 +125,14 @@ namespace LANLETRA.HDT.Features.EventsTrigger
             }
 
             // setup trigger options
-            radiobutPollDBRdy.Checked = HDTProperties.PropertyPage.GetBool(m_featureName, "Polling DBRdy");
+            radiobutPollDBRdy.Checked = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetBool(m_featureName, "Polling DBRdy");
             if (!radiobutPollDBRdy.Checked)
             {
                 radiobutForceHDT.Checked = true;
             }
             radiobutPollDBRdy_CheckedChanged( radiobutPollDBRdy, new EventArgs() );
 
-            nudPollingDelay.Value = HDTProperties.PropertyPage.GetInt( m_featureName, "Polling Delay" );
+            nudPollingDelay.Value = LANLETRA.HDT.Functions.HDTProperties.PropertyPage.GetInt( m_featureName, "Polling Delay" );
             nudPollingDelay.ReadOnly = false;
             nudPollingDelay.Minimum = 0;
             nudPollingDelay.Maximum = 600000;
@@ -775,7 +775,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
             this.gridCounters.ColCount = 4;
             this.gridCounters.ColWidths = ((Syncfusion.Windows.Forms.Grid.GridModelRowColSizeIndexer)(resources.GetObject("gridCounters.ColWidths")));
             this.gridCounters.DefaultGridBorderStyle = GridBorderStyle.Solid;
-            this.gridCounters.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(LANLETRA.HDT.HDTLib.DataDisplayType.FusionBitsHex));
+            this.gridCounters.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL));
             this.gridCounters.HideCols = ((Syncfusion.Windows.Forms.Grid.GridModelHideRowColsIndexer)(resources.GetObject("gridCounters.HideCols")));
             this.gridCounters.Location = new System.Drawing.Point(0, 40);
             this.gridCounters.Name = "gridCounters";
@@ -813,7 +813,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
             this.gridStates.AllowDrop = true;
             this.gridStates.ContextMenu = this.contextMenu1;
             this.gridStates.DefaultGridBorderStyle = GridBorderStyle.Solid;
-            this.gridStates.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(LANLETRA.HDT.HDTLib.DataDisplayType.FusionBitsHex));
+            this.gridStates.DisplayType = ((LANLETRA.HDT.HDTLib.DataDisplayType)(LANLETRA.HDT.HDTLib.DataDisplayType.DISP_NORMAL));
             this.gridStates.Dock = System.Windows.Forms.DockStyle.Fill;
             this.gridStates.Location = new System.Drawing.Point(0, 0);
             this.gridStates.Name = "gridStates";

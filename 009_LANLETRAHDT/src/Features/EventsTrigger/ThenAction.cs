@@ -211,7 +211,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
                          return true;
                     }
                     bRes = Obj.WriteTarget();
-                    if (false == bRes && LANLETRA.HDT.Functions.Registers.Register.REG_WARNING_CODE.REG_OPERATION_NA == Obj.WarningCode)
+                    if (false == bRes && LANLETRA.HDT.Functions.REG_WARNING_CODE.DBRDY_LOW == Obj.WarningCode)
                     {
                          dbRdyLow = true;
                          return true;
@@ -309,7 +309,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
                               mi.Refresh();
                               MemoryAccess ma = new MemoryAccess(mi);
                               MEM_WARNING_CODE mwc = ma.WriteTarget(data);
-                              if (mwc == MEM_WARNING_CODE.INVALID_ADDR)
+                              if (mwc == MEM_WARNING_CODE.ADDR_CONVERSION_ERROR)
                               {
                                    dbRdyLow = true;
                                    return true;
