@@ -10,7 +10,7 @@ out=tests/HDT.Tests/bin/Release/net48
 runner=$(ls "${NUGET_PACKAGES:-$HOME/.nuget/packages}"/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe)
 set +e
 MONO_IOMAP=all LD_LIBRARY_PATH="$PWD/bin/Release/net48:${LD_LIBRARY_PATH:-}" \
-	xvfb-run -a mono "$runner" "$out/HDT.Tests.dll" -parallel none -noshadow 2>&1 | tee /tmp/hdt-tests.log
+	timeout 1800 xvfb-run -a mono "$runner" "$out/HDT.Tests.dll" -parallel none -noshadow 2>&1 | tee /tmp/hdt-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 total=$(grep -oP 'Total: \K[0-9]+' /tmp/hdt-tests.log | tail -1)

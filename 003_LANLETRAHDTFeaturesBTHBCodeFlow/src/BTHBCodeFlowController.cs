@@ -621,6 +621,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
                 if (instr != null)
                 {
                     instr.LoopCount = -1;
+                    instr.EntryIndex = entryIdx;
                 }
                 m_nextInstr = instr;
             }

@@ -148,6 +148,8 @@ namespace LANLETRA.HDT.Features.BTHBControl
             this.miSaveAs,
             this.menuItem2});
             this.cmBTHB.Popup += new System.EventHandler(this.cmBTHB_Popup);
+            this.miSetupCodeFlow.Text = "Setup For Code Flow";
+            this.miSetupCodeFlow.Click += new System.EventHandler(this.miSetupCodeFlow_Click);
             // 
             // miLoad
             // 

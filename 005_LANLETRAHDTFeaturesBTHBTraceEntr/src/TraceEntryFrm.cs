@@ -608,6 +608,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
             this.miColorOff,
             this.miColorGray,
             this.miColorFull});
+            this.miColor.MenuItems.Add("Custom Colors...", new System.EventHandler(this.miCustomColors_Click));
             this.miColor.Text = "Color Coding";
             // 
             // miColorOff
@@ -1228,6 +1229,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                     // This would mean this is an existing file.
                     if (m_controller.BTHBEntries.UseExisting(fs))
                     {
+                        System.IO.File.Copy(od.FileName, m_filename, true); // Save As copies this file
                         m_controller.RemoveFilter();
                         RefreshGrid();
                     }

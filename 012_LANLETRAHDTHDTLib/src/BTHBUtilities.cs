@@ -678,7 +678,7 @@ namespace LANLETRA.HDT.HDTLib
                 // The loop adds only the previous entry, so the last one is added here.
                 if (i == (traceEntries.Count - 1))
                 {
-                    ReturnList.Add(curr_entry);
+                    ReturnList.Add(traceEntries[i]);
                 }
             }
             return ReturnList;

@@ -324,10 +324,9 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				return cbNode.Visible;
 			}
-			// The setter ignores value and always hides the combo box.
 			set
 			{
-				this.cbNode.Visible = false;
+				this.cbNode.Visible = value;
 				ResizeAllControls();
 			}
 		}
@@ -338,10 +337,9 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				return cbCore.Visible;
 			}
-			// The setter ignores value and always hides the combo box.
 			set
 			{
-				this.cbCore.Visible = false;
+				this.cbCore.Visible = value;
 				ResizeAllControls();
 			}
 		}

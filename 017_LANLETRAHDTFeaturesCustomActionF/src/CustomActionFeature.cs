@@ -19,7 +19,6 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
         EXIT_RIP,
         SINGLE_STEP,
         REGISTERACTION,
-        CONFIGURATION,
     };
 
     /// <summary>

@@ -478,7 +478,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 					AddComboCore(c,5,co);
 				}
 			}
-			else if (action.GridAction == Action.CONFIGURATION)
+			else if (action.GridAction == Action.ENTER_HDT)
 			{
 				gcActionList[c,1].MergeCell = Syncfusion.Windows.Forms.Grid.GridMergeCellDirection.Auto;
 				gcActionList.CoveredRanges.Add(GridRangeInfo.Cells(c,1,c,5));

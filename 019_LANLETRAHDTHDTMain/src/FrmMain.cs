@@ -1831,7 +1831,7 @@ namespace LANLETRA.HDT.HDTMain
                 string file = GetCommandLineFile();
                 if (file != "")
                 {
-                    LoadLayout(file, true);
+                    LoadLayout(file.Trim(), true);
                 }
                 else
                 {

@@ -72,6 +72,10 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 
             gcPCISearch.Cols.Hidden[0] = true;
             FillHeaders();
+            // The Space and Register columns are buttons (the designer's grid data is not here).
+            gcPCISearch.ColStyles[10].CellType = "PushButton";
+            gcPCISearch.ColStyles[11].CellType = "PushButton";
+            gcPCISearch.ColStyles[11].Description = "Registers";
 
             // Resize all columns to fit its data.
             FormUtilities.ResizeAllColumns(gcPCISearch, Syncfusion.Windows.Forms.Grid.GridResizeToFitOptions.ResizeCoveredCells);
@@ -258,10 +262,10 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 if ((hyphenSeparatedBusValues[0].ToString().Equals("")) || (hyphenSeparatedBusValues[1].ToString().Equals("")))
                     return 1;
 
-                if (((int.Parse(hyphenSeparatedBusValues[0].ToString())) < 0) || ((int.Parse(hyphenSeparatedBusValues[0].ToString())) > PCIConstants.MaxNumBuses))
+                if (((int.Parse(hyphenSeparatedBusValues[0].ToString())) < 0) || ((int.Parse(hyphenSeparatedBusValues[0].ToString())) >= PCIConstants.MaxNumBuses))
                     return 1;
 
-                if (((int.Parse(hyphenSeparatedBusValues[1].ToString())) < 0) || ((int.Parse(hyphenSeparatedBusValues[1].ToString())) > PCIConstants.MaxNumBuses))
+                if (((int.Parse(hyphenSeparatedBusValues[1].ToString())) < 0) || ((int.Parse(hyphenSeparatedBusValues[1].ToString())) >= PCIConstants.MaxNumBuses))
                     return 1;
 
                 int startBus = int.Parse(hyphenSeparatedBusValues[0].ToString());

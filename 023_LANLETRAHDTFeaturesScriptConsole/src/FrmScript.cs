@@ -569,13 +569,15 @@ namespace LANLETRA.HDT.Features.ScriptConsole
         /// <summary>
         /// charPosition counts the characters typed on the current line since the last Enter.
         /// Backspace is not counted here; while waiting for input, KeyDown decrements the count
-        /// instead. By the time Enter reaches this handler the new line already exists, so the
-        /// entered line is Lines[Length - 2].
+        /// instead. Enter first adds the new line (Mono's RichTextBox adds it only after this
+        /// handler, the Windows one before it), so the entered line is Lines[Length - 2].
         /// </summary>
         private void tbScript_KeyPress(object sender, KeyPressEventArgs e)
         {
             if (e.KeyChar == (char)13) //new line
             {
+                if (!tbScript.ReadOnly) tbScript.AppendText("\n");
+                e.Handled = true;
                 // Enter on an empty line gives the script an empty answer when it is waiting for
                 // input; otherwise it just starts a new prompt.
                 if (charPosition == 0)
@@ -912,9 +914,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
 
             if (loadSuccessful)
             {
-                // The name is stored in lower case, the same form the typed "load" command passes
-                // in.
-                loadedScriptFile = fileName.ToLower();
+                loadedScriptFile = fileName;
                 miScriptList.Enabled = true;
                 miScriptRun.Enabled = true;
                 tbScript.AppendText("Loaded " + loadedScriptFile);
@@ -992,17 +992,18 @@ namespace LANLETRA.HDT.Features.ScriptConsole
             scController.addCommandString(command);
             command = command.Trim();
 
-            // Matching ignores case and one trailing ';', so "LOAD x;" works. File arguments are
-            // passed on in lower case.
+            // Matching ignores case and one trailing ';', so "LOAD x;" works. File arguments keep
+            // their case (arg_cmd): file names here are case-sensitive.
             string lc_cmd = command.ToLower();
             if (lc_cmd.EndsWith(";"))
             {
                 lc_cmd = lc_cmd.Remove(lc_cmd.Length - 1, 1);
             }
+            string arg_cmd = command.Substring(0, lc_cmd.Length);
 
             if (lc_cmd.StartsWith("load "))
             {
-                LoadScriptFile(lc_cmd.Substring(5));
+                LoadScriptFile(arg_cmd.Substring(5));
             }
             else
             {
@@ -1019,7 +1020,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
                 }
                 else if (lc_cmd.StartsWith("list "))
                 {
-                    this.ListScriptFile(lc_cmd.Substring(5), tbScript);
+                    this.ListScriptFile(arg_cmd.Substring(5), tbScript);
                 }
                 else if (lc_cmd.Equals("run"))
                 {
@@ -1034,9 +1035,9 @@ namespace LANLETRA.HDT.Features.ScriptConsole
                 }
                 else if (lc_cmd.StartsWith("run "))
                 {
-                    if (File.Exists(lc_cmd.Substring(4)))
+                    if (File.Exists(arg_cmd.Substring(4)))
                     {
-                        RunScriptFile(lc_cmd.Substring(4));
+                        RunScriptFile(arg_cmd.Substring(4));
                     }
                     else
                     {
@@ -1056,7 +1057,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
                 }
                 else if (lc_cmd.StartsWith("save "))
                 {
-                    SaveText(lc_cmd.Substring(5), tbScript);
+                    SaveText(arg_cmd.Substring(5), tbScript);
                 }
                 else if (lc_cmd.Equals("savehistory"))
                 {
@@ -1071,7 +1072,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
                 }
                 else if (lc_cmd.StartsWith("savehistory "))
                 {
-                    SaveText(lc_cmd.Substring(12), tbHistory);
+                    SaveText(arg_cmd.Substring(12), tbHistory);
                 }
                 else if (lc_cmd.Equals("clear"))
                 {

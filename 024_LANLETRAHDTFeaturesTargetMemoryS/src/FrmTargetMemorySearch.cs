@@ -397,7 +397,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 		private void SetMask(DataDisplayType dispSize)
 		{
 			// get existing opcode data
-			string data = gcSearchData[1,2].CellValue as string;
+			string data = gcSearchData[1,2].Text;
 
 			string tmpMask = string.Empty;
 			for(int i=1; i <= FrmTargetMemorySearch.MaxLengthOfSearchData; i++)
@@ -565,7 +565,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 		private byte[] GetOpcodeData()
 		{
 			string data = string.Empty;
-			data = gcSearchData[1,2].CellValue as string;
+			data = gcSearchData[1,2].Text;
 
 			// No opcode text gives a null pattern that goes to SearchMemory unchanged.
 			if(data == string.Empty)
@@ -605,7 +605,7 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 		private string GetStringData()
 		{
 			string data = string.Empty;
-			data = gcSearchData[2,2].CellValue as string;
+			data = gcSearchData[2,2].Text;
 			return data;
 		}
 

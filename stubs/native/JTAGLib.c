@@ -101,8 +101,9 @@ static void setup(void)
         int fn = (i - 1) & 3;
         d->bdf = i ? (uint32_t)((0x18 + (i - 1) / 4) << 3 | fn) : 0;
         put_le(d->cfg, (uint32_t)(i ? 0x1100 + fn : JL_HOSTBRIDGE_ID) << 16 | JL_PCI_VENDOR, 4);
-        put_le(d->cfg + 0x08, 0x06000000, 4);              /* class: host bridge, rev 0 */
+        put_le(d->cfg + 0x08, i ? 0x06000000 : 0x06000011, 4); /* class: host bridge; 0:0.0 rev 11 */
         d->cfg[0x0E] = i ? 0x80 : 0x00;
+        if (fn == 0 && i) put_le(d->cfg + 0x98, 7, 4);    /* HT link 0 type: non-coherent, connected */
     }
     inited = 1;
 }

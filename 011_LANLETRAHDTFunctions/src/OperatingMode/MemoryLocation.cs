@@ -48,12 +48,9 @@ namespace LANLETRA.HDT.Functions.OperatingMode
 			m_state = VALUE_STATUS.REFRESHED;
 		}
 
-		/// <summary>
-		/// The coreMask argument is not used; the mask is copied from entryData.
-		/// </summary>
 		internal MemoryLocation ( UInt64 coreMask, MemoryLocation entryData )
 		{
-			m_coreMask = entryData.m_coreMask;
+			m_coreMask = coreMask;
 			m_name = entryData.Name;
 			m_baseAddress = entryData.BaseAddress;
 			m_offset = entryData.Offset;

@@ -154,9 +154,9 @@ namespace LANLETRA.HDT.Functions.PCB
             //DataStore will assign info to its containers
             DataStore dataStore = DataStore.Create(ids);
 
-            // This relies on every failure status comparing above SUCCESS. INVALID_K7 or
-            // UNKNOWN_CPU then replaces COMMUNICATION_ERROR.
-            if (platform.m_status > PlatformStatus.SUCCESS)
+            // SUCCESS is the highest status, so only a target that answered is checked here;
+            // INVALID_K7 or UNKNOWN_CPU then replaces SUCCESS.
+            if (platform.m_status >= PlatformStatus.SUCCESS)
             {
                 if (dataStore.IsInvalidK7)
                     platform.m_status = PlatformStatus.INVALID_K7;

@@ -103,10 +103,8 @@ namespace LANLETRA.HDT.Functions.PCIDevices
 							// read 8 offset for R08 revision
 							if (BusScan(cpuMask, bus, i, j, true, 0x08, ref regValue)) 
 							{
-								// Formatted as 16 hex digits, characters 5 and 6 are bits 40..47,
-								// which are beyond the 32-bit read, so the revision string here is
-								// not taken from the low byte of the dword.
-								revisionID = regValue.ToString("X16").Substring(5,2);
+								// The revision is the low byte of the dword at 0x08.
+								revisionID = regValue.ToString("X16").Substring(14,2);
 								// The cast binds before the shift, so the value is truncated to
 								// int first and then shifted arithmetically; a class code of 0x80
 								// or more comes out negative.
