@@ -324,9 +324,10 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				return cbNode.Visible;
 			}
+			// The setter ignores value and always hides the combo box.
 			set
 			{
-				this.cbNode.Visible = value;
+				this.cbNode.Visible = false;
 				ResizeAllControls();
 			}
 		}
@@ -337,9 +338,10 @@ namespace LANLETRA.HDT.HDTLib
 			{
 				return cbCore.Visible;
 			}
+			// The setter ignores value and always hides the combo box.
 			set
 			{
-				this.cbCore.Visible = value;
+				this.cbCore.Visible = false;
 				ResizeAllControls();
 			}
 		}

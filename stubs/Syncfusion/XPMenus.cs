@@ -192,7 +192,7 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 			}
 		}
 
-		void Rebuild()
+		internal void Rebuild()
 		{
 			if (strip == null) return;
 			BarItem.Unregister(strip.Items);
@@ -252,7 +252,8 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 		}
 
 		void ISupportInitialize.BeginInit() { }
-		void ISupportInitialize.EndInit() { if (form != null) Tools.DockOrder.Arrange(form); }
+		// Items are set up after their bar was built, so the bars are built again.
+		void ISupportInitialize.EndInit() { foreach (var b in Bars.list) b.Rebuild(); if (form != null) Tools.DockOrder.Arrange(form); }
 
 		// Stores which toolbars are shown.
 		public void SaveBarState(AppStateSerializer serializer)
