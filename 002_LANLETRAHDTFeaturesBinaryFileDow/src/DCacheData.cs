@@ -29,7 +29,8 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		private RegisterField m_indexField;
 		private RegisterField m_tagField;
 		private int m_bytesWritten;
-		private bool m_bestFit;
+		internal bool m_bestFit;
+		private string m_title;
 
 		int node = 0;
 		int core = 0;
@@ -42,9 +43,17 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		private bool m_writeBackL2 = false;
 
 		#region Ctor
-		internal DCacheData(byte[] data, ulong physAddr, int node, int core){
-			m_caData = Platform.Current[node,core].CacheArray.CacheArrayByID(CACHES.DCacheDataArray);
-			m_caTag = Platform.Current[node,core].CacheArray.CacheArrayByID(CACHES.DCacheTagAArray);
+		internal DCacheData(byte[] data, ulong physAddr, int node, int core)
+			: this(data, physAddr, node, core, CACHES.DCacheDataArray, CACHES.DCacheTagAArray, "Loading DCache..."){
+		}
+
+		/// <summary>
+		/// Writes into another pair of data and tag arrays laid out like the DCache's (ICacheData).
+		/// </summary>
+		internal DCacheData(byte[] data, ulong physAddr, int node, int core, int dataArray, int tagArray, string title){
+			m_caData = Platform.Current[node,core].CacheArray.CacheArrayByID(dataArray);
+			m_caTag = Platform.Current[node,core].CacheArray.CacheArrayByID(tagArray);
+			m_title = title;
 			m_indexField = m_caData.GetField("Index");
 			m_tagField = m_caTag.GetField("Tag");
 			m_physAddr = physAddr;
@@ -193,10 +202,10 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 			return dCacheData.Write();
 		}
 
-		private int Write(){
+		internal int Write(){
 			SmartProgressController getProgress = new SmartProgressController(m_data.Count,m_caData.MaxBank,
 				new WorkDelegate(WriteCacheDelegate),null);
-			getProgress.ProgressTitle = "Loading DCache...";
+			getProgress.ProgressTitle = m_title;
 			getProgress.StartProgress();
 			return(m_bytesWritten);
 		}

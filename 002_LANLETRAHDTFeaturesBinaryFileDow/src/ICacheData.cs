@@ -1,12 +1,3 @@
-using System;
-using System.Collections;
-using System.Windows.Forms;
-
-using LANLETRA.HDT.HDTLib.SmartProgressBar;
-using LANLETRA.HDT.Functions;
-using LANLETRA.HDT.Functions.PCB;
-using LANLETRA.HDT.Functions.JTAG;
-using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.Functions.CacheArrays;
 
 namespace LANLETRA.HDT.HDTLib.Caches{
@@ -14,136 +5,18 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 	/// <summary>
 	/// Writes a block of data into the L1 instruction cache of a node and core, one 64-byte line
 	/// at a time: the data banks into array 17 (ICacheData) and the tag into array 15
-	/// (ICacheTagA), the pair the ICache disassembly looks a line up in.
+	/// (ICacheTagA), the pair the ICache disassembly looks a line up in. The lines are written
+	/// as DCacheData writes its own.
 	/// </summary>
 	public class ICacheData{
 
-		private ulong m_physAddr;
-		private ulong m_startAddr;
-		private ArrayList m_data;
-		private int m_dataIndex;
-		private ulong m_way;
-
-		internal CacheArray m_caData;
-		internal CacheArray m_caTag;
-		private RegisterField m_indexField;
-		private RegisterField m_tagField;
-		private int m_bytesWritten;
-		private bool m_bestFit;
-
-		int node = 0;
-		int core = 0;
-
-		#region Ctor
-		internal ICacheData(byte[] data, ulong physAddr, int node, int core){
-			m_caData = Platform.Current[node,core].CacheArray.CacheArrayByID(CACHES.ICacheDataArray);
-			m_caTag = Platform.Current[node,core].CacheArray.CacheArrayByID(CACHES.ICacheTagAArray);
-			m_indexField = m_caData.GetField("Index");
-			m_tagField = m_caTag.GetField("Tag");
-			m_physAddr = physAddr;
-			m_startAddr = physAddr;
-			// The input is split into elements of DataSize/8 bytes, one per bank write.
-			m_data = HDTUtilities.CreateArrayList(data,m_caData.DataSize/8);
-			m_dataIndex = 0;
-			m_way = 0;
-			m_bytesWritten = 0;
-			m_bestFit = false;
-			this.node = node;
-			this.core = core;
-		}
-		#endregion
-
-		#region WriteCacheDelegate
-
-		private void WriteCacheDelegate(ProgressEventArgs e){
-			if(!e.WorkIsCancelled && !e.WorkIsDone){
-				ArrayList elements = new ArrayList();
-				ulong index = HDTUtilities.GetBitsValue(m_physAddr,m_indexField.StartBit,m_indexField.EndBit);
-				ulong tag = HDTUtilities.GetBitsValue(m_physAddr,m_tagField.StartBit,m_tagField.EndBit);
-
-				// Change Way: one way holds MaxIndex lines of 64 bytes.
-				if(m_physAddr != m_startAddr && (m_physAddr - m_startAddr) % ((ulong)m_caData.MaxIndex * 64) == 0)
-					m_way++;
-
-				if(m_bestFit){
-					bool bestFit = false;
-					m_way = 0;
-					// A line already cached for this address goes back into its way.
-					for(int wayCount = 0; wayCount < m_caTag.MaxWay; wayCount++){
-						m_caTag.Reset();
-						m_caTag.SetFieldValue("Index",index);
-						m_caTag.SetFieldValue("WAY",(ulong)wayCount);
-						m_caTag.Read();
-						if(m_caTag.GetField("Tag").Value == tag && m_caTag.GetField("V").Value == 1){
-							m_way = (ulong)wayCount;
-							bestFit = true;
-							break;
-						}
-					}
-					// Otherwise the lowest way that holds no valid line is taken.
-					for(int wayCount = 0; wayCount < m_caTag.MaxWay && !bestFit; wayCount++){
-						m_caTag.Reset();
-						m_caTag.SetFieldValue("Index",index);
-						m_caTag.SetFieldValue("WAY",(ulong)wayCount);
-						m_caTag.Read();
-						if(m_caTag.GetField("V").Value == 0){
-							m_way = (ulong)wayCount;
-							bestFit = true;
-							break;
-						}
-					}
-					if(!bestFit){
-						DialogResult result = MessageBox.Show("There are no available Ways at Index 0x" + index.ToString("X") +
-							Environment.NewLine + "Do you want to override the data in Way 0?", "Cache Download Error", 
-							MessageBoxButtons.YesNoCancel, MessageBoxIcon.Error,MessageBoxDefaultButton.Button2);
-						// No skips this line without writing it.
-						if(result == DialogResult.No){
-							m_physAddr += 64;
-							m_dataIndex += m_caData.MaxBank;
-							return;
-						}else if(result == DialogResult.Cancel){
-							e.WorkIsCancelled = true;
-							return;
-						}else{
-							m_way = 0;
-						}
-					}
-				}
-				// Write the element and add it to the batch
-				for(int bankCount = 0; bankCount < m_caData.MaxBank && m_dataIndex < m_data.Count; bankCount++){
-					m_caData.Reset();
-					m_caData.SetFieldValue("WAY",m_way);
-					m_caData.SetFieldValue("Index",index);
-					m_caData.SetFieldValue("Bank",(ulong)bankCount);
-					m_caData.SetFieldValue("Data",(ulong)m_data[m_dataIndex++]);
-					m_bytesWritten += (m_caData.DataSize / 8);
-					elements.AddRange(m_caData.WriteBatchElements());
-				}
-
-				// Write the Tag and add it to the batch
-				m_caTag.Reset();
-				m_caTag.SetFieldValue("WAY",m_way);
-				m_caTag.SetFieldValue("Index",index);
-				m_caTag.SetFieldValue("Tag",tag);
-				m_caTag.SetFieldValue("V",(ulong)1);
-				elements.AddRange(m_caTag.WriteBatchElements());
-				// Send the DoBatch
-				JTagLib.Current.HDT_DoBatch(elements);
-
-				// Increment the Physical Address for the next element
-				m_physAddr += 64;
-			}
-		}
-		#endregion
-
-		#region Write
 		/// <summary>
 		/// Writes the data as valid lines; bestfit picks for each line the way that already holds
 		/// it or a free one, otherwise ways follow the address.
 		/// </summary>
 		public static int WriteBlockExtra(byte[] data, ulong physAddr, int node, int core, bool bestfit)
 		{
-			ICacheData iCacheData = new ICacheData(data, physAddr, node, core);
+			DCacheData iCacheData = Create(data, physAddr, node, core);
 			iCacheData.m_bestFit = bestfit;
 			return iCacheData.Write();
 		}
@@ -152,17 +25,11 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		/// Writes the data as valid lines, ways following the address.
 		/// </summary>
 		public static int WriteBlock(byte[] data, ulong physAddr, int node, int core){
-			ICacheData iCacheData = new ICacheData(data, physAddr, node, core);
-			return iCacheData.Write();
+			return Create(data, physAddr, node, core).Write();
 		}
 
-		private int Write(){
-			SmartProgressController getProgress = new SmartProgressController(m_data.Count,m_caData.MaxBank,
-				new WorkDelegate(WriteCacheDelegate),null);
-			getProgress.ProgressTitle = "Loading ICache...";
-			getProgress.StartProgress();
-			return(m_bytesWritten);
+		private static DCacheData Create(byte[] data, ulong physAddr, int node, int core){
+			return new DCacheData(data, physAddr, node, core, CACHES.ICacheDataArray, CACHES.ICacheTagAArray, "Loading ICache...");
 		}
-		#endregion
 	}
 }
