@@ -5,6 +5,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/install.sh
+bash scripts/printer.sh
 bash db/setup.sh
 dotnet build HDTApplication.csproj -c Release -nologo -v q
 cd bin/Release/net48

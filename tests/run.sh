@@ -4,6 +4,7 @@
 set -euo pipefail
 cd "$(dirname "$0")/.."
 bash scripts/install.sh
+bash scripts/printer.sh
 bash db/setup.sh
 dotnet build tests/HDT.Tests -c Release -nologo -v q
 out=tests/HDT.Tests/bin/Release/net48

@@ -180,6 +180,13 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void DctInitLooksThePlatformUpInTheDataStore()
+		{
+			// Platforms are matched exactly, case included; an unknown one stops before anything is written.
+			Assert.False(new DCTInit().DoDCTInit("simulator"));
+		}
+
+		[Fact]
 		public void HistoryWrapsKeepsFiftyAndCompletesByPrefix()
 		{
 			ScriptConsoleController c = new ScriptConsoleController();
