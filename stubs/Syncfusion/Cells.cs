@@ -331,7 +331,7 @@ namespace Syncfusion.Windows.Forms.Grid
 			if (!e.Handled)
 				switch (e.KeyCode)
 				{
-					case Keys.Escape: CurrentCell.CancelEdit(); e.Handled = true; break;
+					case Keys.Escape: CurrentCell.CancelEdit(true); e.Handled = true; break;
 					case Keys.Enter: case Keys.Tab: case Keys.Up: case Keys.Down: case Keys.PageUp: case Keys.PageDown:
 						CurrentCell.EndEdit(); Grid.Navigate(e.KeyData); e.Handled = true; break;
 				}
@@ -596,10 +596,12 @@ namespace Syncfusion.Windows.Forms.Grid
 		void Apply(string t)
 		{
 			if (row < 0) return;
-			SetText(t);
-			dirty = false;
 			var s = Style;
 			if (s.Text != t) s.Text = t;
+			// After the cell write: a virtual grid's cell may still read the old value and the write
+			// syncs the edit box from it; the picked value stays the renderer's ControlText.
+			SetText(t);
+			dirty = false;
 			Grid.RaiseCurrentCellChanged();
 		}
 

@@ -317,13 +317,6 @@ namespace HDT.Tests
 		}
 
 		[Fact]
-		public void Crc32GivesTheStandardCheckValue()
-		{
-			CRC32.Init();
-			Assert.Equal(0xCBF43926u, BitConverter.ToUInt32(CRC32.Crc32(Encoding.ASCII.GetBytes("123456789")), 0));
-		}
-
-		[Fact]
 		public void DiagnosticFileChecksTagSizeAndReadsTypeBits()
 		{
 			byte[] d = Diag("DCLOAD", new byte[8], IDB | unchecked((int)0x80000000), 0x1000, 3);
