@@ -195,6 +195,13 @@ namespace LANLETRA.HDT.HDTLib
     
         protected override void OnPrintPage(PrintPageEventArgs e)
         {
+            // Page units drawn as points scaled by 0.72 are the same hundredths of an inch; Mono's
+            // printer graphics place text in points and lines in page units, so this keeps both.
+            if (!PrintController.IsPreview)
+            {
+                e.Graphics.PageUnit = GraphicsUnit.Point;
+                e.Graphics.Transform = new System.Drawing.Drawing2D.Matrix(0.72f, 0, 0, 0.72f, 0, 0);
+            }
             try
             {
                 // Draw the header
