@@ -307,7 +307,7 @@ namespace HDT.Tests
 				form = Loaded(Folder());
 				form.buRun.PerformClick();
 				TimerDialog dialog = (TimerDialog)Field(form, "m_timerDlg");
-				Find<Button>(dialog, "buttonBreak").PerformClick();
+				Find<Button>(dialog, "buttonStop").PerformClick();
 				Assert.True(JTagOperation.IsDBReadyAssertedAll());
 				WaitFor(() => dialog.IsDisposed);
 				Assert.True(dialog.IsDisposed);
