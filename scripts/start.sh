@@ -10,7 +10,7 @@ bash db/setup.sh
 dotnet build HDTApplication.csproj -c Release -nologo -v q
 cd bin/Release/net48
 if [ -z "${DISPLAY:-}" ]; then
-	MONO_IOMAP=all exec xvfb-run -a mono HDTApplication.exe "$@"
+	MONO_IOMAP=all exec xvfb-run -a -s "-screen 0 1280x1024x24" mono HDTApplication.exe "$@"
 else
 	MONO_IOMAP=all exec mono HDTApplication.exe "$@"
 fi
