@@ -18,18 +18,18 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		{
 			DCacheData iCacheData = Create(data, physAddr, node, core);
 			iCacheData.m_bestFit = bestfit;
-			return iCacheData.Write();
+			return iCacheData.Write("Loading ICache...");
 		}
 
 		/// <summary>
 		/// Writes the data as valid lines, ways following the address.
 		/// </summary>
 		public static int WriteBlock(byte[] data, ulong physAddr, int node, int core){
-			return Create(data, physAddr, node, core).Write();
+			return Create(data, physAddr, node, core).Write("Loading ICache...");
 		}
 
 		private static DCacheData Create(byte[] data, ulong physAddr, int node, int core){
-			return new DCacheData(data, physAddr, node, core, CACHES.ICacheDataArray, CACHES.ICacheTagAArray, "Loading ICache...");
+			return new DCacheData(data, physAddr, node, core, CACHES.ICacheDataArray, CACHES.ICacheTagAArray);
 		}
 	}
 }

@@ -26,7 +26,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 	/// <summary>
 	/// Summary description for DisassemblyForm.
 	/// </summary>
-	public class DisassemblyForm : Form, IPollDBReady, IHDTForm, IHDTSaveable, IHDTPrintable, ISaveToText, IHDTFeatureController
+	public class DisassemblyForm : Form, IPollDBReady, IHDTForm, IHDTSaveable, IHDTPrintable, ISaveToText, IHDTFeatureController, IHDTInitialize
 	{
 		private DisassemblyController m_controller;
 		protected System.Windows.Forms.Panel panel1;
@@ -504,6 +504,21 @@ namespace LANLETRA.HDT.Features.Disassembly
 		public HDTFeatureController HDTFeatureController
 		{
 			get{ return hdtFeatureController1; }
+		}
+
+		#endregion
+
+		#region IHDTInitialize Members
+
+		/// <summary>
+		/// Set the address input from the MemAddrInputControlData another feature opens this one with
+		/// </summary>
+		public void InitializeForm(System.Collections.ArrayList objects)
+		{
+			if (objects != null && objects.Count > 0 && objects[0] is MemAddrInputControlData)
+			{
+				m_disasmGUIControl.MemAddrInputControlData = objects[0] as MemAddrInputControlData;
+			}
 		}
 
 		#endregion

@@ -396,7 +396,11 @@ namespace LANLETRA.HDT.Features.Registers
 		public void SaveFormAs()
 		{
 			SaveFileDialog dialog = new SaveFileDialog();
-			dialog.Filter = m_controller.Filter + "|Text File (*.txt)|*.txt|Perl Refresh File (*.pl)|*.pl|Perl Write Changes File (*.pl)|*.pl|Perl Write All File (*.pl)|*.pl";
+			dialog.Filter = m_controller.Filter + "|Text File (*.txt)|*.txt";
+			if (Build.ACCESS_PRIVILEGE == BUILD_PRIVILEGE.INTERNAL)
+			{
+				dialog.Filter += "|Perl Refresh File (*.pl)|*.pl|Perl Write Changes File (*.pl)|*.pl|Perl Write All File (*.pl)|*.pl";
+			}
 			if (dialog.ShowDialog() == DialogResult.OK)
 			{
 				FileStream fs = new FileStream(dialog.FileName, FileMode.Create, FileAccess.Write);

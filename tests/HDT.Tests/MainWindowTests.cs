@@ -215,6 +215,29 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void TargetMemorySearchShowOpensDisassemblyAtTheHit()
+		{
+			new LANLETRA.HDT.Functions.Memory.MemoryAccess(Platform.Current[0, 0], 0x320010ul, 0ul).WriteTarget(new byte[] { 0x90, 0xC3, 0x90, 0x90 });
+			Form search = main.CreateFeature("Target Memory Search", true);
+			try
+			{
+				MemoryAddressInput input = (MemoryAddressInput)Get(search, "MemAddrInput");
+				input.AddrType = LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.PHYSICAL;
+				input.SegOffsetValue = 0x320000;
+				input.NumOfBytes = 0x40;
+				((HDTGridControl)Get(search, "gcSearchData"))[1, 2].Text = "9090C390";
+				((IHDTFeatureController)search).HDTFeatureController.ReadClickAction();
+				HDTGridControl result = (HDTGridControl)Get(search, "gcSearchResult");
+				Assert.Equal("00320010", result[1, 1].Text);
+				// Show (the button beside the hit) with "Disassembly" chosen.
+				Call(search, "gcSearchResult_CellButtonClicked", result, new Syncfusion.Windows.Forms.Grid.GridCellButtonClickedEventArgs(1, 2));
+				Form disasm = main.GetFeatures().Cast<Form>().Single(f => f is LANLETRA.HDT.Features.Disassembly.DisassemblyForm);
+				Assert.Equal(0x320010ul, ((MemoryAddressInput)Get(Get(disasm, "m_disasmGUIControl"), "MemAddrInput")).SegOffsetValue);
+			}
+			finally { Call(main, "CloseAllFeatures"); }
+		}
+
+		[Fact]
 		public void CloseWindowClosesOnlyThatFeatureAndItsWindowsEntry()
 		{
 			Form a = main.CreateFeature("IO Access", true), b = main.CreateFeature("IO Access", true);

@@ -1,9 +1,6 @@
 using System;
 namespace LANLETRA.HDT.Functions.HTTrace
 {
-    /// <summary>
-    /// Hidden fields still belong to a packet layout. They are only kept out of the display.
-    /// </summary>
     #region LoweWe CmdField Decodings
     /// <summary>
     /// Holds one field list per packet type, coherent first and then the non-coherent (_NC) sets. A

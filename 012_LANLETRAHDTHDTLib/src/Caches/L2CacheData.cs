@@ -27,22 +27,33 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		private RegisterField m_indexField;
 		private RegisterField m_tagField;
 		private int m_bytesWritten;
-		private bool m_bestFit;
+		internal bool m_bestFit;
+		// Bytes one way holds: the address offset at which the next way is taken.
+		private ulong m_waySize;
 
 
 		//more states:
 		int node = 0;
 		int core = 0;
-		private bool m_sharedState = false;
-		private bool m_dirtyBit = false;//M == true, E == false
+		internal bool m_sharedState = false;
+		internal bool m_dirtyBit = false;//M == true, E == false
 		private bool m_IxDBit = false;
 		private bool m_dirtyState = false;//no referigion, but modified
 
 		#region Ctor
-		internal L2CacheData(byte[] data, ulong physAddr, int node, int core){
+		internal L2CacheData(byte[] data, ulong physAddr, int node, int core)
 			// Array 31 holds the L2 data and array 30 the L2 tags of the chosen node and core.
-			m_caData = Platform.Current[node,core].CacheArray.CacheArrayByID(31);//0x1F
-			m_caTag = Platform.Current[node,core].CacheArray.CacheArrayByID(30);//0x1E
+			: this(data, physAddr, node, core, 31, 30){//0x1F, 0x1E
+			m_waySize = ((ulong)Platform.Current[node,core].DieCoreOn.L2CacheSizeInKB * 1024) / (ulong)m_caData.MaxWay;
+		}
+
+		/// <summary>
+		/// Writes into another pair of data and tag arrays laid out like the L2's (DCacheData).
+		/// </summary>
+		protected L2CacheData(byte[] data, ulong physAddr, int node, int core, int dataArray, int tagArray){
+			m_caData = Platform.Current[node,core].CacheArray.CacheArrayByID(dataArray);
+			m_caTag = Platform.Current[node,core].CacheArray.CacheArrayByID(tagArray);
+			m_waySize = (ulong)m_caData.MaxIndex * 64;
 			m_indexField = m_caData.GetField("Index");
 			m_tagField = m_caTag.GetField("Tag");
 			m_physAddr = physAddr;
@@ -70,8 +81,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 				ulong tag = HDTUtilities.GetBitsValue(m_physAddr,m_tagField.StartBit,m_tagField.EndBit);
 
 				// Change Way
-				if(m_physAddr != m_startAddr && (m_physAddr - m_startAddr) %
-					(((ulong)Platform.Current[node,core].DieCoreOn.L2CacheSizeInKB * 1024) / (ulong)m_caData.MaxWay) == 0)
+				if(m_physAddr != m_startAddr && (m_physAddr - m_startAddr) % m_waySize == 0)
 					m_way++;
 
 				if(m_bestFit){
@@ -87,7 +97,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 						// Rewriting a line that is already cached goes back into the same way: a
 						// way counts as a match only when its tag equals this address's tag and
 						// its valid bit (0x4) is set.
-						if(m_caTag.GetField("Tag").Value == tag && (m_caTag.GetField("State").Value & 0x4) == 0x4){
+						if(m_caTag.GetField("Tag").Value == tag && LineValid()){
 							m_way = (ulong)wayCount;
 							bestFit = true;
 							break;
@@ -100,7 +110,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 						m_caTag.SetFieldValue("Index",l2Index);
 						m_caTag.SetFieldValue("WAY",(ulong)wayCount);
 						m_caTag.Read();
-						if((m_caTag.GetField("State").Value & 0x4) == 0){
+						if(!LineValid()){
 							m_way = (ulong)wayCount;
 							bestFit = true;
 							break;
@@ -161,11 +171,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 				}else if(m_sharedState){
 					m_caTag.SetFieldValue("State",(ulong)(0x5));	//means s
 				}
-				if(m_IxDBit){
-					m_caTag.SetFieldValue("IxD",(ulong)(0x1));
-				}
-				// LRU is cleared on every line written.
-				m_caTag.SetFieldValue("LRU",(ulong)(0x0));
+				SetTagAttributes();
 				// The tag goes into the batch after the data banks, so one batch writes the whole
 				// line.
 				elements.AddRange(m_caTag.WriteBatchElements());
@@ -175,6 +181,24 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 				// Increment the Physical Address for the next element
 				m_physAddr += 64;
 			}
+		}
+
+		/// <summary>
+		/// Whether the tag just read holds a valid line: its state has the valid bit (0x4).
+		/// </summary>
+		protected virtual bool LineValid(){
+			return (m_caTag.GetField("State").Value & 0x4) == 0x4;
+		}
+
+		/// <summary>
+		/// Sets the tag fields beside Tag and State of the line being written.
+		/// </summary>
+		protected virtual void SetTagAttributes(){
+			if(m_IxDBit){
+				m_caTag.SetFieldValue("IxD",(ulong)(0x1));
+			}
+			// LRU is cleared on every line written.
+			m_caTag.SetFieldValue("LRU",(ulong)(0x0));
 		}
 		#endregion
 
@@ -187,13 +211,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 			l2CacheData.m_sharedState = sharedState;
 			l2CacheData.m_dirtyBit = dirtyBit;
 			l2CacheData.m_bestFit = bestfit;
-			SmartProgressController getProgress = new SmartProgressController(l2CacheData.m_data.Count,8,
-				new WorkDelegate(l2CacheData.WriteCacheDelegate),null);
-			getProgress.ProgressTitle = "Loading L2Cache...";
-			// The byte count is read only after StartProgress returns. If the load is cancelled it
-			// covers just the lines written so far.
-			getProgress.StartProgress();
-			return(l2CacheData.m_bytesWritten);
+			return l2CacheData.Write("Loading L2Cache...");
 		}
 
 
@@ -204,11 +222,17 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 			L2CacheData l2CacheData = new L2CacheData(data, physAddr,node,core);
 			l2CacheData.m_bestFit = bestfit;
 			l2CacheData.m_dirtyState = dirtystate;
-			SmartProgressController getProgress = new SmartProgressController(l2CacheData.m_data.Count,8,
-				new WorkDelegate(l2CacheData.WriteCacheDelegate),null);
-			getProgress.ProgressTitle = "Loading L2Cache...";
+			return l2CacheData.Write("Loading L2Cache...");
+		}
+
+		internal int Write(string title){
+			SmartProgressController getProgress = new SmartProgressController(m_data.Count,8,
+				new WorkDelegate(WriteCacheDelegate),null);
+			getProgress.ProgressTitle = title;
+			// The byte count is read only after StartProgress returns. If the load is cancelled it
+			// covers just the lines written so far.
 			getProgress.StartProgress();
-			return(l2CacheData.m_bytesWritten);
+			return(m_bytesWritten);
 		}
 		#endregion
 	}

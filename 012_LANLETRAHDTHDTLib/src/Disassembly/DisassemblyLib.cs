@@ -538,7 +538,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             INSTRUCTION_TYPE instrType = m_memDisasm.InstructionType(instr);
             if (instrType == INSTRUCTION_TYPE.JMP_NEAR_REL || //eg jmp 0x123
                 instrType == INSTRUCTION_TYPE.JMP_INDIR || //eg jmp qword ptr rax
-                instrType == INSTRUCTION_TYPE.SYSCALL || //eg int 0x41
+                instrType == INSTRUCTION_TYPE.SYSCALL || //eg syscall
                 instrType == INSTRUCTION_TYPE.RET) //eg ret
             {
                 //calculate branch address for non indirect
@@ -576,7 +576,7 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
             }
 
             // RETURN is not excluded here, so a ret gets both the jump breakpoint and a temporary
-            // breakpoint on the next row. JMP, indirect jumps and INT rely only on the jump
+            // breakpoint on the next row. JMP, indirect jumps and SYSCALL rely only on the jump
             // breakpoint. On the last row no temporary breakpoint is set, and the target still
             // exits debug mode.
             if (ret && 
