@@ -14,6 +14,7 @@ using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.HDTLib;
 using LANLETRA.HDT.HDTLib.PollingWindow;
 using LANLETRA.HDT.HDTMain;
+using Syncfusion.Windows.Forms.Grid;
 using Syncfusion.Windows.Forms.Tools.XPMenus;
 using Xunit;
 
@@ -121,6 +122,18 @@ namespace HDT.Tests
 			Assert.Equal(DEVTYPE.POSSUM_USB_2, JTagLib.Current.GetDeviceType());
 			Assert.Equal(required, (int)HDTUtilities.GetBitsValue(JTagLib.Current.Version, 16, 31));
 			Assert.False((bool)Call(main, "PossumFirmwareCheck"));
+		}
+
+		[Fact]
+		public void ProbeListColumnWidthsComeFromItsResources()
+		{
+			using (FrmPossumSelect f = new FrmPossumSelect())
+			{
+				GridControl grid = (GridControl)Get(f, "possumGrid");
+				// The probe's target system fits its column on one line, and the three columns fit the list.
+				Assert.True(grid.ColWidths[2] > TextRenderer.MeasureText(grid[1, 2].Text, grid.Font).Width, grid[1, 2].Text);
+				Assert.True(grid.ColWidths.GetTotal(1, 3) < grid.Width);
+			}
 		}
 
 		[Fact]
