@@ -72,7 +72,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 
             gcPCISearch.Cols.Hidden[0] = true;
             FillHeaders();
-            // The Space and Register columns are buttons (the designer's grid data is not here).
+            // The Space and Register columns are buttons (the grid data in the .resx holds no column styles).
             gcPCISearch.ColStyles[10].CellType = "PushButton";
             gcPCISearch.ColStyles[11].CellType = "PushButton";
             gcPCISearch.ColStyles[11].Description = "Registers";
