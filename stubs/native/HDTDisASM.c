@@ -1,4 +1,4 @@
-/* Stand-in for HDTDisASM.dll (x86 disassembler, NATIVE.md section 2): a thin shim over libcapstone,
+/* Stand-in for HDTDisASM.dll (x86 disassembler): a thin shim over libcapstone,
  * which decodes; ModRM/SIB/register numbers and displacements are read from the raw bytes here. */
 #include <stdint.h>
 #include <stdio.h>

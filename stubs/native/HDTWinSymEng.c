@@ -1,4 +1,4 @@
-/* Stand-in for HDTWinSymEng.dll (Windows PDB symbol engine, NATIVE.md section 4): no PDB reader
+/* Stand-in for HDTWinSymEng.dll (Windows PDB symbol engine): no PDB reader
  * exists here, so no symbol file is ever found and no symbol is ever answered. */
 #include <stdint.h>
 #include <stdlib.h>

@@ -1,5 +1,5 @@
 /* Stand-in for JTAGLib.dll (the JTAG probe driver) plus msvcrt's _controlfp: one simulated probe
- * wired to one process-global simulated target (NATIVE.md section 1). */
+ * wired to one process-global simulated target. */
 #include <stdint.h>
 #include <stdlib.h>
 #include <string.h>

@@ -1,5 +1,5 @@
 /* Stand-in for ScriptEngine.dll (the Perl script console engine): embeds Debian's libperl, one
- * interpreter per engine, with the hdtPerl:: subs reaching the JTAGLib stand-in (NATIVE.md section 3). */
+ * interpreter per engine, with the hdtPerl:: subs reaching the JTAGLib stand-in. */
 #include <EXTERN.h>
 #include <perl.h>
 #include <XSUB.h>
