@@ -451,8 +451,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 			// m_timerDlg.UpdateTime on every tick.
 			this.m_timerDlg = new TimerDialog(this);
 			
-			//Resume Target at rIP and start OS.
-			JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_IP);
+			//Reset Target and start OS.
+			JTagOperation.MiscFunction(JTagLib.Current.AllCPUs, MISC_FUNCTION.RESUME_RESET);
 			// Started only after the reset. Each tick polls IsDBReadyAssertedAll to catch the next
 			// halt.
 			timer.Start();

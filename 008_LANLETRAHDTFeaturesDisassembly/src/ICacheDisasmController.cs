@@ -69,6 +69,7 @@ namespace LANLETRA.HDT.Features.Disassembly
                         }
                     }
                     m_controllerData.m_icd[node][core] = new ICacheDisasmData(icDataField, l2DataField);
+                    m_controllerData.m_icd[node][core].core = platform[node, core];
                 }
             }
         }

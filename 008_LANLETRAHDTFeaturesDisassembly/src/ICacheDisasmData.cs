@@ -98,8 +98,9 @@ namespace LANLETRA.HDT.Features.Disassembly
             m_num_bytes = (uint)m_data.Length;
             m_disasmInstrList.Clear();
             // Disassembles from the in-line offset up to the end, so the bytes before the
-            // requested address are not shown as instructions.
-            DisassembleMemChunck(m_offset, m_codeSize, m_num_bytes - m_offset);
+            // requested address are not shown as instructions. An undefined code size (none
+            // chosen in the Size column yet) is the core's current one, as in the memory view.
+            DisassembleMemChunck(m_offset, m_codeSize == CODE_SIZE.INVALID ? m_core.OpMode.CodeSize : m_codeSize, m_num_bytes - m_offset);
         }
 
         /// <summary>

@@ -18,7 +18,7 @@
 
 #define NCORES (JL_NODES * JL_CORES_PER_NODE)
 #define ALL_MASK ((NCORES >= 64) ? ~0ULL : ((1ULL << NCORES) - 1))
-enum { T_GPR = 1, T_SR = 2, T_MSR = 3, T_MEM = 4, T_IO = 5, T_TAP = 0x100, T_DCT = 0x200 };
+enum { T_GPR = 1, T_SR = 2, T_MSR = 3, T_MEM = 4, T_IO = 5, T_ARRAY = 10, T_TAP = 0x100, T_DCT = 0x200, T_ENTRY = 0x300 };
 enum { E_GEN = -1, E_UNINIT = -2, E_ARGS = -4, E_BITS = -5 };
 
 typedef struct { uint8_t DevType, DevIndex, r1, r2; uint64_t r3, r4; } OPENDEVICE_INFO;
@@ -31,7 +31,7 @@ _Static_assert(sizeof(CTRL) == 48 && sizeof(BatchElement) == 32, "layout");
 
 /* ---- target state ---- */
 typedef struct reg { uint32_t type; uint64_t addr, val; struct reg *next; } reg_t;
-static struct { int halted, dbreq; reg_t *regs[64]; } cores[NCORES];
+static struct { int halted, dbreq; reg_t *regs[64], *entries[4096]; } cores[NCORES];   /* entries: cache/TLB arrays */
 typedef struct page { uint64_t base; struct page *next; uint8_t b[4096]; } page_t;
 static page_t *pages[1024];
 typedef struct { uint32_t bdf; uint8_t cfg[4096]; } pcidev_t;     /* bdf = bus<<8 | dev<<3 | fn */
@@ -50,7 +50,8 @@ static void put_le(uint8_t *b, uint64_t v, int n) { for (int i = 0; i < n; i++, 
 
 static reg_t *reg_find(int c, uint32_t type, uint64_t addr, int create)
 {
-    reg_t **head = &cores[c].regs[(addr ^ type * 31) & 63], *r;
+    reg_t **head = type == T_ENTRY ? &cores[c].entries[(addr >> 3 ^ addr >> 16 ^ addr >> 24) & 4095]
+                                   : &cores[c].regs[(addr ^ type * 31) & 63], *r;
     for (r = *head; r; r = r->next)
         if (r->type == type && r->addr == addr) return r;
     if (!create || !(r = calloc(1, sizeof *r))) return NULL;
@@ -62,7 +63,9 @@ static void reg_set(int c, uint32_t t, uint64_t a, uint64_t v) { reg_t *r = reg_
 
 /* Reset state of a core, halted in real-mode BIOS code at F000:E05B (linear 0xFE05B):
  * RFLAGS 2, RIP E05B, CR0 60000010 (PE clear), CS sel F000 / base F0000 / attr 9B,
- * DR6 FFFF0FF0, DR7 400, APIC base MSR FEE00800 (+ BSP bit 0x100 on core 0). */
+ * DR6 FFFF0FF0, DR7 400, APIC base MSR FEE00800 (+ BSP bit 0x100 on core 0); the MTRRs as
+ * firmware leaves them: variable MTRR 0 covers DRAM (0..2 GB) as write-back, SYSCFG
+ * MtrrFixDramEn and MtrrVarDramEn set. Cache/TLB array entries are kept. */
 static void seed_core(int c)
 {
     for (int i = 0; i < 64; i++)
@@ -72,6 +75,8 @@ static void seed_core(int c)
     reg_set(c, T_SR, 0xA1, 0xF0000);    reg_set(c, T_SR, 0xC1, 0x9B);
     reg_set(c, T_SR, 0x248, 0xFFFF0FF0); reg_set(c, T_SR, 0x06, 0x400);
     reg_set(c, T_MSR, 0x1B, 0xFEE00800 | (c == 0 ? 0x100 : 0));
+    reg_set(c, T_MSR, 0x200, 0x6);      reg_set(c, T_MSR, 0x201, 0xFF80000800);
+    reg_set(c, T_MSR, 0xC0010010, 0x140000);
 }
 
 static uint8_t *mem_byte(uint64_t a, int create)
@@ -167,6 +172,23 @@ static void mem_rw(uint64_t a, uint8_t *buf, uint32_t n, int wr)
     }
 }
 
+/* ---- cache/TLB arrays (type 10) ---- */
+/* The array address registers (by their low 32 bits) carry W (bit 63) over ArrayID, way, index and
+ * bank. Writing one with W set stores the core's data latch in that entry; with W clear it loads
+ * the entry into the latch. Every other type-10 register is a data register: it reads and writes
+ * the latch. */
+static int array_addr_reg(uint64_t a)
+{
+    uint32_t l = (uint32_t)a;
+    return l == 0xC00121A0 || l == 0xC00121D4 || l == 0xC0012168 || l == 0xC0012100;
+}
+static void array_access(int c, uint64_t addr)
+{
+    uint64_t v = reg_get(c, T_ARRAY, addr), key = v & ~(1ULL << 63);
+    if (v >> 63) reg_set(c, T_ENTRY, key, reg_get(c, T_ARRAY, 0));
+    else reg_set(c, T_ARRAY, 0, reg_get(c, T_ENTRY, key));
+}
+
 /* ---- accesses on behalf of a CPU mask ---- */
 static int check_mask(uint64_t mask)
 {
@@ -191,9 +213,13 @@ static int rw_value(uint64_t mask, uint8_t type, uint64_t addr, uint8_t bits, ui
         return 0;
     }
     uint64_t bm = (bits == 0 || bits >= 64) ? ~0ULL : (1ULL << bits) - 1;
+    if (type == T_ARRAY && !array_addr_reg(addr)) addr = 0;   /* the data latch */
     if (!wr) { *val = reg_get(first_core(mask), type, addr) & bm; return 0; }
     for (int c = 0; c < NCORES; c++)
-        if (mask >> c & 1) reg_set(c, type, addr, (reg_get(c, type, addr) & ~bm) | (*val & bm));
+        if (mask >> c & 1) {
+            reg_set(c, type, addr, (reg_get(c, type, addr) & ~bm) | (*val & bm));
+            if (type == T_ARRAY && addr) array_access(c, addr);
+        }
     return 0;
 }
 

@@ -14,17 +14,18 @@ using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.HDTLib;
+using LANLETRA.HDT.HDTLib.Caches;
 using Xunit;
 
 namespace HDT.Tests
 {
 	/// <summary>The cache jobs: cache and TLB arrays, cache line translation, Cache Diagnostic Loader,
-	/// ICache Disassembly. The stand-in keeps one value per cache-array register, so every entry of an
-	/// array reads the value last written to its data register.</summary>
+	/// ICache Disassembly. The stand-in keeps one value per array entry; an array's data register
+	/// reads the entry last addressed (or the value last written).</summary>
 	[Collection("Target")]
 	public class CacheTests
 	{
-		const string DcTagData = "A00C00121A2", DcData = "A01C00121A2", IcTagData = "A07C00121BF", IcData = "A08C00121D2", L2TagData = "A10C0012169";
+		const string DcTagData = "A00C00121A2", IcData = "A08C00121D2";
 
 		static Register Reg(int core, string id) { return Platform.Current[0, core].RegisterArray.RegByID(id); }
 
@@ -67,15 +68,7 @@ namespace HDT.Tests
 		}
 
 		static readonly string[] DiagRegs = { "10000000000", "10000000001", "10000000002", "10000000003", "10000000004",
-			"10000000005", "10000000006", "10000000007", "10000000009", "20000000000", "300C001100A", "300000002FF",
-			"30000000200", "30000000201" };
-
-		/// <summary>Loading sets MTRRdefType to 0x806 (MTRRs on, default WB); the memory type code then
-		/// needs a variable MTRR covering the address, as a BIOS would set: MTRR 0, WB, mask 0, valid.</summary>
-		static void BiosMtrrs()
-		{
-			for (int core = 0; core < 2; core++) { Set(core, "30000000200", 6); Set(core, "30000000201", 0x800); }
-		}
+			"10000000005", "10000000006", "10000000007", "10000000009", "20000000000", "300C001100A", "300000002FF" };
 
 		// ---- cache and TLB arrays ----
 
@@ -93,9 +86,11 @@ namespace HDT.Tests
 			((HDTGridTextBoxObject)grid[2, 4].Tag).Data = "1122334455667788";
 			Assert.True(form.HDTFeatureController.WriteChangeEnabled);
 			form.HDTFeatureController.WriteClickAction();
-			Assert.Equal(0x1122334455667788ul, Get(0, DcData));
-			Assert.Equal(1ul, Get(0, "A01C00121A0") >> 3 & 7);	// written at the entry's own bank
 			Assert.False(form.HDTFeatureController.WriteChangeEnabled);
+			form.HDTFeatureController.ReadClickAction();		// read back at its own index and bank only
+			Assert.Equal("1122334455667788", ((HDTGridTextBoxObject)grid[2, 4].Tag).Data);
+			Assert.NotEqual("1122334455667788", ((HDTGridTextBoxObject)grid[1, 4].Tag).Data);
+			Assert.NotEqual("1122334455667788", ((HDTGridTextBoxObject)grid[10, 4].Tag).Data);
 		}
 
 		[Fact]
@@ -119,7 +114,6 @@ namespace HDT.Tests
 		[Fact]
 		public void WriteChangesWritesOnlyEditedEntriesAndWriteAllMarksEveryEntry()
 		{
-			Set(0, IcData, 0);
 			ICacheDataController c = new ICacheDataController();
 			c.ReadCache(0, 0, 1);
 			CacheData edited = (CacheData)c.Data[5], other = (CacheData)c.Data[0];
@@ -200,8 +194,6 @@ namespace HDT.Tests
 		[Fact]
 		public void LineChangesGoToEveryCoreOfTheNode()
 		{
-			Set(0, DcTagData, 0);
-			Set(1, DcTagData, 0);
 			DCLTController c = new DCLTController();
 			c.ReadCache(0, 0, 0x12345);
 			CacheData tag = (CacheData)c.Data(0, 0, 0)[1];
@@ -212,8 +204,6 @@ namespace HDT.Tests
 			c.WriteChangesToAllCores(0, 0);
 			Assert.Equal(1ul, Get(0, DcTagData) & 1);
 			Assert.Equal(1ul, Get(1, DcTagData) & 1);
-			Set(0, DcTagData, 0);
-			Set(1, DcTagData, 0);
 		}
 
 		// ---- Cache Diagnostic Loader ----
@@ -271,7 +261,6 @@ namespace HDT.Tests
 		{
 			Restoring(() =>
 			{
-				BiosMtrrs();
 				CacheDiagnosticLoaderForm form = Loaded(Folder(), "0", "0", "0", "0", "1234", "0", "64EE95", "20000");
 				RichTextBox console = Find<RichTextBox>(form, "tbConsole");
 				Assert.Contains("bad.bin (CRC_MISMATCH)", console.Text);
@@ -280,10 +269,15 @@ namespace HDT.Tests
 				Assert.Equal(0x52000ul, Get(0, "10000000009"));
 				Assert.Equal(0x64EE95ul, Get(0, "10000000001"));
 
-				form.buRun.PerformClick();
+				form.buRun.PerformClick();		// resets the target: registers to reset values, memory kept
 				Assert.Equal("Cancel Diagnostic", form.buRun.Text);
 				Assert.False(JTagOperation.IsDBReadyAssertedAll());
 				JTagOperation.EnterHDTDebugModeAll();
+				Assert.Equal(0xE05Bul, Get(0, "10000000009"));
+				Assert.Equal("diagnostic text!", Encoding.ASCII.GetString(Mem(0x52000, 16)));
+				Set(0, "10000000001", 0x64EE95);	// the diagnostic reports: mailbox, output string, value
+				Set(0, "10000000000", 0x20000);
+				Set(0, "10000000003", 0x1234);
 				WaitFor(() => console.Text.Contains("Diagnostic Complete"));
 				Assert.Contains("Return Value: 0000000000001234" + Environment.NewLine + "Diagnostic Complete (Node 0, Core 0).", console.Text);
 				Assert.Equal("Continue Diagnostic", form.buRun.Text);
@@ -336,7 +330,6 @@ namespace HDT.Tests
 		{
 			Restoring(() =>
 			{
-				BiosMtrrs();
 				CacheDiagnosticLoaderController c = new CacheDiagnosticLoaderController();
 				CacheDiagnostic core1 = CacheDiagnostic.BuildCacheDiagnostic(Diag("MMLOAD", Encoding.ASCII.GetBytes("core one"), ECM, 0x54000, 1, 2));
 				CacheDiagnostic node2 = CacheDiagnostic.BuildCacheDiagnostic(Diag("MMLOAD", new byte[8], ENM | IDB, 0x55000, 2, 0, 4));
@@ -354,8 +347,6 @@ namespace HDT.Tests
 		[Fact]
 		public void ConsoleBytesGoToMemoryWhenNoCacheLineHoldsTheAddress()
 		{
-			Set(0, DcTagData, 0);
-			Set(0, L2TagData, 0);
 			CacheDiagnosticLoaderController c = new CacheDiagnosticLoaderController();
 			c.LoadInputByteBuffer("AB");
 			Assert.Equal(3ul, c.ReadBytesFromAddress(0x56000, 10, 0, 0));
@@ -365,12 +356,13 @@ namespace HDT.Tests
 
 		// ---- ICache Disassembly ----
 
-		/// <summary>A valid ICache line for physical 0x12340 (tag = bits 15..39 = 2) holding
-		/// mov eax,imm32 / nop / nop / ret.</summary>
+		/// <summary>Two valid ICache lines from physical 0x12340 (tag = bits 15..39 = 2), each bank holding
+		/// mov ax,1234h / inc ax / dec ax / nop / nop / ret (16-bit).</summary>
 		static void ICacheLine()
 		{
-			Set(0, IcTagData, 2ul << 15 | 1);
-			Set(0, IcData, 0xC3909048401234B8);
+			byte[] lines = new byte[128];
+			for (int i = 0; i < lines.Length; i += 8) BitConverter.GetBytes(0xC3909048401234B8).CopyTo(lines, i);
+			ICacheData.WriteBlock(lines, 0x12340, 0, 0);
 		}
 
 		[Fact]
@@ -384,9 +376,10 @@ namespace HDT.Tests
 			input.GridCtrl[1, 4].Text = "2";
 			form.HDTFeatureController.ReadClickAction();
 			Assert.Equal(2ul, input.NumberOfLineIndex);
-			Assert.Equal(2 * 8 * 4, c.Data(0, 0).Count);		// 2 lines of 8 banks, 4 instructions in each bank's 8 bytes
+			Assert.Equal(2 * 8 * 6, c.Data(0, 0).Count);		// 2 lines of 8 banks, 6 instructions in each bank's 8 bytes
 			InstructionNode first = (InstructionNode)c.Data(0, 0)[0];
-			Assert.Equal("mov", first.MnemonicOp);
+			Assert.Equal(CODE_SIZE.CODESIZE_16, first.CodeSize);	// none chosen: the real-mode core's size
+			Assert.Equal("ax, 1234h", first.MnemonicCode);
 			Assert.Equal(0x12340ul, c.StartAddress(0, 0));
 
 			first.DisasmDataObj.SetMemByte(5, 0x41);
@@ -394,8 +387,8 @@ namespace HDT.Tests
 			Assert.Equal(0xC3904148401234B8ul, Get(0, IcData));
 			Assert.False(c.IsDirty(0, 0));
 
-			c.SetCodeSize(0, 0, 0, CODE_SIZE.CODESIZE_16);
-			Assert.Equal("ax, 1234h", ((InstructionNode)c.Data(0, 0)[0]).MnemonicCode);
+			c.SetCodeSize(0, 0, 0, CODE_SIZE.CODESIZE_32);
+			Assert.Equal("eax, 48401234h", ((InstructionNode)c.Data(0, 0)[0]).MnemonicCode);
 		}
 
 		[Fact]
