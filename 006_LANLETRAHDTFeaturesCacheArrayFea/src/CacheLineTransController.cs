@@ -455,15 +455,14 @@ namespace LANLETRA.HDT.Features.CacheArrayFeature
                 }
             }
 
-            // Writes to every core of the node starting at core 0; the count comes from m_node,
-            // the node of the last read or write, not the node argument.
-            WriteCacheData(node, 0, writeData, CoresPerNode[m_node], true);
+            // Writes to every core of the node starting at core 0.
+            WriteCacheData(node, 0, writeData, CoresPerNode[node], true);
         }
 
         public void WriteAllToAllCores(int node, int core)
         {
             WriteCacheData(node, 0, m_controllerData.m_cacheData[node][core],
-                CoresPerNode[m_node], false);
+                CoresPerNode[node], false);
         }
 
         public void WriteChangesToAllNodesCores(int node, int core)

@@ -204,6 +204,12 @@ namespace HDT.Tests
 			c.WriteChangesToAllCores(0, 0);
 			Assert.Equal(1ul, Get(0, DcTagData) & 1);
 			Assert.Equal(1ul, Get(1, DcTagData) & 1);
+
+			// Again: the next write goes to the same cores.
+			tag.Data.SetBits(0, v.StartBit, v.EndBit);
+			tag.SetDirty(v.FieldIndex);
+			c.WriteChangesToAllCores(0, 0);
+			Assert.Equal(0ul, Get(1, DcTagData) & 1);
 		}
 
 		// ---- Cache Diagnostic Loader ----
