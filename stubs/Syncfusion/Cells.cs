@@ -37,7 +37,7 @@ namespace Syncfusion.Windows.Forms.Grid
 			Size sz = s.WrapText && width > 0
 				? TextRenderer.MeasureText(t, f, new Size(Math.Max(1, width - 6), int.MaxValue), TextFormatFlags.WordBreak)
 				: TextRenderer.MeasureText(t, f);
-			return new Size(sz.Width + 8 + Extra(s), sz.Height + 6);
+			return new Size(sz.Width + 8 + Extra(s), sz.Height + 4);
 		}
 	}
 
@@ -132,7 +132,9 @@ namespace Syncfusion.Windows.Forms.Grid
 		protected virtual void OnDeactived(int rowIndex, int colIndex) { }
 
 		internal void RaiseKeyDown(KeyEventArgs e) => OnKeyDown(e);
-		internal void RaiseKeyPress(KeyPressEventArgs e) => OnKeyPress(e);
+		// True while OnKeyPress runs: cell writes of the key's handler do not reset the edit box.
+		internal bool keying;
+		internal void RaiseKeyPress(KeyPressEventArgs e) { keying = true; try { OnKeyPress(e); } finally { keying = false; } }
 		protected virtual void OnKeyDown(KeyEventArgs e) { }
 		protected virtual void OnKeyPress(KeyPressEventArgs e) { }
 
@@ -220,11 +222,6 @@ namespace Syncfusion.Windows.Forms.Grid
 			tb.KeyPress += (s, e) => EditKeyPress(e);
 			tb.TextChanged += (s, e) => { if (!sync) { dirty = true; Grid.RaiseCurrentCellChanged(); } };
 			tb.GotFocus += (s, e) => Grid.RaiseControlGotFocus(tb);
-			tb.Leave += (s, e) =>
-			{
-				if (!Grid.IsHandleCreated) return;
-				Grid.BeginInvoke((Action)(() => { if (CurrentCell.IsEditing && CurrentCell.Renderer == this && !Grid.ContainsFocus && !DropOpen) CurrentCell.EndEdit(); }));
-			};
 		}
 
 		internal virtual int ButtonWidth => 0;
@@ -282,7 +279,7 @@ namespace Syncfusion.Windows.Forms.Grid
 			Reposition();
 			if (focus) t.Focus();
 			if (selectAll) t.SelectAll();
-			else if (!dirty) t.SelectionStart = t.TextLength;
+			else if (!dirty) t.SelectionStart = 0;
 		}
 
 		internal override void Reposition()

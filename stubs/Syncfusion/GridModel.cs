@@ -102,7 +102,7 @@ namespace Syncfusion.Windows.Forms.Grid
 		{
 			data.model = this;
 			colWidths = new GridModelRowColSizeIndexer(this, false, 65);
-			rowHeights = new GridModelRowColSizeIndexer(this, true, Math.Max(19, Control.DefaultFont.Height + 6));
+			rowHeights = new GridModelRowColSizeIndexer(this, true, Control.DefaultFont.Height + 4);
 			hideRows = new GridModelHideRowColsIndexer(this);
 			hideCols = new GridModelHideRowColsIndexer(this);
 			CoveredRanges = new GridCoveredRangesCollection(this);
@@ -256,7 +256,8 @@ namespace Syncfusion.Windows.Forms.Grid
 		internal void ResizeToFit(GridModelRowColSizeIndexer sz, GridRangeInfo range, GridResizeToFitOptions opt)
 		{
 			if (range == null || range.IsEmpty) return;
-			bool headers = (opt & GridResizeToFitOptions.IncludeHeaders) != 0 || range.IsCells;
+			// Whole columns take in their header cell; rows only with IncludeHeaders.
+			bool headers = (opt & GridResizeToFitOptions.IncludeHeaders) != 0 || range.kind != GridRangeInfo.Kind.Rows;
 			var x = range.Expand(RowCount, ColCount);
 			int top = headers ? x.Top : Math.Max(x.Top, 1), left = headers ? x.Left : Math.Max(x.Left, 1);
 			int bottom = Math.Min(x.Bottom, RowCount), right = Math.Min(x.Right, ColCount);
@@ -306,7 +307,8 @@ namespace Syncfusion.Windows.Forms.Grid
 		readonly GridModel m;
 		internal List<GridRangeInfo> list = new List<GridRangeInfo>();
 		internal GridCoveredRangesCollection(GridModel m) { this.m = m; }
-		public void Add(GridRangeInfo range) { if (range != null && !range.IsEmpty && !list.Contains(range)) { list.Add(range); m.Changed(false); } }
+		// A range that overlaps a covered range already there is not added.
+		public void Add(GridRangeInfo range) { if (range != null && !range.IsEmpty && !list.Exists(r => r.Top <= range.Bottom && range.Top <= r.Bottom && r.Left <= range.Right && range.Left <= r.Right)) { list.Add(range); m.Changed(false); } }
 		public void Remove(GridRangeInfo range) { if (list.Remove(range)) m.Changed(false); }
 		public void SetCoveredRange(GridRangeInfo range, bool set) { if (set) Add(range); else Remove(range); }
 		// The covered range holding the cell, or an empty range.
@@ -320,7 +322,10 @@ namespace Syncfusion.Windows.Forms.Grid
 			var n = new List<GridRangeInfo>();
 			foreach (var r in list)
 			{
-				int a = map(rows ? r.Top : r.Left), b = map(rows ? r.Bottom : r.Right);
+				int t = rows ? r.Top : r.Left, e = rows ? r.Bottom : r.Right, a = map(t), b = map(e);
+				// Rows or columns removed at its edges shrink the range.
+				for (int i = t; a < 0 && i < e; ) a = map(++i);
+				for (int i = e; b < 0 && i > t; ) b = map(--i);
 				if (a < 0 || b < 0) continue;
 				n.Add(rows ? r.With(a, r.Left, b, r.Right) : r.With(r.Top, a, r.Bottom, b));
 			}

@@ -274,6 +274,9 @@ namespace Syncfusion.Windows.Forms.Grid
 		internal GridRangeInfo With(int t, int l, int b, int r) => new GridRangeInfo(kind, t, l, b, r);
 
 		public override bool Equals(object obj) => obj is GridRangeInfo o && o.kind == kind && o.top == top && o.left == left && o.bottom == bottom && o.right == right;
+		// Ranges compare by value (code tests "range != GridRangeInfo.Empty").
+		public static bool operator ==(GridRangeInfo a, GridRangeInfo b) => a is null ? b is null : a.Equals(b);
+		public static bool operator !=(GridRangeInfo a, GridRangeInfo b) => !(a == b);
 		public override int GetHashCode() => ((int)kind * 31 + top) * 31 + left ^ (bottom << 16) ^ right;
 		public override string ToString() => kind == Kind.Empty ? "Empty" : $"{kind} R{top}C{left}:R{bottom}C{right}";
 	}

@@ -8,6 +8,7 @@ using LANLETRA.HDT.Functions.JTAG;
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.HDTLib;
+using Syncfusion.Windows.Forms.Grid;
 using Xunit;
 
 namespace HDT.Tests
@@ -36,6 +37,9 @@ namespace HDT.Tests
 			public Analyzer() : base("Event Analyzer", new ETController()) { }
 			public int Run() { return RunState(); }
 			public void Save(string file) { PerformSave(file, 1); }
+			public HDTGridControl States { get { return gridStates; } }
+			// As the If button does when its dialog added an expression to the first clause.
+			public void AddIfRow() { InsertIfRows("", m_controller.State(0).GetClause(0).EndRow, 1); }
 		}
 
 		class ClauseDialog : ClauseDefinitionForm
@@ -98,6 +102,21 @@ namespace HDT.Tests
 				rbx.ReadTarget();
 				Assert.Equal(0x5Aul, rbx.Value);
 				Assert.Equal("T", clause.GetIfExpression(0).Res);
+			}
+		}
+
+		[Fact]
+		public void StateTitleSpansTheRowAndIfIsItsOwnButton()
+		{
+			using (Analyzer form = new Analyzer())
+			{
+				HDTGridControl g = form.States;
+				Assert.Equal(GridRangeInfo.Cells(1, 1, 1, 4), g.CoveredRanges.FindRange(1, 1));
+				Assert.Equal("PushButton", g[2, 1].CellType);
+				Assert.Equal(GridRangeInfo.Empty, g.CoveredRanges.FindRange(2, 1));
+				// The If button covers the rows of all the clause's expressions.
+				form.AddIfRow();
+				Assert.Equal(GridRangeInfo.Cells(2, 1, 3, 1), g.CoveredRanges.FindRange(3, 1));
 			}
 		}
 

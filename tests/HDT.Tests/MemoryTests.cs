@@ -40,6 +40,16 @@ namespace HDT.Tests
 			return System.Text.Encoding.UTF8.GetString(ms.ToArray());
 		}
 
+		// Keys as the program gets them: to the grid, or to the cell's edit box while it edits.
+		static void Type(HDTGridControl g, int row, int col, string keys)
+		{
+			g.Focus();
+			g.CurrentCell.MoveTo(row, col);
+			System.Reflection.MethodInfo press = typeof(Control).GetMethod("OnKeyPress", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+			foreach (char k in keys)
+				press.Invoke(g.CurrentCell.IsEditing ? ((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)g.CurrentCell.Renderer).TextBox : (Control)g, new object[] { new KeyPressEventArgs(k) });
+		}
+
 		// Runs act on the next modal dialog the code opens (a progress bar does not count).
 		static void OnDialog(Action<Form> act)
 		{
@@ -73,9 +83,9 @@ namespace HDT.Tests
 				form.HDTFeatureController.ReadClickAction();
 				Assert.Contains("0000 4448 2154 0201 0403 0000 0000 0000 0000 HDT!", Text(form.SaveToText));
 
-				// An edit in the grid is written by Write Changes.
+				// A value typed into the grid is written by Write Changes.
 				HDTGridControl grid = Find<HDTGridControl>(form, "GridMemData");
-				((HDTGridObject)grid[1, 3].Tag).Data = "4241";
+				Type(grid, 1, 3, "4241");
 				Assert.True(form.HDTFeatureController.WriteChangeEnabled);
 				form.HDTFeatureController.WriteClickAction();
 				MemoryAccess back = new MemoryAccess(core, 0x300000ul, 0ul);
@@ -117,9 +127,12 @@ namespace HDT.Tests
 				HDTGridControl search = Find<HDTGridControl>(form, "gcSearchData");
 				HDTGridControl result = Find<HDTGridControl>(form, "gcSearchResult");
 
-				// Hex groups of the display size are read lowest byte first.
-				search[1, 2].Text = "11223344";
-				form.HDTFeatureController.ReadClickAction();
+				// Hex groups of the display size are read lowest byte first. The typed bytes are in the
+				// cell when Refresh, which takes the focus, is clicked.
+				Type(search, 1, 2, "11223344");
+				Button refresh = Find<Button>(form, "buRead");
+				refresh.Focus();
+				refresh.PerformClick();
 				Assert.Equal(1, result.RowCount);
 				Assert.Equal("00310021", result[1, 1].Text);
 				Assert.Equal(0x40u, input.NumOfBytes);
