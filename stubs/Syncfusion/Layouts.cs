@@ -58,7 +58,9 @@ namespace Syncfusion.Windows.Forms.Tools
 		public void SetMinimumSize(Control c, Size s) { minimum[c] = s; Relayout(); }
 		internal Size Preferred(Control c) => preferred.TryGetValue(c, out var s) ? s : c.Size;
 		internal void Relayout() { if (!suspended) container?.PerformLayout(); }
-		void OnLayout(object sender, LayoutEventArgs e) { if (!suspended && container != null) DoLayout(container.DisplayRectangle); }
+		// Lays out in the visible client size: a scrolling container's display area keeps the width of
+		// its widest layout, so children placed against its right edge would never move back.
+		void OnLayout(object sender, LayoutEventArgs e) { if (!suspended && container != null) DoLayout(new Rectangle(container.DisplayRectangle.Location, container.ClientSize)); }
 		internal abstract void DoLayout(Rectangle area);
 		void ISupportInitialize.BeginInit() => suspended = true;
 		void ISupportInitialize.EndInit() { suspended = false; Relayout(); }

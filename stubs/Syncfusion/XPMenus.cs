@@ -186,10 +186,25 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 					strip = IsMainMenu ? new MenuStrip() : new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
 					strip.Name = BarName;
 					strip.Dock = DockStyle.Top;
+					if (!IsMainMenu) Overflow();
 					Rebuild();
 				}
 				return strip;
 			}
+		}
+
+		// The overflow button lists the items that do not fit as menu items (drop-downs as submenus).
+		void Overflow()
+		{
+			var more = new ToolStripDropDownMenu();
+			strip.OverflowButton.DropDown = more;
+			strip.OverflowButton.DropDownOpening += (s, e) =>
+			{
+				BarItem.Unregister(more.Items);
+				more.Items.Clear();
+				foreach (ToolStripItem v in strip.Items) if (v.Placement == ToolStripItemPlacement.Overflow && v.Tag is BarItem b) more.Items.Add(b.CreateView(true));
+				more.PerformLayout();
+			};
 		}
 
 		internal void Rebuild()

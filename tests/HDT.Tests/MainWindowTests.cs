@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Configuration;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -194,18 +195,19 @@ namespace HDT.Tests
 		}
 
 		[Fact]
-		public void LayoutSavesAndOpensAgainWithItsFeatures()
+		public void LayoutSavesAndOpensAgainWithItsFeaturesAtTheirPlacesAndSizes()
 		{
 			string file = Path.Combine(Path.GetTempPath(), "hdt-layout-test.hdtcfg");
+			Rectangle io = new Rectangle(10, 20, 300, 200), mem = new Rectangle(150, 60, 420, 260);
 			try
 			{
-				main.CreateFeature("IO Access", true);
-				main.CreateFeature("Memory Dump", true);
+				main.CreateFeature("IO Access", true).Parent.Bounds = io;
+				main.CreateFeature("Memory Dump", true).Parent.Bounds = mem;
 				Call(main, "SaveLayout", file, false);
 				Call(main, "CloseAllFeatures");
 				Assert.Empty(main.GetFeatures());
 				Call(main, "LoadLayout", file, true);
-				Assert.Equal(new[] { "IO Access", "Memory Dump" }, main.GetFeatures().Cast<IHDTForm>().Select(f => f.FormData.feature).OrderBy(n => n));
+				Assert.Equal(new[] { "IO Access: " + io, "Memory Dump: " + mem }, main.GetFeatures().Cast<Form>().Select(f => ((IHDTForm)f).FormData.feature + ": " + f.Parent.Bounds).OrderBy(n => n));
 			}
 			finally
 			{
