@@ -257,7 +257,8 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 		{
 			if (form == null) return;
 			var s = bar.Strip;
-			if (s.Parent != form) form.Controls.Add(s);
+			// Behind the bars already there: a bar added later docks below them.
+			if (s.Parent != form) { form.Controls.Add(s); form.Controls.SetChildIndex(s, 0); }
 			if (bar.IsMainMenu) form.MainMenuStrip = (MenuStrip)s;
 			Tools.DockOrder.Arrange(form);
 		}
