@@ -8,7 +8,7 @@ using System.Drawing.Printing;
 namespace LANLETRA.HDT.Features.ScriptConsole
 {
     [Serializable()]
-    public class FrmScript : Form, IHDTForm, IHDTSaveable
+    public class FrmScript : Form, IHDTForm, IHDTSaveable, IHDTPrintable
     {
         #region Enums
         /// <summary>
@@ -276,6 +276,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
             this.miConsolePrint.Index = 8;
             this.miConsolePrint.Shortcut = System.Windows.Forms.Shortcut.CtrlP;
             this.miConsolePrint.Text = "Print Console";
+            this.miConsolePrint.Click += new System.EventHandler(this.miConsolePrint_Click);
             // 
             // miConsoleSave
             // 
@@ -376,6 +377,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
             // 
             this.miHistoryPrint.Index = 3;
             this.miHistoryPrint.Text = "Print History";
+            this.miHistoryPrint.Click += new System.EventHandler(this.miHistoryPrint_Click);
             // 
             // miHistorySave
             // 
@@ -520,7 +522,7 @@ namespace LANLETRA.HDT.Features.ScriptConsole
             IDataObject iData = Clipboard.GetDataObject();
 
             // Depending on the format of the data, enable or disable the Paste menu item.
-            miScriptPaste.Enabled = iData.GetDataPresent(DataFormats.Text);
+            miScriptPaste.Enabled = iData != null && iData.GetDataPresent(DataFormats.Text);
 
             // Enable/Disable copy based on the selection length
             if (tbScript.SelectionLength == 0)
@@ -1293,7 +1295,30 @@ namespace LANLETRA.HDT.Features.ScriptConsole
         // Printing functions
         public PrintDocument GetPrintDocument()
         {
-            return null;
+            return GetPrintDocument(tcScript.SelectedIndex == 0 ? tbScript : tbHistory);
+        }
+
+        // The lines of the console or history, a grid row each, printed as the features print their grids.
+        private PrintDocument GetPrintDocument(RichTextBox tb)
+        {
+            Syncfusion.Windows.Forms.Grid.GridControl grid = new Syncfusion.Windows.Forms.Grid.GridControl();
+            grid.ColCount = 1;
+            grid.RowCount = tb.Lines.Length;
+            for (int i = 0; i < tb.Lines.Length; i++)
+            {
+                grid[i + 1, 1].Text = tb.Lines[i];
+            }
+            return FormUtilities.GetPrintDocument(grid, this.Text + " - " + tb.Parent.Text);
+        }
+
+        private void miConsolePrint_Click(object sender, EventArgs e)
+        {
+            FormUtilities.Print(GetPrintDocument(tbScript));
+        }
+
+        private void miHistoryPrint_Click(object sender, EventArgs e)
+        {
+            FormUtilities.Print(GetPrintDocument(tbHistory));
         }
 
         private void miScriptStop_Click(object sender, EventArgs e)

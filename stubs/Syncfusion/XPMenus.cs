@@ -110,6 +110,9 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 				: ParentStyle == ParentBarItemStyle.DropDown ? new ToolStripSplitButton() : (ToolStripDropDownItem)new ToolStripDropDownButton();
 			if (v is ToolStripSplitButton sb) sb.ButtonClick += (s, e) => PerformClick();
 			v.DropDownOpening += (s, e) => { BeforePopup?.Invoke(this, new CancelEventArgs()); Popup?.Invoke(this, EventArgs.Empty); };
+			// A click outside closes only the open submenu under Mono: the menus above it stayed open
+			// and kept the keyboard, so typing went nowhere. They close with it.
+			v.DropDown.Closed += (s, e) => { if (e.CloseReason == ToolStripDropDownCloseReason.AppClicked && v.Owner is ToolStripDropDown o) o.Close(e.CloseReason); };
 			Register(v);
 			Fill(v.DropDownItems);
 			return v;

@@ -1,5 +1,7 @@
 using System;
+using System.Drawing.Printing;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -7,6 +9,7 @@ using LANLETRA.HDT.Features.ScriptConsole;
 using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.Functions.PCB;
 using LANLETRA.HDT.Functions.Registers;
+using LANLETRA.HDT.HDTLib;
 using Xunit;
 
 namespace HDT.Tests
@@ -81,6 +84,21 @@ namespace HDT.Tests
 				Enter(f, "startrec");
 				Enter(f, "print 2");
 				Assert.Equal("print 6*7, \"\\n\";print 2;", history.Text);
+			}
+		}
+
+		[Fact]
+		public void PrintedConsoleHoldsItsLines()
+		{
+			using (FrmScript f = OpenConsole())
+			{
+				Enter(f, "print 6*7");
+				HDTPrintDocument doc = (HDTPrintDocument)f.GetPrintDocument();
+				PreviewPrintController pages = new PreviewPrintController();
+				doc.PrintController = pages;
+				doc.Print();
+				Assert.Single(pages.GetPreviewPageInfo());
+				Assert.Equal(new[] { ">print 6*7", "42", ">" }, Enumerable.Range(1, doc.m_printGrid.RowCount).Select(r => doc.m_printGrid[r, 1].Text));
 			}
 		}
 
