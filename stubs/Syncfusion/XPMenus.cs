@@ -110,6 +110,9 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 				: ParentStyle == ParentBarItemStyle.DropDown ? new ToolStripSplitButton() : (ToolStripDropDownItem)new ToolStripDropDownButton();
 			if (v is ToolStripSplitButton sb) sb.ButtonClick += (s, e) => PerformClick();
 			v.DropDownOpening += (s, e) => { BeforePopup?.Invoke(this, new CancelEventArgs()); Popup?.Invoke(this, EventArgs.Empty); };
+			// A click outside closes only the open submenu under Mono: the menus above it stayed open
+			// and kept the keyboard, so typing went nowhere. They close with it.
+			v.DropDown.Closed += (s, e) => { if (e.CloseReason == ToolStripDropDownCloseReason.AppClicked && v.Owner is ToolStripDropDown o) o.Close(e.CloseReason); };
 			Register(v);
 			Fill(v.DropDownItems);
 			return v;
@@ -186,10 +189,25 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 					strip = IsMainMenu ? new MenuStrip() : new ToolStrip { GripStyle = ToolStripGripStyle.Hidden };
 					strip.Name = BarName;
 					strip.Dock = DockStyle.Top;
+					if (!IsMainMenu) Overflow();
 					Rebuild();
 				}
 				return strip;
 			}
+		}
+
+		// The overflow button lists the items that do not fit as menu items (drop-downs as submenus).
+		void Overflow()
+		{
+			var more = new ToolStripDropDownMenu();
+			strip.OverflowButton.DropDown = more;
+			strip.OverflowButton.DropDownOpening += (s, e) =>
+			{
+				BarItem.Unregister(more.Items);
+				more.Items.Clear();
+				foreach (ToolStripItem v in strip.Items) if (v.Placement == ToolStripItemPlacement.Overflow && v.Tag is BarItem b) more.Items.Add(b.CreateView(true));
+				more.PerformLayout();
+			};
 		}
 
 		internal void Rebuild()
@@ -242,7 +260,8 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 		{
 			if (form == null) return;
 			var s = bar.Strip;
-			if (s.Parent != form) form.Controls.Add(s);
+			// Behind the bars already there: a bar added later docks below them.
+			if (s.Parent != form) { form.Controls.Add(s); form.Controls.SetChildIndex(s, 0); }
 			if (bar.IsMainMenu) form.MainMenuStrip = (MenuStrip)s;
 			Tools.DockOrder.Arrange(form);
 		}
