@@ -33,6 +33,8 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		/// </summary>
 		internal DCacheData(byte[] data, ulong physAddr, int node, int core, int dataArray, int tagArray)
 			: base(data, physAddr, node, core, dataArray, tagArray){
+			// One way holds MaxIndex lines of 64 bytes.
+			m_waySize = (ulong)m_caData.MaxIndex * 64;
 		}
 		#endregion
 

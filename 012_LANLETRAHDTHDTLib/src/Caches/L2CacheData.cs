@@ -29,7 +29,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		private int m_bytesWritten;
 		internal bool m_bestFit;
 		// Bytes one way holds: the address offset at which the next way is taken.
-		private ulong m_waySize;
+		protected ulong m_waySize;
 
 
 		//more states:
@@ -53,7 +53,6 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 		protected L2CacheData(byte[] data, ulong physAddr, int node, int core, int dataArray, int tagArray){
 			m_caData = Platform.Current[node,core].CacheArray.CacheArrayByID(dataArray);
 			m_caTag = Platform.Current[node,core].CacheArray.CacheArrayByID(tagArray);
-			m_waySize = (ulong)m_caData.MaxIndex * 64;
 			m_indexField = m_caData.GetField("Index");
 			m_tagField = m_caTag.GetField("Tag");
 			m_physAddr = physAddr;
