@@ -9,7 +9,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 {
     /// <summary>
     /// Input of the ICache disassembly: the physical address of the first cache line to read,
-    /// with a drop-down of the addresses read before, and the number of lines (cache indexes)
+    /// kept with the addresses read before, and the number of lines (cache indexes)
     /// read from it.
     /// </summary>
     public class CacheAddressControl : UserControl
@@ -53,9 +53,8 @@ namespace LANLETRA.HDT.Features.Disassembly
             GridCacheAddr[ROW_INPUT, COL_ADDR_LABEL].CellType = "Static";
             GridCacheAddr[ROW_INPUT, COL_ADDR_LABEL].Text = "Physical Address";
 
-            GridCacheAddr[ROW_INPUT, COL_ADDR].CellType = "ComboBox";
-            GridCacheAddr[ROW_INPUT, COL_ADDR].ChoiceList = m_addressList;
-            GridCacheAddr[ROW_INPUT, COL_ADDR].ExclusiveChoiceList = false;
+            GridCacheAddr.AddHDTTextBox(ROW_INPUT, COL_ADDR);
+            GridCacheAddr[ROW_INPUT, COL_ADDR].MaskEdit.Mask = m_addrMask;
             GridCacheAddr[ROW_INPUT, COL_ADDR].Text = HDTMaskEdit.MaskData("0", m_addrMask);
 
             GridCacheAddr[ROW_INPUT, COL_LINES_LABEL].CellType = "Static";
@@ -117,7 +116,7 @@ namespace LANLETRA.HDT.Features.Disassembly
         }
 
         /// <summary>
-        /// Puts a hex address at the top of the address drop-down, unless it is in it already
+        /// Puts a hex address at the top of the addresses read before, unless it is in them already
         /// </summary>
         public void AddPhysicalAddress(string address)
         {

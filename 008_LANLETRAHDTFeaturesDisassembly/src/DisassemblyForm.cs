@@ -511,13 +511,15 @@ namespace LANLETRA.HDT.Features.Disassembly
 		#region IHDTInitialize Members
 
 		/// <summary>
-		/// Set the address input from the MemAddrInputControlData another feature opens this one with
+		/// Set the address input from the MemAddrInputControlData another feature opens this one with,
+		/// with auto track off so Refresh disassembles there
 		/// </summary>
 		public void InitializeForm(System.Collections.ArrayList objects)
 		{
 			if (objects != null && objects.Count > 0 && objects[0] is MemAddrInputControlData)
 			{
 				m_disasmGUIControl.MemAddrInputControlData = objects[0] as MemAddrInputControlData;
+				m_disasmGUIControl.AutoTrackEnabled = false;
 			}
 		}
 

@@ -308,23 +308,24 @@ int JTAG_GetCPUMask(void *h, uint8_t node, uint8_t core, uint64_t *mask)
 }
 
 /* TAP data registers 0x10 and 0x11 are exchange registers (the old value is shifted out while
- * the new one is shifted in); every other command answers the IDCODE-like CPUID word. Only
- * numBits/8 whole bytes of data are read and written. */
+ * the new one is shifted in); every other command answers the IDCODE-like CPUID word. Exactly
+ * numBits bits of data are shifted; the bits above them are left alone. */
 int JTAG_TAPCommand(void *h, uint64_t mask, uint8_t cmd, uint64_t numBits, uint8_t *data, int32_t dataonly)
 {
     (void)dataonly;
     ENTER(h);
     int c = first_core(mask & ALL_MASK);
-    uint64_t nb = numBits / 8, out;
+    uint64_t nb = (numBits + 7) / 8, keep = numBits < 64 ? ~0ULL << numBits : 0, in, out;
     int k = nb > 8 ? 8 : (int)nb;
     if (c < 0 || (nb && !data)) return leave(E_ARGS);
+    in = get_le(data, k);
     if (cmd == 0x10 || cmd == 0x11) {
         out = reg_get(c, T_TAP + cmd, 0);
-        reg_set(c, T_TAP + cmd, 0, get_le(data, k));
+        reg_set(c, T_TAP + cmd, 0, in & ~keep);
     } else
         out = (uint64_t)JL_CPUID << 12 | 1;
-    put_le(data, out, k);
-    for (uint64_t i = 8; i < nb; i++) data[i] = 0;
+    put_le(data, (in & keep) | (out & ~keep), k);
+    for (uint64_t i = 64; i < numBits; i++) data[i / 8] &= (uint8_t)~(1 << i % 8);
     return leave(0);
 }
 

@@ -247,6 +247,7 @@ namespace HDT.Tests
 				// Show (the button beside the hit) with "Disassembly" chosen.
 				Call(search, "gcSearchResult_CellButtonClicked", result, new Syncfusion.Windows.Forms.Grid.GridCellButtonClickedEventArgs(1, 2));
 				Form disasm = main.GetFeatures().Cast<Form>().Single(f => f is LANLETRA.HDT.Features.Disassembly.DisassemblyForm);
+				((IHDTFeatureController)disasm).HDTFeatureController.ReadClickAction();	// Refresh: auto track is off, the hit stays
 				Assert.Equal(0x320010ul, ((MemoryAddressInput)Get(Get(disasm, "m_disasmGUIControl"), "MemAddrInput")).SegOffsetValue);
 			}
 			finally { Call(main, "CloseAllFeatures"); }

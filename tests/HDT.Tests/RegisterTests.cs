@@ -220,9 +220,17 @@ namespace HDT.Tests
 				run.PerformClick();
 				Find<TextBox>(form, "tbCommand").Text = "2";
 				run.PerformClick();
+				// 12 bits in a 2-byte buffer: the register gives back its 12 bits, the top 4 bits stay.
+				Find<TextBox>(form, "tbCommand").Text = "11";
+				Find<TextBox>(form, "tbBits").Text = "12";
+				Find<TextBox>(form, "tbData").Text = "0FFF";
+				run.PerformClick();
+				Find<TextBox>(form, "tbData").Text = "F000";
+				run.PerformClick();
 				string[] lines = Find<TextBox>(form, "tbResult").Lines;
 				Assert.Equal("Node 0  Cmd 10  Bits 32  In 12345678  Out 12345678", lines[1]);
 				Assert.Equal("Node 0  Cmd 02  Bits 32  In 12345678  Out 00F51001", lines[2]);
+				Assert.Equal("Node 0  Cmd 11  Bits 12  In F000  Out FFFF", lines[4]);
 			}
 		}
 		const string CR0 = "20000000000";
