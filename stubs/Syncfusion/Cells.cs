@@ -7,6 +7,7 @@ using System.Collections.Specialized;
 using System.ComponentModel;
 using System.Drawing;
 using System.Globalization;
+using System.Linq;
 using System.Runtime.Serialization;
 using System.Windows.Forms;
 using PopupCloseType = Syncfusion.Windows.Forms.PopupCloseType;
@@ -78,6 +79,12 @@ namespace Syncfusion.Windows.Forms.Grid
 		internal override bool CanEdit => true;
 		internal override int Extra(GridStyleInfo s) => 18;
 		public override GridCellRendererBase CreateRenderer(GridControlBase control) => new GridComboBoxCellRenderer(control, this);
+	}
+
+	// "ColorEdit" cells: a combo box whose list holds the named colours, and only those.
+	internal sealed class GridColorCellModel : GridComboBoxCellModel
+	{
+		internal GridColorCellModel(GridModel grid) : base(grid) { }
 	}
 
 	public class GridDropDownGridCellModel : GridCellModelBase
@@ -239,6 +246,7 @@ namespace Syncfusion.Windows.Forms.Grid
 		protected override void OnInitialize(int rowIndex, int colIndex)
 		{
 			SetText(Grid.Model[rowIndex, colIndex].Text);
+			TextBox.SelectionStart = 0;
 			dirty = false;
 			base.OnInitialize(rowIndex, colIndex);
 		}
@@ -319,6 +327,8 @@ namespace Syncfusion.Windows.Forms.Grid
 			if (tb == null) return false;
 			bool had = tb.Focused;
 			tb.Visible = false;
+			// The next edit starts as the first one does, typing from the first character.
+			tb.SelectionStart = 0;
 			return had;
 		}
 
@@ -561,11 +571,13 @@ namespace Syncfusion.Windows.Forms.Grid
 
 		internal override int ButtonWidth => 16;
 		internal override bool DropOpen => container.IsOpen;
-		static bool Exclusive(GridStyleInfo s) => s.ExclusiveChoiceList || s.DropDownStyle == GridDropDownStyle.Exclusive;
+		bool Exclusive(GridStyleInfo s) => s.ExclusiveChoiceList || s.DropDownStyle == GridDropDownStyle.Exclusive || Model is GridColorCellModel;
 		internal override bool CanEdit => row < 0 || !Exclusive(Style);
+		static readonly string[] colors = Enum.GetValues(typeof(KnownColor)).Cast<KnownColor>().Where(k => !Color.FromKnownColor(k).IsSystemColor).Select(k => k.ToString()).ToArray();
 
-		static IEnumerable Choices(GridStyleInfo s)
+		IEnumerable Choices(GridStyleInfo s)
 		{
+			if (Model is GridColorCellModel) return colors;
 			var sc = s.G<StringCollection>("ChoiceList", null);
 			if (sc != null && sc.Count > 0) return sc;
 			return s.DataSource as IEnumerable ?? new string[0];

@@ -115,7 +115,8 @@ namespace Syncfusion.Windows.Forms.Grid
 			baseStyles["Standard"] = tableStyle;
 			baseStyles["Header"] = header;
 			foreach (string n in new[] { "Column Header", "Row Header" }) { var h = Shared(); h.parents = new List<GridStyleInfo> { header }; baseStyles[n] = h; }
-			cellModels["TextBox"] = cellModels["ColorEdit"] = new GridTextBoxCellModel(this);
+			cellModels["TextBox"] = new GridTextBoxCellModel(this);
+			cellModels["ColorEdit"] = new GridColorCellModel(this);
 			cellModels["Static"] = cellModels["Control"] = new GridBuiltinCellModel(this, false, false, null);
 			cellModels["Header"] = cellModels["ColumnHeaderCell"] = cellModels["RowHeaderCell"] = new GridBuiltinCellModel(this, false, true, (g, m) => new GridHeaderCellRenderer(g, m));
 			cellModels["CheckBox"] = new GridCheckBoxCellModel(this);

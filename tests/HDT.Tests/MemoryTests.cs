@@ -109,6 +109,21 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void MemoryDumpNumBytesCanBeRetypedAfterRefresh()
+		{
+			using (MemDumpForm form = new MemDumpForm("Memory Dump", new MDController()))
+			{
+				MemoryAddressInput input = Find<MemoryAddressInput>(form);
+				HDTGridControl grid = Find<HDTGridControl>(input, "GridMemAddr");
+				Type(grid, 3, 2, "00000040");
+				form.HDTFeatureController.ReadClickAction();
+				// Typed into again, the cell takes the digits from its first one.
+				Type(grid, 3, 2, "00000010");
+				Assert.Equal(0x10u, input.NumOfBytes);
+			}
+		}
+
+		[Fact]
 		public void TargetMemorySearchFindsHexBytesAndStrings()
 		{
 			Core core = Platform.Current[0, 0];
