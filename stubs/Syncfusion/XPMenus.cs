@@ -109,10 +109,14 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 			ToolStripDropDownItem v = menu ? new ToolStripMenuItem()
 				: ParentStyle == ParentBarItemStyle.DropDown ? new ToolStripSplitButton() : (ToolStripDropDownItem)new ToolStripDropDownButton();
 			if (v is ToolStripSplitButton sb) sb.ButtonClick += (s, e) => PerformClick();
+			// Its menu copy (the toolbar's overflow) runs the command as the split button's button part does.
+			else if (menu && ParentStyle == ParentBarItemStyle.DropDown) v.Click += (s, e) => { PerformClick(); (v.Owner as ToolStripDropDown)?.Close(); };
 			v.DropDownOpening += (s, e) => { BeforePopup?.Invoke(this, new CancelEventArgs()); Popup?.Invoke(this, EventArgs.Empty); };
+			// Mono shifts a submenu that would pass the screen's right edge back over its own menu: it opens left of it.
+			v.DropDown.Opened += (s, e) => { if (v.Owner is ToolStripDropDown o && v.DropDown.Left < o.Left + o.Width / 2) v.DropDown.Left = o.Left - v.DropDown.Width; };
 			// A click outside closes only the open submenu under Mono: the menus above it stayed open
-			// and kept the keyboard, so typing went nowhere. They close with it.
-			v.DropDown.Closed += (s, e) => { if (e.CloseReason == ToolStripDropDownCloseReason.AppClicked && v.Owner is ToolStripDropDown o) o.Close(e.CloseReason); };
+			// and kept the keyboard, so typing went nowhere. They close with it (a click in the menu above is not outside).
+			v.DropDown.Closed += (s, e) => { if (e.CloseReason == ToolStripDropDownCloseReason.AppClicked && v.Owner is ToolStripDropDown o && !o.Bounds.Contains(Control.MousePosition)) o.Close(e.CloseReason); };
 			Register(v);
 			Fill(v.DropDownItems);
 			return v;

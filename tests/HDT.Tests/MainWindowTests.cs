@@ -160,22 +160,28 @@ namespace HDT.Tests
 		public void SingleStepGoesToTheCoreChosenInTheDropDown()
 		{
 			ParentBarItem step = (ParentBarItem)Get(main, "biNodeCoreSingleStep");
+			// In the toolbar's overflow (the window is narrower than the toolbar).
+			ToolStripOverflowButton more = ((ToolStrip)main.Controls["HDTToolBar"]).OverflowButton;
+			more.Owner.PerformLayout();
+			more.ShowDropDown();
+			ToolStripMenuItem entry = more.DropDownItems.OfType<ToolStripMenuItem>().Single(i => i.Tag == step);
 			Core c0 = Platform.Current[0, 0], c1 = Platform.Current[0, 1];
 			Register dr6a = c0.RegisterArray.RegByID("20000000248"), dr6b = c1.RegisterArray.RegByID("20000000248");
 			string node = PropertyPage.GetString("Tool Bar Buttons", "Single Step Node"), core = PropertyPage.GetString("Tool Bar Buttons", "Single Step Core");
 			try
 			{
-				Call(main, "SetupSingleStepCore", step.Items[1], EventArgs.Empty);
+				entry.DropDownItems[1].PerformClick();
 				Assert.Equal("1", PropertyPage.GetString("Tool Bar Buttons", "Single Step Core"));
 				dr6a.Value = dr6b.Value = 0;
 				dr6a.WriteTarget(); dr6b.WriteTarget();
-				Call(main, "SingleStepCoreClick", step, EventArgs.Empty);
+				entry.PerformClick();
 				dr6a.ReadTarget(); dr6b.ReadTarget();
 				Assert.Equal(0ul, dr6a.Value & 0x4000);
 				Assert.Equal(0x4000ul, dr6b.Value & 0x4000);
 			}
 			finally
 			{
+				more.HideDropDown();
 				PropertyPage.SetString("Tool Bar Buttons", "Single Step Node", node);
 				PropertyPage.SetString("Tool Bar Buttons", "Single Step Core", core);
 			}
@@ -224,6 +230,37 @@ namespace HDT.Tests
 			}
 			finally
 			{
+				Call(main, "CloseAllFeatures");
+				File.Delete(file);
+			}
+		}
+
+		[Fact]
+		public void FileOpenShowsASavedFeatureAtItsOwnSize()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "hdt-open-test.dbgr");
+			Form saved = main.CreateFeature("Debug Registers", true);
+			// Mono's file dialog is given the file and its Open button is clicked.
+			Func<object, Type, string, object> field = (o, type, name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
+			Timer t = new Timer { Interval = 200 };
+			t.Tick += (s, e) =>
+			{
+				Form d = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "DialogForm");
+				if (d == null) return;
+				((ComboBox)field(field(d, d.GetType(), "owner"), typeof(FileDialog), "fileNameComboBox")).Text = file;
+				((Button)field(field(d, d.GetType(), "owner"), typeof(FileDialog), "openSaveButton")).PerformClick();
+			};
+			try
+			{
+				using (FileStream fs = File.Create(file)) new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(fs, ((IHDTForm)saved).FormData);
+				t.Start();
+				Click("biOpen_Click");
+				Form opened = main.GetFeatures().Cast<Form>().Single(f => f != saved);
+				Assert.Equal(saved.Parent.ClientSize, opened.Parent.ClientSize);
+			}
+			finally
+			{
+				t.Dispose();
 				Call(main, "CloseAllFeatures");
 				File.Delete(file);
 			}
