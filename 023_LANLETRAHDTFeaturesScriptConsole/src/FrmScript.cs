@@ -1298,17 +1298,27 @@ namespace LANLETRA.HDT.Features.ScriptConsole
             return GetPrintDocument(tcScript.SelectedIndex == 0 ? tbScript : tbHistory);
         }
 
-        // The lines of the console or history, a grid row each, printed as the features print their grids.
+        // The lines of the console or history, a grid row each, printed as the features print their grids:
+        // no headers, one column as wide as the page, a long line going on onto the next printed lines.
         private PrintDocument GetPrintDocument(RichTextBox tb)
         {
             Syncfusion.Windows.Forms.Grid.GridControl grid = new Syncfusion.Windows.Forms.Grid.GridControl();
             grid.ColCount = 1;
             grid.RowCount = tb.Lines.Length;
+            grid.Properties.RowHeaders = false;
+            grid.Properties.ColHeaders = false;
+            grid.TableStyle.WrapText = true;
             for (int i = 0; i < tb.Lines.Length; i++)
             {
                 grid[i + 1, 1].Text = tb.Lines[i];
             }
-            return FormUtilities.GetPrintDocument(grid, this.Text + " - " + tb.Parent.Text);
+            HDTPrintDocument doc = new HDTPrintDocument(grid, true, this.Text + " - " + tb.Parent.Text);
+            // The page less its margins, less the 5 printing adds to each of the two columns.
+            PageSettings page = doc.DefaultPageSettings;
+            grid.ColWidths[0] = 0;
+            grid.ColWidths[1] = page.Bounds.Width - page.Margins.Left - page.Margins.Right - 10;
+            grid.RowHeights.ResizeToFit(Syncfusion.Windows.Forms.Grid.GridRangeInfo.Cells(1, 1, grid.RowCount, 1));
+            return doc;
         }
 
         private void miConsolePrint_Click(object sender, EventArgs e)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Drawing.Printing;
 using System.IO;
 using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.Functions.PCB;
@@ -161,6 +162,24 @@ namespace HDT.Tests
 				tag = "b";
 				grid.RefreshVirtualGrid();
 				Assert.Equal("b2:1", grid[3, 2].Text);
+			}
+		}
+
+		[Fact]
+		public void GridNarrowerThanThePagePrintsOnOnePage()
+		{
+			using (GridControl grid = new GridControl())
+			{
+				grid.ColCount = 2;
+				grid.RowCount = 1;
+				grid[1, 1].Text = "XMM0";
+				grid[1, 2].Text = new string('0', 64);
+				HDTPrintDocument doc = (HDTPrintDocument)FormUtilities.GetPrintDocument(grid, "GPRs");
+				PreviewPrintController pages = new PreviewPrintController();
+				doc.PrintController = pages;
+				doc.Print();
+				Assert.InRange(doc.m_printGrid.Model.ColWidths.GetTotal(0, 2), 450, 600);
+				Assert.Single(pages.GetPreviewPageInfo());
 			}
 		}
 

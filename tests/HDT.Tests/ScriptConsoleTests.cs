@@ -92,13 +92,13 @@ namespace HDT.Tests
 		{
 			using (FrmScript f = OpenConsole())
 			{
-				Enter(f, "print 6*7");
+				Enter(f, "print 6*7, 'x' x 300");
 				HDTPrintDocument doc = (HDTPrintDocument)f.GetPrintDocument();
 				PreviewPrintController pages = new PreviewPrintController();
 				doc.PrintController = pages;
 				doc.Print();
 				Assert.Single(pages.GetPreviewPageInfo());
-				Assert.Equal(new[] { ">print 6*7", "42", ">" }, Enumerable.Range(1, doc.m_printGrid.RowCount).Select(r => doc.m_printGrid[r, 1].Text));
+				Assert.Equal(new[] { ">print 6*7, 'x' x 300", "42" + new string('x', 300), ">" }, Enumerable.Range(1, doc.m_printGrid.RowCount).Select(r => doc.m_printGrid[r, 1].Text));
 			}
 		}
 
