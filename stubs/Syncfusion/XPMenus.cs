@@ -117,6 +117,8 @@ namespace Syncfusion.Windows.Forms.Tools.XPMenus
 			// A click outside closes only the open submenu under Mono: the menus above it stayed open
 			// and kept the keyboard, so typing went nowhere. They close with it (a click in the menu above is not outside).
 			v.DropDown.Closed += (s, e) => { if (e.CloseReason == ToolStripDropDownCloseReason.AppClicked && v.Owner is ToolStripDropDown o && !o.Bounds.Contains(Control.MousePosition)) o.Close(e.CloseReason); };
+			// Choosing a command in the submenu closes the menu above as well (the toolbar's overflow stayed open).
+			v.DropDown.ItemClicked += (s, e) => { if (v.Owner is ToolStripDropDown o && !(e.ClickedItem is ToolStripDropDownItem d && d.HasDropDownItems)) o.Close(ToolStripDropDownCloseReason.ItemClicked); };
 			Register(v);
 			Fill(v.DropDownItems);
 			return v;
