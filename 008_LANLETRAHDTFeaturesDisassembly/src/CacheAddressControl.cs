@@ -122,10 +122,7 @@ namespace LANLETRA.HDT.Features.Disassembly
         {
             string addr = HDTMaskEdit.MaskData(address, m_addrMask);
             if (!m_addressList.Contains(addr))
-            {
                 m_addressList.Insert(0, addr);
-                GridCacheAddr[ROW_INPUT, COL_ADDR].ChoiceList = m_addressList;
-            }
         }
 
         public void ChangeCore(Core core)
@@ -152,7 +149,6 @@ namespace LANLETRA.HDT.Features.Disassembly
                 m_addressList.Clear();
                 if (controlData.m_addressList != null)
                     m_addressList.AddRange(controlData.m_addressList);
-                GridCacheAddr[ROW_INPUT, COL_ADDR].ChoiceList = m_addressList;
                 GridCacheAddr[ROW_INPUT, COL_ADDR].Text = HDTMaskEdit.MaskData(controlData.m_physicalAddress.ToString("X"), m_addrMask);
                 UpdateNumberOfLines(controlData.m_numberOfLines);
             }
