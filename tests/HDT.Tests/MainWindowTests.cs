@@ -240,7 +240,9 @@ namespace HDT.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), "hdt-open-test.dbgr");
 			Form saved = main.CreateFeature("Debug Registers", true);
-			// Mono's file dialog is given the file and its Open button is clicked.
+			// Mono's file dialog is given the file and its Open button is clicked. It starts in the folder it
+			// was last left in, or in the desktop folder when that is gone, and stops on a message box if neither exists.
+			Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop));
 			Func<object, Type, string, object> field = (o, type, name) => type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
 			Timer t = new Timer { Interval = 200 };
 			t.Tick += (s, e) =>
