@@ -338,7 +338,7 @@ namespace Syncfusion.Windows.Forms.Grid
 			if (!e.Handled)
 				switch (e.KeyCode)
 				{
-					case Keys.Escape: CurrentCell.CancelEdit(true); e.Handled = true; break;
+					case Keys.Escape: CurrentCell.CancelEdit(); e.Handled = true; break;
 					case Keys.Enter: case Keys.Tab: case Keys.Up: case Keys.Down: case Keys.PageUp: case Keys.PageDown:
 						CurrentCell.EndEdit(); Grid.Navigate(e.KeyData); e.Handled = true; break;
 				}

@@ -94,6 +94,27 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void EscapeAfterTypingShowsTheValueThatWriteChangesWrites()
+		{
+			FrmCacheDataArray form = new FrmCacheDataArray("DCache Data", new DCacheDataController());
+			form.Show();
+			try
+			{
+				HDTGridControl grid = Find<HDTGridControl>(form, "gcCacheArray");
+				form.HDTFeatureController.ReadClickAction();
+				MemoryTests.Type(grid, 3, 4, "56");
+				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
+					.Invoke(((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)grid.CurrentCell.Renderer).TextBox, new object[] { new KeyEventArgs(Keys.Escape) });
+				Assert.False(grid.CurrentCell.IsEditing);
+				Assert.Equal(((HDTGridTextBoxObject)grid[3, 4].Tag).Data, grid[3, 4].Text);
+				form.HDTFeatureController.WriteClickAction();
+				form.HDTFeatureController.ReadClickAction();
+				Assert.Equal("0000000000000056", grid[3, 4].Text);
+			}
+			finally { form.Close(); }
+		}
+
+		[Fact]
 		public void ArrayWithoutDataFieldShowsEveryFieldAndSavedDataOfAnotherPlatformIsReadOnly()
 		{
 			DCacheTagAController c = new DCacheTagAController();

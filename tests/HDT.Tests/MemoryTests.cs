@@ -41,7 +41,7 @@ namespace HDT.Tests
 		}
 
 		// Keys as the program gets them: to the grid, or to the cell's edit box while it edits.
-		static void Type(HDTGridControl g, int row, int col, string keys)
+		internal static void Type(HDTGridControl g, int row, int col, string keys)
 		{
 			g.Focus();
 			g.CurrentCell.MoveTo(row, col);
