@@ -780,13 +780,19 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 
         /// <summary>
         /// Must run before any AnalyzeTraceEntry call: it binds the entry and register load lists,
-        /// clears earlier results, and sets m_SU to 1 so the first analyzed entry starts from its
+        /// clears earlier results and loop tracking, and sets m_SU to 1 so the first analyzed entry starts from its
         /// own address.
         /// </summary>
         public void PreAnalyzeSetup(ArrayList entryList, ArrayList regLoadIndexList, UInt64 CR3Val, ulong GDTRVal, ulong LDTRVal)
         {
             m_bthbEntriesList = entryList;
             m_instrsList.Clear();
+            m_loopCount = 0;
+            m_loopSegOffset = 0;
+            m_loopSel = 0;
+            m_startLoopInstrIdx = -1;
+            m_endLoopInstrIdx = -1;
+            m_loopCurrInstrIdx = -1;
 
             m_CR3Val = CR3Val;
             m_GDTRVal = GDTRVal;

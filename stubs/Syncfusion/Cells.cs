@@ -321,7 +321,8 @@ namespace Syncfusion.Windows.Forms.Grid
 			return hex ? !ulong.TryParse(t, NumberStyles.HexNumber, null, out ulong u) || u <= max
 					   : !double.TryParse(t, out double d) || d <= max;
 		}
-		internal override void Revert() { if (row >= 0) SetText(Style.Text); dirty = false; }
+		// Text that Escape puts back is a change of the current cell, as typed text is.
+		internal override void Revert() { if (row >= 0) TextBox.Text = Style.Text ?? ""; dirty = false; }
 		internal override bool HideEditor()
 		{
 			if (tb == null) return false;
