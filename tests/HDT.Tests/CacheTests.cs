@@ -103,8 +103,7 @@ namespace HDT.Tests
 				HDTGridControl grid = Find<HDTGridControl>(form, "gcCacheArray");
 				form.HDTFeatureController.ReadClickAction();
 				MemoryTests.Type(grid, 3, 4, "56");
-				typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)
-					.Invoke(((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)grid.CurrentCell.Renderer).TextBox, new object[] { new KeyEventArgs(Keys.Escape) });
+				MemoryTests.Press(grid, Keys.Escape);
 				Assert.False(grid.CurrentCell.IsEditing);
 				Assert.Equal(((HDTGridTextBoxObject)grid[3, 4].Tag).Data, grid[3, 4].Text);
 				form.HDTFeatureController.WriteClickAction();

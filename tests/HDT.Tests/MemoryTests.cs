@@ -50,6 +50,13 @@ namespace HDT.Tests
 				press.Invoke(g.CurrentCell.IsEditing ? ((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)g.CurrentCell.Renderer).TextBox : (Control)g, new object[] { new KeyPressEventArgs(k) });
 		}
 
+		// A key pressed in the edit box of the cell being edited (Enter, Escape).
+		internal static void Press(HDTGridControl g, Keys key)
+		{
+			typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+				.Invoke(((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)g.CurrentCell.Renderer).TextBox, new object[] { new KeyEventArgs(key) });
+		}
+
 		// Runs act on the next modal dialog the code opens (a progress bar does not count).
 		static void OnDialog(Action<Form> act)
 		{

@@ -336,17 +336,15 @@ namespace HDT.Tests
 			{
 				form.Show();
 				var input = Find<HDTGridControl>(form, "gcInputValues");
-				Action<Keys> key = k => typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-					.Invoke(((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)input.CurrentCell.Renderer).TextBox, new object[] { new KeyEventArgs(k) });
 				((HDTGridTextBoxObject)input[1, 2].Tag).Data = "CF8";
 				MemoryTests.Type(input, 4, 2, "3");
 				((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)input.CurrentCell.Renderer).TextBox.AppendText("2");
-				key(Keys.Enter);
+				MemoryTests.Press(input, Keys.Enter);
 				MemoryTests.Type(input, 4, 2, "1");
-				key(Keys.Escape);
+				MemoryTests.Press(input, Keys.Escape);
 				Assert.Equal("32", input[4, 2].Text);
 				MemoryTests.Type(input, 3, 2, "8000C000");
-				key(Keys.Enter);
+				MemoryTests.Press(input, Keys.Enter);
 				form.HDTFeatureController.WriteAllClickAction();
 				Assert.Equal(new[] { "W", "CF8", "32", "8000C000" }, Enumerable.Range(1, 4).Select(col => Find<HDTGridControl>(form, "gcIOHistory")[1, col].Text));
 			}
