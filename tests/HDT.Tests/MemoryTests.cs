@@ -53,8 +53,13 @@ namespace HDT.Tests
 		// A key pressed in the edit box of the cell being edited (Enter, Escape).
 		internal static void Press(HDTGridControl g, Keys key)
 		{
-			typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
-				.Invoke(((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)g.CurrentCell.Renderer).TextBox, new object[] { new KeyEventArgs(key) });
+			KeyDown(((Syncfusion.Windows.Forms.Grid.GridTextBoxCellRenderer)g.CurrentCell.Renderer).TextBox, key);
+		}
+
+		// A key pressed in a control (a grid, a drop-down list).
+		internal static void KeyDown(Control c, Keys key)
+		{
+			typeof(Control).GetMethod("OnKeyDown", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(c, new object[] { new KeyEventArgs(key) });
 		}
 
 		// Runs act on the next modal dialog the code opens (a progress bar does not count).
