@@ -646,6 +646,8 @@ namespace Syncfusion.Windows.Forms.Grid
 			Grid.RaiseShowingDropDown(se);
 			if (se.Cancel) return;
 			container.Show(Grid, list, rc, se.Size, OnCloseDropDown);
+			// Again at the popup's height: a list that last dropped shorter would open scrolled.
+			Fill();
 		}
 
 		// Called before the list drops; set e.Cancel to keep it closed.
