@@ -174,6 +174,7 @@ namespace LANLETRA.HDT.Features.AddressTranslator
         {
             // clear the results 
             m_translationData.Clear();
+            m_gridObjects.Clear();
             m_physicalAddress = physicalAddress;
 
             m_core = Platform.Current[nodeIndex, coreIndex];
@@ -299,9 +300,13 @@ namespace LANLETRA.HDT.Features.AddressTranslator
                     {
                         // continue with collected next table entries for next level tables
                         m_tableIndex = m_newEntries.GetEnumerator();
-                        // If no next-level entries were collected, Current throws here, so each
-                        // level is assumed to yield at least one table.
-                        m_tableIndex.MoveNext();
+                        // If no next-level entries were collected, there is nothing left to
+                        // search and the work ends here.
+                        if (!m_tableIndex.MoveNext())
+                        {
+                            e.WorkIsDone = true;
+                            return;
+                        }
                         m_dataIndex = ((TableEntryData)m_tableIndex.Current).Entries.GetEnumerator();
                         // A fresh list is needed because m_tableIndex now enumerates the old one,
                         // and adding to a list while enumerating it throws.
