@@ -976,7 +976,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 			for (int i = 1; i <= gridCodeFlow.RowCount; i++)
 			{
 				string line = "";
-				for (int j = 1; j < gridCodeFlow.ColCount; j++)
+				for (int j = 1; j <= gridCodeFlow.ColCount; j++)
 				{
 					line += gridCodeFlow[i, j].Text + "  ";
 				}
