@@ -152,7 +152,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow {
 			ushort pageSize = 0, physAddrLen = 0;
 			(m_disasmDataObj as BTHBCodeFlowMemObj).GetPageInfo(out pageSize, out physAddrLen);
 			m_segment = (uint)((BTHBCodeFlowMemObj)m_disasmDataObj).Segment;
-			m_rip = ((BTHBCodeFlowMemObj)m_disasmDataObj).StartAddress;
+			m_rip = ((BTHBCodeFlowMemObj)m_disasmDataObj).StartAddress + (ulong)m_offset;
 			m_physAddr = ((BTHBCodeFlowMemObj)m_disasmDataObj).PhysicalAddress(m_offset);
 			m_pageSize = pageSize;
 			m_physAddrLen = physAddrLen;
