@@ -405,7 +405,7 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
                     if (!draminWay)
                     {
                         MemDisasmObj disasmObj = new MemDisasmObj();
-                        disasmObj.Create(Platform.Current[node, core], (ulong)0, currentAddr, ADDRESS_TYPE.LOGICAL, 
+                        disasmObj.Create(Platform.Current[node, core], (ulong)0, currentAddr & ~(ulong)0x3f, ADDRESS_TYPE.LOGICAL, 
                             (uint)64, false, (ulong)64, 0);
                         ((DisasmDataObj)disasmObj).ReadTarget();
                         byte[] DRAMbytes = ((DisasmDataObj)disasmObj).GetMemBytes(0, ((DisasmDataObj)disasmObj).NumOfBytes);
@@ -463,8 +463,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
                 writtenBytesField = l1CacheData.GetField("Index");
                 tagField = l1DTag.GetField("Tag");
 
-                ulong index = HDTUtilities.GetBitsValue(startAddress, writtenBytesField.StartBit, writtenBytesField.EndBit);
-                ulong tag = HDTUtilities.GetBitsValue(startAddress, tagField.StartBit, tagField.EndBit);
+                ulong index = HDTUtilities.GetBitsValue(currentAddr, writtenBytesField.StartBit, writtenBytesField.EndBit);
+                ulong tag = HDTUtilities.GetBitsValue(currentAddr, tagField.StartBit, tagField.EndBit);
 
                 for (int ways = 0; ways < l1DTag.MaxWay; ways++)
                 {
@@ -508,8 +508,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
                     writtenBytesField   = l1CacheData.GetField("Index");
                     tagField            = l1DTag.GetField("Tag");
 
-                    index = HDTUtilities.GetBitsValue(startAddress, writtenBytesField.StartBit, writtenBytesField.EndBit);
-                    tag = HDTUtilities.GetBitsValue(startAddress, tagField.StartBit, tagField.EndBit);
+                    index = HDTUtilities.GetBitsValue(currentAddr, writtenBytesField.StartBit, writtenBytesField.EndBit);
+                    tag = HDTUtilities.GetBitsValue(currentAddr, tagField.StartBit, tagField.EndBit);
 
                     for (int ways = 0; ways < l1DTag.MaxWay; ways++)
                     {
