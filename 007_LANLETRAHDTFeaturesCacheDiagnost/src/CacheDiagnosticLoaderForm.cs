@@ -37,6 +37,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 		private int inputStart = 0;
 		private ulong startAddress = 0;
 		private ulong numBytes = 0;
+		private int inputNode = 0;
+		private int inputCore = 0;
 		private System.Windows.Forms.ContextMenu contextMenu1;
 		private System.Windows.Forms.MenuItem miListHeader;
 		private System.Windows.Forms.MenuItem menuItem1;
@@ -480,11 +482,11 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 				
 				if(this.m_Controller.cdlVersion == "1.7")
 				{
-				// This scan never breaks, so every matching core is cleared and node and core end
-				// on the last match in node-then-core order. If nothing matches they stay 0, and
+				// This scan stops at the first match in node-then-core order, so only that core is
+				// cleared on this pass. If nothing matches node and core stay 0, and
 				// the reads below and the error message use node 0, core 0.
-				for(int n = 0; n < Platform.Current.NodeList.Count; n++)
-			 	for(int c = 0; c < (Platform.Current.NodeList[n] as Node).Cores.Count; c++)
+				for(int n = 0; n < Platform.Current.NodeList.Count && !flag; n++)
+			 	for(int c = 0; c < (Platform.Current.NodeList[n] as Node).Cores.Count && !flag; c++)
 				{
 					MailboxA = Platform.Current[n, c].RegisterArray.RegByID("10000000001");
 		  			MailboxD = Platform.Current[n, c].RegisterArray.RegByID("20000000002"); 
@@ -535,7 +537,7 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 				{
 					// This ends the run and moves the node/core selector to the reporting core.
 					// Later steps that use the selected core, such as the return-address step in
-					// ResumeTargetExecution and the input reply in tbConsole_KeyPress, then act on
+					// ResumeTargetExecution, then act on
 					// it.
 					case 0x20000: //Output String
 						this.tbConsole.Text += "Return Value: " + returnAddr.StrValue + Environment.NewLine;
@@ -562,6 +564,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 
 						startAddress = cbosrcaddr0.Value;
 						numBytes = MailboxB.Value;
+						inputNode = node;
+						inputCore = core;
 						break;
 					case 0x1FFFF: //Write
 						string myString = this.m_Controller.WriteBytesFromAddress(cbosrcaddr0.Value, MailboxB.Value, node, core);
@@ -702,6 +706,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 
 						startAddress = cbosrcaddr0.Value;
 						numBytes = MailboxB.Value;
+						inputNode = node;
+						inputCore = core;
 						break;
 					case 0x1FFFF: //Write
 						string myString = this.m_Controller.WriteBytesFromAddress(cbosrcaddr0.Value, MailboxB.Value, node, core);
@@ -931,24 +937,24 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 			if(this.tbConsole.ReadOnly == false && e.KeyChar == '\r')
 			{
 				// Takes everything typed since inputStart; Select clamps the oversized length to
-				// the end of the text. The last character is dropped before buffering, so the
-				// selection must hold at least one character.
+				// the end of the text. The last character, if any, is dropped before buffering.
 				tbConsole.Select(inputStart, tbConsole.Text.Length);
 				string selText = tbConsole.SelectedText;
 				tbConsole.Select(tbConsole.Text.Length, 0);
-				selText = selText.Remove(selText.Length-1, 1);
+				if(selText.Length > 0)
+					selText = selText.Remove(selText.Length-1, 1);
 				this.m_Controller.LoadInputByteBuffer(selText);
 
 				ulong addr = this.m_Controller.ReadBytesFromAddress(this.startAddress, 
-					this.numBytes, this.hdtFeatureController1.GetSelectedNode(), 
-					this.hdtFeatureController1.GetSelectedCore());
+					this.numBytes, this.inputNode, 
+					this.inputCore);
 
 				// The value from ReadBytesFromAddress goes back through the register with ID
-				// 10000000002, the one read as mailbox B for numBytes, always on the selected
-				// core. The console is made read-only again before the resume so later keys are
+				// 10000000002, the one read as mailbox B for numBytes, on the core that raised
+				// the request. The console is made read-only again before the resume so later keys are
 				// not taken as input.
-				Register input = Platform.Current[this.hdtFeatureController1.GetSelectedNode(), 
-					this.hdtFeatureController1.GetSelectedCore()].RegisterArray.RegByID("10000000002");
+				Register input = Platform.Current[this.inputNode, 
+					this.inputCore].RegisterArray.RegByID("10000000002");
 				input.Value = addr;
 				input.WriteReadTarget();
 					
@@ -983,6 +989,8 @@ namespace LANLETRA.HDT.Features.CacheDiagnosticLoader
 		
 		private void CacheDiagnosticLoaderForm_Closed(object sender, System.EventArgs e)
 		{
+			this.timer.Stop();
+			this.timer.Dispose();
 		}
 		public HDTFeatureController HDTFeatureController
 		{
