@@ -247,24 +247,29 @@ namespace LANLETRA.HDT.Features.Disassembly
                     //Check if read from L2
                     if (isDisplayL2)
                     {
+                        // L2 has its own tag and index layout, so both are taken from this line's address.
+                        ulong lineAddr = address - offsetInLine + (i - index) * (1UL << (int)(m_icData[node][core].GetField("Bank").EndBit + 1));
+                        ulong l2Tag = HDTUtilities.GetBitsValue(lineAddr, m_l2Tag[node][core].GetField("Tag").StartBit, m_l2Tag[node][core].GetField("Tag").EndBit);
+                        ulong l2Index = HDTUtilities.GetBitsValue(lineAddr, m_l2Data[node][core].GetField("Index").StartBit, m_l2Data[node][core].GetField("Index").EndBit);
                         for (way = 0; way < m_l2Tag[node][core].MaxWay; way++)
                         {
                             m_l2Tag[node][core].Reset();
                             m_l2Tag[node][core].SetFieldValue("WAY", (ulong)way);
-                            m_l2Tag[node][core].SetFieldValue("Index", i);
+                            m_l2Tag[node][core].SetFieldValue("Index", l2Index);
                             ArrayList batchItems = m_l2Tag[node][core].ReadBatchElements;
                             BatchElement[] ret = JTagLib.Current.HDT_DoBatch(batchItems);
                             batchItems = new ArrayList(ret);
                             m_l2Tag[node][core].ReadBatchElements = batchItems;
-                            if (m_l2Tag[node][core].GetField("Tag").Value == tag &&
-                                m_l2Tag[node][core].GetField("V").Value == 1)
+                            // An L2 line is valid by its state's valid bit (0x4), as L2CacheData writes it.
+                            if (m_l2Tag[node][core].GetField("Tag").Value == l2Tag &&
+                                (m_l2Tag[node][core].GetField("State").Value & 0x4) != 0)
                             {
                                 break;
                             }
                         }
                         if (way < m_l2Tag[node][core].MaxWay)
                         {
-                            ArrayList arrData = m_l2Data[node][core].BatchRead(way, (int)i, 1, m_l2Data[node][core].MaxBank);
+                            ArrayList arrData = m_l2Data[node][core].BatchRead(way, (int)l2Index, 1, m_l2Data[node][core].MaxBank);
                             foreach (CacheData data in arrData)
                             {
                                 cacheData.Add(new DisassemblyCacheData(DisassemblyCacheData.CacheDataType.L2Data, data));
