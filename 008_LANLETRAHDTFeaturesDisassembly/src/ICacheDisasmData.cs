@@ -178,8 +178,8 @@ namespace LANLETRA.HDT.Features.Disassembly
 
         public override UInt64 PhysicalAddress(uint offset)
         {
-            // Ignores the offset and always returns the aligned start address.
-            return m_start_address;
+            // Adds the offset to the aligned start address.
+            return m_start_address + offset;
         }
 
         public override bool ReadTarget()
