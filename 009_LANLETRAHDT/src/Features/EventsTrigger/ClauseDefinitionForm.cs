@@ -347,9 +347,9 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 				object ifObj = null;
 				if (ifexpr.LeftObj is ArrayList)
 				{
-					// LeftObj may be the nested list built by GetObjectList. Its first node's
-					// first core entry stands for the whole set when the cell is rebuilt.
-					ifObj = ((ArrayList)((ifexpr.LeftObj as ArrayList)[0]))[0];
+					// LeftObj may be the nested list built by GetObjectList. Its first listed
+					// node's first core entry stands for the whole set when the cell is rebuilt.
+					ifObj = FirstListedObject(ifexpr.LeftObj as ArrayList);
 				}
 				else
 				{
@@ -386,7 +386,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					gridIf[nRow,7].Text = ifexpr.RightItem;
 					if (ifexpr.RightObj is ArrayList)
 					{
-						ifObj = ((ArrayList)((ifexpr.RightObj as ArrayList)[0]))[0];
+						ifObj = FirstListedObject(ifexpr.RightObj as ArrayList);
 					}
 					else
 					{
@@ -443,7 +443,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 				object tenObj = null;
 				if (thenaction.ActionObj is ArrayList)
 				{
-					tenObj = ((ArrayList)((thenaction.ActionObj as ArrayList)[0]))[0];
+					tenObj = FirstListedObject(thenaction.ActionObj as ArrayList);
 				}
 				else
 				{
@@ -471,7 +471,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					gridThen[nRow,5].Text = thenaction.DataItem;
 					if (thenaction.DataObj is ArrayList)
 					{
-						tenObj = ((ArrayList)((thenaction.DataObj as ArrayList)[0]))[0];
+						tenObj = FirstListedObject(thenaction.DataObj as ArrayList);
 					}
 					else
 					{
@@ -684,6 +684,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					catch (Exception e)
 					{
 						Console.WriteLine(e.ToString());
+						bDataValid = false;
 					}
 
 				}
@@ -840,6 +841,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 					catch (Exception e)
 					{
 						Console.WriteLine(e.ToString());
+						bDataValid = false;
 					}
 				}
 			}
@@ -858,6 +860,19 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 				MessageBox.Show("Please select or enter data into empty buttons or required fields of blue background.", "Events Analyzer error");
 			}
 			return bDataValid;
+		}
+
+		/// <summary>
+		/// The first core entry of the first node that the nested list from GetObjectList holds.
+		/// </summary>
+		private static object FirstListedObject(ArrayList objList)
+		{
+			foreach (object nodeList in objList)
+			{
+				if (nodeList != null)
+					return ((ArrayList)nodeList)[0];
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -880,6 +895,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 				if (node < ETController.NumNodes && node != i)
 				{
 					objList.Add(null);
+					nNode++;
 					continue;
 				}
 				else
@@ -996,7 +1012,8 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 
 			// The sort fixes one order shared by the choice list, the index stored in ValueMember
 			// and the list kept in the left column's Tag. All three must agree.
-			regList.Sort(new RegisterSort());
+			if (regList != null)
+				regList.Sort(new RegisterSort());
 			
 			if (regList != null)
 			{
@@ -1466,7 +1483,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 				}
 			}
 			// this method stores the reginsters on the grid for later access
-			grid[nRow,nCol-1].Tag = regList.Registers;
+			grid[nRow,nCol-1].Tag = regList != null ? regList.Registers : null;
 
 			// The controller is created per call and disposed once its list is stored in the grid.
 			PCIRegistercontroller.Dispose();
