@@ -563,6 +563,8 @@ namespace LANLETRA.HDT.Features.EventsTrigger
                 int nCurrStateNum = nNextState;
                 foreach (ThenAction objThenAction in objPulseTrigThenActns)
                 {
+                    if (!more)
+                        break;
                     nSaveStateNum = nNextState;
                     more = objThenAction.Execute(Controller, ref nSaveStateNum);
                     // A pulse keeps the state the previous deferred action left, so it never
@@ -577,6 +579,8 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 
                 foreach (ThenAction objThenAction in objNewStateThenActns)
                 {
+                    if (!more)
+                        break;
                     nSaveStateNum = nNextState;
                     more = objThenAction.Execute(Controller, ref nSaveStateNum);
                     // Only the first "Go to State" runs; later ones are ignored. The same holds
@@ -586,6 +590,8 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 
                 foreach (ThenAction objThenAction in objStopThenActns)
                 {
+                    if (!more)
+                        break;
                     nSaveStateNum = nNextState;
                     more = objThenAction.Execute(Controller, ref nSaveStateNum);
                     break;
