@@ -286,6 +286,10 @@ namespace LANLETRA.HDT.Features.EventsTrigger
                     {
                          Controller.CheckMemoryInputCore(node, core, tgtObj as MemoryInputs);
                          data = Controller.GetMemoryData(tgtObj as MemoryInputs, ref dbRdyLow);
+                         if (dbRdyLow)
+                         {
+                              return true;
+                         }
                          srcData = LANLETRA.HDT.Functions.HDTUtilities.ConvertByteArrayToUlong(data);
                     }
                     else
@@ -474,6 +478,7 @@ namespace LANLETRA.HDT.Features.EventsTrigger
                     FileStream fs = new FileStream(m_actionRegAddr, FileMode.Open, FileAccess.Read);
                     byte[] data = new byte[fs.Length];
                     fs.Read(data, 0, data.Length);
+                    fs.Close();
                     info.AddValue("Then action file data", data);
                }
           }
