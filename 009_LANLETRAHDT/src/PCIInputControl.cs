@@ -36,8 +36,8 @@ namespace LANLETRA.HDT
 		/// </summary>
 		public int Bus{get{return (int)cbBus.Items[cbBus.SelectedIndex];}}
 		/// <summary>
-		/// Each getter needs a selected item. Typed text that matches no entry leaves SelectedIndex
-		/// at -1, and the indexer then throws. Items are boxed ints equal to their index.
+		/// Each getter needs a selected item. The combos are drop-down lists, so free text cannot
+		/// leave SelectedIndex at -1. Items are boxed ints equal to their index.
 		/// </summary>
 		public int Device{get{return (int)cbDevice.Items[cbDevice.SelectedIndex];}}
 		public int Function{get{return (int)cbFunction.Items[cbFunction.SelectedIndex];}}
@@ -117,6 +117,7 @@ namespace LANLETRA.HDT
 			// 
 			// cbBus
 			// 
+			this.cbBus.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbBus.Location = new System.Drawing.Point(48, 16);
 			this.cbBus.Name = "cbBus";
 			this.cbBus.Size = new System.Drawing.Size(64, 21);
@@ -124,6 +125,7 @@ namespace LANLETRA.HDT
 			// 
 			// cbDevice
 			// 
+			this.cbDevice.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbDevice.Location = new System.Drawing.Point(160, 16);
 			this.cbDevice.Name = "cbDevice";
 			this.cbDevice.Size = new System.Drawing.Size(64, 21);
@@ -131,6 +133,7 @@ namespace LANLETRA.HDT
 			// 
 			// cbFunction
 			// 
+			this.cbFunction.DropDownStyle = System.Windows.Forms.ComboBoxStyle.DropDownList;
 			this.cbFunction.Location = new System.Drawing.Point(280, 16);
 			this.cbFunction.Name = "cbFunction";
 			this.cbFunction.Size = new System.Drawing.Size(64, 21);
