@@ -364,9 +364,9 @@ namespace LANLETRA.HDT.Functions.BTHB
         {
             get
             {
-                // Adds bit 0 of byte 11 to byte 10, e.g. byte 10 = 0x0E and VM set gives 15, so
-                // the result ranges 0 to 256.
-                return (m_data[11] & 0x1) + m_data[10];
+                // Bit 0 of byte 11 is bit 8 above byte 10, e.g. byte 10 = 0x0E with that bit set
+                // gives 0x10E, so the result ranges 0 to 0x1FF.
+                return ((m_data[11] & 0x1) << 8) + m_data[10];
             }
         }
     }

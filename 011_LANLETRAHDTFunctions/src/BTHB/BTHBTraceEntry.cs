@@ -392,12 +392,12 @@ namespace LANLETRA.HDT.Functions.BTHB
 			get
 			{
 				// 0xffff is returned when the high half comes back empty. Otherwise the value is
-				// byte 10 plus bit 0 of byte 11.
+				// byte 10 with bit 0 of byte 11 as bit 8.
 				UInt16 interruptVector = 0xffff;
 				byte[] b = EntryHigh;
 				if ( b.Length > 0 )
 				{
-					interruptVector = (UInt16)( b[11] & 0x1 );
+					interruptVector = (UInt16)( ( b[11] & 0x1 ) << 8 );
 					interruptVector += b[10];
 				}
 				return interruptVector;
@@ -412,7 +412,7 @@ namespace LANLETRA.HDT.Functions.BTHB
 				byte[] b = XOR_EntryHigh;
 				if ( b.Length > 0 )
 				{
-					interruptVector = (UInt16)( b[11] & 0x1 );
+					interruptVector = (UInt16)( ( b[11] & 0x1 ) << 8 );
 					interruptVector += b[10];
 				}
 				return interruptVector;
