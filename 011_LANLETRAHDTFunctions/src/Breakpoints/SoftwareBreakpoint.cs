@@ -225,7 +225,11 @@ namespace LANLETRA.HDT.Functions.Breakpoints
             // nothing to restore.
             if (m_enabled)
             {
-                memObj.ReadTarget(1); 
+                if (memObj.ReadTarget(1) != MEM_WARNING_CODE.ACCESS_OK)
+                {
+                    Logger.log.Error("SWBP could not read " + m_address);
+                    return;
+                }
                 // The original byte must be saved before the trap byte is written, because it is
                 // the only copy used for the later restore.
                 m_opcode = memObj.GetMemByte(0);
