@@ -17,7 +17,7 @@ namespace HDT.Tests
 			Assert.Equal("31", v.ToString());
 			Assert.Equal("0000000000000000000000000000001F", v.ToString(FormatStyle.HEX));
 			Assert.Equal(new UInt128(1, 0x1F), UInt128.Parse("1000000000000001F"));
-			Assert.Null(new UInt128(0, 0).ToString());
+			Assert.Equal("0", new UInt128(0, 0).ToString());
 		}
 
 		[Fact]

@@ -169,7 +169,8 @@ namespace LANLETRA.HDT.Functions.DataType
 					ret += sum[i].ToString();
 				}
 			}
-			// When the value is zero no digit is ever printed, so the result is null and not "0".
+			// When the value is zero no digit is ever printed, so "0" is returned instead.
+			if (ret==null) ret = "0";
 			return ret;
 		}
 
@@ -517,9 +518,11 @@ namespace LANLETRA.HDT.Functions.DataType
 		/// <returns>The hash code.</returns>
 		public override int GetHashCode()
 		{
-			// The hash comes from the array reference and not its contents, so two equal values
-			// can hash differently.
-			return m_Data.GetHashCode();
+			// The hash comes from the nibble contents, so two equal values hash the same.
+			int hash = 0;
+			for(int i=0;i<m_Data.Length;i++)
+				hash = unchecked(hash*31 + m_Data[i]);
+			return hash;
 		}
 
 		/// <summary>
@@ -572,7 +575,7 @@ namespace LANLETRA.HDT.Functions.DataType
 		string IFormattable.ToString(string format, IFormatProvider  formatProvider)
 		{
 			if (format==null)
-				throw new ArgumentNullException("Format should be null");
+				return ToString(FormatStyle.DECIMAL);
 			// An empty format string is treated the same as "D".
 			if (format=="")
 				return ToString(FormatStyle.DECIMAL);
