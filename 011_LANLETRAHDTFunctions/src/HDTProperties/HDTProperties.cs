@@ -119,7 +119,10 @@ namespace LANLETRA.HDT.Functions.HDTProperties
 				// Values are copied into the current DataSet before the cache is cleared, so the
 				// next GetProperties rebuilds Property objects from the copied rows.
 				SetConfigValue(value);
-				m_hash.Clear();
+				if (m_hash != null)
+				{
+					m_hash.Clear();
+				}
 			}
 		}//end CurrentConfig
 		#endregion
@@ -133,9 +136,12 @@ namespace LANLETRA.HDT.Functions.HDTProperties
 		/// </summary>
 		private void SetConfigValue(DataSet savedConfig)
 		{
-			// GetFeatures returns null when there is no PropertyPage table, and the foreach then
-			// throws.
+			// GetFeatures returns null when there is no PropertyPage table, and nothing is copied.
 			ArrayList list = GetFeatures();
+			if (list == null)
+			{
+				return;
+			}
 			foreach (string feature in list)
 			{
 				DataRow[] updatedRows = GetChildRows(feature,"PropertyPage");
@@ -854,7 +860,7 @@ namespace LANLETRA.HDT.Functions.HDTProperties
 				return false;
 			}
 			// set the new color value of the parameter
-			p.Value = c.Name;
+			p.Value = c.IsNamedColor ? c.Name : string.Format("{0}, {1}, {2}, {3}", c.A, c.R, c.G, c.B);
 			Properties.Save();
 			return true;
 		}
