@@ -99,12 +99,12 @@ namespace LANLETRA.HDT.Functions
         }
 
         /// <summary>
-        /// The range is inclusive. A 64-bit field, 0 to 63, shifts 1UL by 64, and C# masks that
-        /// shift count to 0, so the mask works out to 0 rather than all ones.
+        /// The range is inclusive. A 64-bit field, 0 to 63, uses a mask of all ones.
         /// </summary>
         public static ulong GetBits(ulong val, int startBit, int endBit)
         {
-            return (val >> startBit) & ((1UL << (endBit - startBit + 1)) - 1);
+            int width = endBit - startBit + 1;
+            return (val >> startBit) & (width >= 64 ? 0xFFFFFFFFFFFFFFFF : ((1UL << width) - 1));
         }
 
         public static byte GetBit(ulong val, int bit)
