@@ -202,6 +202,7 @@ namespace LANLETRA.HDT.Functions.HTTrace
 			if (m_nameEncodings.ContainsKey(name))
 			{
 				ce = m_nameEncodings[name] as CommandEncoding;
+				ce = new CommandEncoding(ce.CommandType, ce.SubFields(true), ce.SubFields(false), ce.Mask, ce.Name);
 			}
 			
 			return ce;
@@ -217,6 +218,7 @@ namespace LANLETRA.HDT.Functions.HTTrace
 					if (key.StartsWith(name))
 					{
 						ce = m_nameEncodings[key] as CommandEncoding;
+						ce = new CommandEncoding(ce.CommandType, ce.SubFields(true), ce.SubFields(false), ce.Mask, ce.Name);
 						break;
 					}
 				}
@@ -509,9 +511,12 @@ namespace LANLETRA.HDT.Functions.HTTrace
 		{
 			if (HasField(field))
 			{
+				CmdType oldType = m_cmdType;
 				HDTData data = new HDTData(((ulong)m_cmdType).ToString("X"), 6);
 				data.SetBits(fieldVal, field.StartBit, field.EndBit);
 				m_cmdType = (CmdType)data.Value;
+				if (m_name == CommandEncodings.ToString(oldType))
+					m_name = CommandEncodings.ToString(m_cmdType);
 				data = null;
 			}
 		}
