@@ -10,7 +10,7 @@ namespace LANLETRA.HDT.Functions.JTAG
 		public const int _MCW_EM			= 0x0008001F; // all _EM_ bit fields of _controlfp() -- not defined in float.h
 		public const int _EM_INVALID        = 0x00000010;
 
-		[DllImport("msvcrt.dll")]
+		[DllImport("msvcrt.dll", CallingConvention = CallingConvention.Cdecl)]
 		public static extern int _controlfp ( int IN_New, int IN_Mask );
 
 		public static void TurnOffFPException()
