@@ -1072,7 +1072,7 @@ namespace LANLETRA.HDT.Functions.Memory
 
 			m_memBufIdx = i;
 
-			return true;
+			return ret;
 		}
 
 		/// <summary>
