@@ -754,9 +754,9 @@ namespace LANLETRA.HDT.Functions.Memory
                     prependIndex--;
                 }
 
-                // The loop stops before prependIndex, so the prepended buffer at that index is not
-                // copied.
-                for (int i = 0; i < prependIndex; i++)
+                // The loop copies every remaining prepended buffer, up to and including
+                // prependIndex.
+                for (int i = 0; i <= prependIndex; i++)
                 {
                     memBuffers.Add(prependData.m_memoryBuffers[i]);
                 }
@@ -882,6 +882,10 @@ namespace LANLETRA.HDT.Functions.Memory
                 UInt32 curDirtyOffset = m_data.GetDirtyOffset;
 
                 MemoryBuffer2 memBuffer = GetMemoryBuffer2((int)curDirtyOffset, ref warningCodeNotUsed);
+                if (memBuffer == null)
+                {
+                    break;
+                }
                 UInt32 memBufferOffset = curDirtyOffset - (UInt32)memBuffer.Offset;
 
                 // Each pass takes the dirty bytes up to the end of one buffer, so the emitted
