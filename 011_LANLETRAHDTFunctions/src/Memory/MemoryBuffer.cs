@@ -74,8 +74,8 @@ namespace LANLETRA.HDT.Functions.Memory
         protected uint GetValidNumBytes(uint offset, uint numBytes)
         {
             // Widened to long so that the offset plus the count cannot wrap around uint.
-            long end = m_offset + NumOfBytes;
-            long tend = offset + numBytes;
+            long end = (long)m_offset + NumOfBytes;
+            long tend = (long)offset + numBytes;
             if(tend > end)
             {
                 // This clips the count to the window: with the end at 0x110, offset 0x108 and 16
@@ -181,8 +181,8 @@ namespace LANLETRA.HDT.Functions.Memory
             {
                 return 0;
             }
-            // m_xorBuffer is only filled by a read on a node with a slave, and its length is that
-            // read's count.
+            // m_xorBuffer is only filled by a read on a node with a slave, and it spans the whole
+            // window.
             data = m_xorBuffer[offset - m_offset];
             return 1;
         }
@@ -414,10 +414,13 @@ namespace LANLETRA.HDT.Functions.Memory
 
                 // Bytes that differ between the two reads are set in m_xorBuffer, and bytes that
                 // match are 0.
-                m_xorBuffer = new byte[numb];
+                if (m_xorBuffer == null || m_xorBuffer.Length != NumOfBytes)
+                {
+                    m_xorBuffer = new byte[NumOfBytes];
+                }
                 for(int c=0; c<memBuf.Length;c++)
                 {
-                    m_xorBuffer[c] = (byte)(memBuf[c]^memBufbackup[c]);
+                    m_xorBuffer[(int)(offset - m_offset) + c] = (byte)(memBuf[c]^memBufbackup[c]);
                 }
                 jlc.OpType = 1;
                 JTagLib.Current.SetSherlockValue(jlc);
