@@ -351,6 +351,10 @@ namespace LANLETRA.HDT.Functions.Memory
 			{
 				ArrayList tmp;
 
+				if (numOfBytes > m_dirtyData.Count)
+				{
+					numOfBytes = m_dirtyData.Count;
+				}
 				// Here numOfBytes must not exceed the dirty list length or GetRange throws.
 				tmp = m_dirtyData.GetRange(0, numOfBytes);
 
@@ -367,8 +371,15 @@ namespace LANLETRA.HDT.Functions.Memory
 		public void ResetWrittenToDirty()
 		{
 			// add back the dirty range data 
-			m_dirtyRangeStart = m_writtenRangeStart;
-			// Only the start is restored; the dirty range end is left as it was.
+			if (m_writtenRangeStart >= 0)
+			{
+				m_dirtyRangeStart = m_writtenRangeStart;
+				// The dirty range end is kept unless the range was fully written.
+				if (m_dirtyRangeEnd < 0)
+				{
+					m_dirtyRangeEnd = m_writtenRangeEnd;
+				}
+			}
 			m_writtenRangeStart = -1;
 			m_writtenRangeEnd = -1;
 
