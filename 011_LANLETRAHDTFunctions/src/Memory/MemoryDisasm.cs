@@ -249,6 +249,14 @@ namespace LANLETRA.HDT.Functions.Memory
 			// Read from the starting disassembly offset
 			if (ReadTarget((uint)numBytes + 16) == 0)
 			{
+				// The last instruction may have been shortened at the previous read's end; it is
+				// dropped and decoded again from its start now that the bytes after it are read.
+				if (m_instructions.Count > 0)
+				{
+					InstructionData last = (InstructionData)m_instructions[m_instructions.Count - 1];
+					startDisassembleOffset = (int)last.Offset;
+					m_instructions.RemoveAt(m_instructions.Count - 1);
+				}
 				int endIndex;
 				if (m_instructions.Count < 1)
 				{
@@ -271,7 +279,11 @@ namespace LANLETRA.HDT.Functions.Memory
 				RemoveData((uint)endDisassembleOffset, false);
 
 				// if instruction not found, decrement disassemble end offset until we find one
-				if (index == -1)
+				if (index == -1 && m_instructions.Count == 0)
+				{
+					index = 0;
+				}
+				else if (index == -1)
 				{
 					// No instruction begins exactly at the end offset, so step back byte by byte
 					// to the instruction that straddles it; the first instruction is at offset 0
@@ -285,7 +297,8 @@ namespace LANLETRA.HDT.Functions.Memory
 					// Adjust the instruction containing the offset by removing defunct instruction bytes
 					InstructionData tmp = m_instructions[index] as InstructionData;
 					// The straddling instruction is shortened to end at the trimmed buffer end,
-					// e.g. offset 98 with 5 bytes and DataCount 100 becomes 2 bytes.
+					// e.g. offset 98 with 5 bytes and DataCount 100 becomes 2 bytes; the next read
+					// decodes it again whole.
 					tmp.NumBytes = DataCount - (int)tmp.Offset;
 					// Keep the shortened instruction; only the ones after it are removed.
 					index++;
