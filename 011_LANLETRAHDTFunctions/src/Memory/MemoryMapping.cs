@@ -487,7 +487,7 @@ namespace LANLETRA.HDT.Functions.Memory
             if (fixedREgHardOverrideReg != null)
             {
                 fixedREgHardOverrideReg.SetFieldValue("MtrrFixDramModEn", saveModEnRegIdx);
-                funcStatus = fixedREgHardOverrideReg.WriteDirty();
+                funcStatus &= fixedREgHardOverrideReg.WriteDirty();
             }
             return funcStatus;
         }
