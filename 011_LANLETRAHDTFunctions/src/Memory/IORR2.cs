@@ -42,6 +42,8 @@ namespace LANLETRA.HDT.Functions.Memory
                         }
                     }
                 }
+                // No IORR matched: the type and bus stay set from the MTRR step.
+                return true;
             }
             return false;
         }

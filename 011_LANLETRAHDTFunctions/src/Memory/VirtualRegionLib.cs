@@ -236,9 +236,9 @@ namespace LANLETRA.HDT.Functions.Memory
                 }
             }
 
-            // If the MTRR lookup succeeded but no IORR matched, this still returns false while the
-            // type stays set from the MTRR step.
-            return false;
+            // If the MTRR lookup succeeded but no IORR matched, the type and bus stay set from the
+            // MTRR step.
+            return true;
         }
     }
     #endregion IORR
