@@ -112,14 +112,14 @@ namespace LANLETRA.HDT.Functions.OperatingMode
 				JTagLib.Current.HDT_ReadBlock ( m_coreMask, 4, m_address, m_bytes, block );
 				m_data = HDTUtilities.ConvertByteArrayToUlong ( block );
 				m_state = VALUE_STATUS.REFRESHED;
+				return true;
 			}
 			catch ( Exception )
 			{
 				Console.WriteLine ( "Fail to access JTagLib." );
 			}
 
-			// Returns false even after a successful read; use DataState to tell whether the value
-			// was refreshed.
+			// Returns false when the read failed; the previous value is kept.
 			return false;
 		}
 
@@ -132,12 +132,13 @@ namespace LANLETRA.HDT.Functions.OperatingMode
 				byte[] block = HDTUtilities.ConvertUlongToByteArray ( m_data );
 				JTagLib.Current.HDT_WriteBlock ( m_coreMask, 4, m_address, m_bytes, block );
 				m_state = VALUE_STATUS.WRITTEN;
+				return true;
 			}
 			catch ( Exception )
 			{
 				Console.WriteLine ( "Fail to access JTagLib." );
 			}
-			// Returns false whether the write succeeded or not; DataState becomes WRITTEN only on
+			// Returns false when the write failed; DataState becomes WRITTEN only on
 			// success.
 			return false;
 		}
