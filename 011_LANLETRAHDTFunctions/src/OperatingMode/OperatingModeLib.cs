@@ -232,12 +232,6 @@ namespace LANLETRA.HDT.Functions.OperatingMode
                 linear = GetSMMLinearAddress(core, offset);
                 return linear;
             }
-            // With paging off, the offset is returned as the linear address and the segment base
-            // is ignored.
-            if (!opMode.CR0_PG)
-            {
-                return offset;
-            }
             ulong desc = 0;
 
             // See if the entry is in the LDT or GDT
@@ -255,9 +249,13 @@ namespace LANLETRA.HDT.Functions.OperatingMode
             ulong physical = 0;
             string errorMsg = "";
 
-            // The descriptor table base is linear, so it is translated through paging before the
-            // physical read.
-            if (!opMode.GetPhysicalAddress(descTableIndex + desc, out physical, out errorMsg))
+            // The descriptor table base is linear, so with paging on it is translated through paging
+            // before the physical read; with paging off it is used as the physical address.
+            if (!opMode.CR0_PG)
+            {
+                physical = descTableIndex + desc;
+            }
+            else if (!opMode.GetPhysicalAddress(descTableIndex + desc, out physical, out errorMsg))
             {
                 throw new PageTableException(errorMsg);
             }
@@ -274,6 +272,7 @@ namespace LANLETRA.HDT.Functions.OperatingMode
             catch (Exception)
             {
                 Console.WriteLine("Fail to access JTagLib.");
+                throw new PageTableException("Unable to read segment descriptor at 0x" + physical.ToString("X"));
             }
 
             // Base bits 23:0 are in descriptor bits 39:16 and base bits 31:24 are in bits 63:56;
