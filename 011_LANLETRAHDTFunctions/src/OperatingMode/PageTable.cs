@@ -110,6 +110,7 @@ namespace LANLETRA.HDT.Functions.OperatingMode
                 catch (JTagLibException exception)
                 {
                     Logger.log.Error(exception);
+                    throw new PageTableException("Unable to read table entry at 0x" + m_entryAddress.ToString("X"));
                 }
             }
             return m_tableEntry;
