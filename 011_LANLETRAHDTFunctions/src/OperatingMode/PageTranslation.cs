@@ -70,7 +70,10 @@ namespace LANLETRA.HDT.Functions.OperatingMode
                 if ((funcReturn) && (m_pageTables.Count > 0))
                 {
                     Register cr3Reg = core.RegisterArray.RegByID("2000000010A");
-                    cr3Reg.ReadTarget();
+                    if (!cr3Reg.ReadTarget())
+                    {
+                        return entryAddress;
+                    }
                     ulong tableBase = cr3Reg.Value;
 
                     ulong entryNext = (m_pageTables[0] as PageTable).GetTableEntry(core, tableBase, virtualAddress);
@@ -196,7 +199,10 @@ namespace LANLETRA.HDT.Functions.OperatingMode
             {
               
                 Register cr3Reg = core.RegisterArray.RegByID("2000000010A");
-                cr3Reg.ReadTarget();
+                if (!cr3Reg.ReadTarget())
+                {
+                    return numPages;
+                }
                 ulong tableBase = cr3Reg.Value;
 
                 PageTable firstPageTable = (m_pageTables[0] as PageTable);
