@@ -152,6 +152,7 @@ namespace LANLETRA.HDT.Functions.PCB
 				throw new ApplicationException ( "LANLETRA.HDT.Functions.Systems.DieK8.UpdateL2CacheInfo ( ):\n Either Processor object or register SYS_INITL invalid" );
 			}
 
+			m_L2CacheOnDie = true;
 			UInt16	nL2SizeInKB = 1024;
 
 			if ( 0 < ( IL2Size & 0x01 ) )
@@ -232,6 +233,7 @@ namespace LANLETRA.HDT.Functions.PCB
 				throw new ApplicationException ( "LANLETRA.HDT.Functions.Systems.DieClawhammer.UpdateL2CacheInfo ( ):\n Either Processor object or register SYS_INITL invalid" );
 			}
 
+			m_L2CacheOnDie = true;
 			UInt16	nL2SizeInKB = 256;
 			if ( 0 < ( IL2Size & 0x01 ) && 2 > IL2Region )
 			{
