@@ -102,9 +102,9 @@ namespace LANLETRA.HDT.Functions.PCIDevices
                     DevNumberIns = DevNumberIns & 0x0000F8000;
                     ulong FunNumberIns = ((ulong)m_functionNumber) << 12;
                     FunNumberIns = FunNumberIns & 0x0000007000;
-                    // The shift is applied to the byte offset, not the dword index. For example,
-                    // offset 0x100 becomes 0x400 after masking, not 0x100.
-                    ulong OffSetIns = OffSet << 2;
+                    // The offset is already in bytes, so it is used unshifted. For example,
+                    // offset 0x100 stays 0x100 after masking.
+                    ulong OffSetIns = OffSet;
                     OffSetIns = OffSetIns & 0x000000000FFC;
 
                     addressIns += BusNumberIns + DevNumberIns + FunNumberIns + OffSetIns;
@@ -124,10 +124,9 @@ namespace LANLETRA.HDT.Functions.PCIDevices
                     addressIns |= m_offSet;
 
                     // The address dword must reach port CF8 before the data is written to CFC,
-                    // because CFC acts on the last address latched. The CPU mask 1 is fixed here
-                    // rather than m_cpuMask.
-                    JTagLib.Current.HDT_Write(1, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, addressIns);
-                    JTagLib.Current.HDT_Write(1, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32, m_value);
+                    // because CFC acts on the last address latched. Both go to this cell's CPU mask.
+                    JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, addressIns);
+                    JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32, m_value);
                     
                     // Set only on the standard-space path. After an extended write, the status
                     // stays as it was.
@@ -166,7 +165,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
                     DevNumberIns = DevNumberIns & 0x0000F8000;
                     ulong FunNumberIns = ((ulong)m_functionNumber) << 12;
                     FunNumberIns = FunNumberIns & 0x0000007000;
-                    ulong OffSetIns = OffSet << 2;
+                    ulong OffSetIns = OffSet;
                     OffSetIns = OffSetIns & 0x000000000FFC; 
 
                     addressIns += BusNumberIns + DevNumberIns + FunNumberIns + OffSetIns;
