@@ -176,7 +176,7 @@ namespace LANLETRA.HDT.Functions.Registers
                 // This label says writing, though it introduces the read sequence.
                 strRetVal += "# Begin writing " + Name + Environment.NewLine;
                 ulong bus = (ulong)(24 + m_nodeIndex) << 11;
-                ulong shadowIndex = Address | 0x40000000;
+                ulong shadowIndex = Address;
                 ulong pciAddr;
 
             	pciAddr = 0x80000000 | bus | 0x200;
