@@ -91,7 +91,7 @@ namespace LANLETRA.HDT.Functions.Registers {
                                                     lowWord, 
                                                     highWord
                                                    };
-                tempCode += string.Format("$retStatus = hdtPerl::write_io32 0x0, 0xCFC, {2}, 0x{3:x8}, 0x{4:x8};" + Environment.NewLine, para);
+                tempCode += string.Format("$retStatus = hdtPerl::write_io32 0x0, 0x" + (0xCFC + (this.Address & 3)).ToString("X") + ", {2}, 0x{3:x8}, 0x{4:x8};" + Environment.NewLine, para);
 
                 tempCode = tempCode + "# End writing " + this.Name + Environment.NewLine;
             }
@@ -164,10 +164,9 @@ namespace LANLETRA.HDT.Functions.Registers {
                     tdev &= (ulong)0xF8000;
                     ulong tfunc = Convert.ToUInt64(this.m_function) <<12;
                     tfunc &= (ulong)0x7000;
-                    // The shift by 2 treats Address as a dword index, not a byte offset, so the
-                    // 0xFFC mask keeps dword indexes 0 to 1023. For example, Address 0x100 becomes
-                    // 0x400.
-                    ulong taddr = this.Address << 2;
+                    // Address is a byte offset, and the 0xFFC mask keeps its dword-aligned part
+                    // within the 4K space. For example, Address 0x104 stays 0x104.
+                    ulong taddr = this.Address;
                     taddr &= (ulong)0xFFC;
                     tAddress = tMask + tbus + tdev + tfunc + taddr;
 
@@ -187,10 +186,9 @@ namespace LANLETRA.HDT.Functions.Registers {
                     regValue |= this.Address;
 
                     // The address write to 0xCF8 must come before the data access on 0xCFC. Both
-                    // use the static m_CpuMask, and every constructor that takes a bus number
-                    // overwrites it.
-                    JTagLib.Current.HDT_Write(m_CpuMask, 5, 0xCF8, 32, regValue);
-                    regValue = JTagLib.Current.HDT_Read(m_CpuMask, 5, 0xCFC, 32);
+                    // use this register's own CPU mask.
+                    JTagLib.Current.HDT_Write(this.m_cpuMask, 5, 0xCF8, 32, regValue);
+                    regValue = JTagLib.Current.HDT_Read(this.m_cpuMask, 5, 0xCFC, 32);
                     #endregion
                 }
 
@@ -258,7 +256,7 @@ namespace LANLETRA.HDT.Functions.Registers {
                             tdev &= (ulong)0xF8000;
                             ulong tfunc = Convert.ToUInt64(this.m_function) <<12;
                             tfunc &= (ulong)0x7000;
-                            ulong taddr = this.Address << 2;
+                            ulong taddr = this.Address;
                             taddr &= (ulong)0xFFC;
                             tAddress = tMask + tbus + tdev + tfunc + taddr;
 
@@ -273,8 +271,10 @@ namespace LANLETRA.HDT.Functions.Registers {
                             writeValue &= 0x00000000FFFFFF03;
                             writeValue |= this.Address;
 
-                            JTagLib.Current.HDT_Write(m_CpuMask, 5, 0xCF8, 32, writeValue);
-                            JTagLib.Current.HDT_Write(m_CpuMask, 5, 0xCFC, 32, this.Value);
+                            // A register narrower than a dword is written at its own byte of the data
+                            // port, so the neighbouring fields are left as they are.
+                            JTagLib.Current.HDT_Write(this.m_cpuMask, 5, 0xCF8, 32, writeValue);
+                            JTagLib.Current.HDT_Write(this.m_cpuMask, 5, 0xCFC + (this.Address & 3), (byte)this.ValueSizeInBits, this.Value);
                             #endregion
                         }
                     }
