@@ -73,7 +73,7 @@ namespace LANLETRA.HDT.Functions.WinSymbols
         private int m_curModIdx;
         /// <summary>
         /// Index of the known module whose end is highest while still below the searched address,
-        /// or -1 once a containing module has been found. CreateModuleObj uses it to stop its
+        /// or -1 once a containing module has been found or when none lies below. CreateModuleObj uses it to stop its
         /// backward scan.
         /// </summary>
         private int m_closestModIdx;
@@ -102,6 +102,11 @@ namespace LANLETRA.HDT.Functions.WinSymbols
 
         public WinSymbolsController()
         {
+            m_symEng = new WinSymbolEngine();
+            m_subroutineSymbol = "";
+            m_symEngPdbFile = "";
+            m_curModIdx = -1;
+
             JTagOperation.OnDBReadyAssertedAll += this.JTagOperation_OnDBReadyAssertedAll;
         }
 
@@ -303,6 +308,10 @@ namespace LANLETRA.HDT.Functions.WinSymbols
                     // The hex text is taken to end at its "h" suffix. Both the removed span and
                     // the parenthesized copy include that suffix.
                     int endIdx = instr.MnemonicCode.IndexOf("h", idx);
+                    if (endIdx < 0)
+                    {
+                        return;
+                    }
                     effLinAddrHexStr = "";
                     if (endIdx >= 0)
                     {
@@ -319,7 +328,7 @@ namespace LANLETRA.HDT.Functions.WinSymbols
         private ModuleInfo GetModuleContainAddr(Core core, UInt64 linAddr)
         {
             ModuleInfo mod = null;
-            m_closestModIdx = 0;
+            m_closestModIdx = -1;
 
             // Check module list
             if (m_curModIdx >= 0 && m_curModIdx < m_modulesList.Count &&
@@ -338,9 +347,9 @@ namespace LANLETRA.HDT.Functions.WinSymbols
                     m_closestModIdx = -1;
                     return mod;
                 }
-                // Tracks the nearest module lying wholly below linAddr. Index 0 is the starting
-                // candidate.
-                if (linAddr > mod.EndAddress && mod.EndAddress > (m_modulesList[m_closestModIdx] as ModuleInfo).EndAddress)
+                // Tracks the nearest module lying wholly below linAddr. The first such module is the
+                // starting candidate.
+                if (linAddr > mod.EndAddress && (m_closestModIdx < 0 || mod.EndAddress > (m_modulesList[m_closestModIdx] as ModuleInfo).EndAddress))
                 {
                     m_closestModIdx = m_curModIdx;
                 }
@@ -450,6 +459,11 @@ namespace LANLETRA.HDT.Functions.WinSymbols
                 return null;
             }
             imageSize = BitConverter.ToUInt32(memIO.GetMemBytes(), 0);
+            if (linearAddress >= startAddr + imageSize)
+            {
+                m_errorMsg = "Failed to get symbols: could not find the module" + helpMsg;
+                return null;
+            }
 
             // Get relative virtual address of the debug data directory
             UInt32 debugDataDirOffset = 0;
