@@ -277,7 +277,7 @@ namespace LANLETRA.HDT.HDTLib
 				// the exact count is enforced later by SetEntryCount.
 				ulong offset = tempValue * 36;
 				// first check if read crosses base address
-				if (startAddr - offset >= baseAddr)
+				if (offset <= startAddr - baseAddr)
 				{
 					startAddr -= offset;
 				}
@@ -614,6 +614,17 @@ namespace LANLETRA.HDT.HDTLib
 				m_firstEntry = BTHBHeaderSize + (index * BTHBEntry.Size);
 				m_totalEntries = (int)(m_stream.Length - m_firstEntry) / BTHBEntry.Size;
 				m_bthbEntries = orgCount;
+				if (m_regLoadEntries != null)
+				{
+					for (int i = m_regLoadEntries.Count - 1; i >= 0; i--)
+					{
+						int shifted = (int)m_regLoadEntries[i] - index;
+						if (shifted < -1)
+							m_regLoadEntries.RemoveAt(i);
+						else
+							m_regLoadEntries[i] = shifted;
+					}
+				}
 			}
 		}
 	}
