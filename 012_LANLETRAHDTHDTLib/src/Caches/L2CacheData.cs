@@ -88,7 +88,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 					// Best fit picks the way afresh for every line, so the way computed from the
 					// address offset above is not used.
 					m_way = 0;
-					for(int wayCount = 0; wayCount <= m_caData.MaxWay; wayCount++){
+					for(int wayCount = 0; wayCount < m_caData.MaxWay; wayCount++){
 						m_caTag.Reset();
 						m_caTag.SetFieldValue("Index",l2Index);
 						m_caTag.SetFieldValue("WAY",(ulong)wayCount);
@@ -104,7 +104,7 @@ namespace LANLETRA.HDT.HDTLib.Caches{
 					}
 					// This pass runs only when no way matched, and takes the lowest way whose
 					// valid bit is clear.
-					for(int wayCount = 0; wayCount <= m_caData.MaxWay && !bestFit; wayCount++){
+					for(int wayCount = 0; wayCount < m_caData.MaxWay && !bestFit; wayCount++){
 						m_caTag.Reset();
 						m_caTag.SetFieldValue("Index",l2Index);
 						m_caTag.SetFieldValue("WAY",(ulong)wayCount);
