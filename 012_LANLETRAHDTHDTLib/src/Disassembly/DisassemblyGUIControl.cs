@@ -54,6 +54,8 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			GridMemData.CurrentCellMoved -= new GridCurrentCellMovedEventHandler(this.GridMemData_CurrentCellMoved);
 			GridAutoTrack.CurrentCellChanged -= new System.EventHandler(this.GridAutoTrack_CurrentCellChanged);
 			AutoTrackEnabled = true;
+			GridMemData.CurrentCellMoved += new GridCurrentCellMovedEventHandler(this.GridMemData_CurrentCellMoved);
+			GridAutoTrack.CurrentCellChanged += new System.EventHandler(this.GridAutoTrack_CurrentCellChanged);
 
 			m_controller.CheckOpMode = checkOpMode;
 		}
@@ -536,19 +538,19 @@ namespace LANLETRA.HDT.HDTLib.Disassembly
 			if (csripMatched || isHwBp || isSwBp)
 			{
 				imageIndex = GetImageIndex(csripMatched, isHwBp, hwbpEnabled, isSwBp, swbpEnabled);
-				if (csripMatched)
+			}
+			if (csripMatched)
+			{
+				for (int i = 1; i <= GridMemData.ColCount; i++)
 				{
-					for (int i = 1; i <= GridMemData.ColCount; i++)
-					{
-						GridMemData[row, i].BackColor = Color.LightBlue;
-					}
+					GridMemData[row, i].BackColor = Color.LightBlue;
 				}
-				else if (GridMemData[row, 3].BackColor == Color.LightBlue)
+			}
+			else if (GridMemData[row, 3].BackColor == Color.LightBlue)
+			{
+				for (int i = 1; i <= GridMemData.ColCount; i++)
 				{
-					for (int i = 1; i <= GridMemData.ColCount; i++)
-					{
-						GridMemData[row, i].BackColor = SystemColors.InactiveBorder;
-					}
+					GridMemData[row, i].BackColor = SystemColors.InactiveBorder;
 				}
 			}
 			GridMemData[row, c_BpCol].ImageIndex = imageIndex;
