@@ -85,7 +85,7 @@ namespace LANLETRA.HDT.HDTLib
                     if (lastRow < gridPrintpage.Grid.Model.RowCount)
                     {
                         // We haven't reached all rows
-                        iGridPointer = lastRow;
+                        iGridPointer = Math.Max(lastRow, iGridPointer + 1);
                     }
                     else
                     {
