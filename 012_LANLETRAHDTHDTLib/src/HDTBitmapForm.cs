@@ -193,8 +193,8 @@ namespace LANLETRA.HDT.HDTLib
             string spacerString = "";
             ulong compare;
 
-            // Adds the remainder mod 8. For example, 12 becomes 16 and 8 stays 8.
-            maxBits += maxBits%8;
+            // Rounds a positive count up to a multiple of 8. For example, 12 becomes 16 and 8 stays 8.
+            if (maxBits > 0) maxBits += (8 - maxBits%8) % 8;
             // Width is limited to 128 columns, and a negative width also falls back to 128.
             if (maxBits > 128) maxBits = 128;
             if (maxBits < 0) maxBits = 128;
@@ -410,7 +410,22 @@ namespace LANLETRA.HDT.HDTLib
         {
             // Fires while a hex cell is being edited, so the checkboxes follow the typed digit
             // before the cell is left.
-            ConvertFieldToChecks(hdtGridControl1.CurrentCell.ColIndex, e.Text);
+            try
+            {
+                ConvertFieldToChecks(hdtGridControl1.CurrentCell.ColIndex, e.Text);
+            }
+            catch (FormatException)
+            {
+                e.Cancel = true;
+            }
+            catch (ArgumentException)
+            {
+                e.Cancel = true;
+            }
+            catch (OverflowException)
+            {
+                e.Cancel = true;
+            }
         }
 
         private void hdtGridControl1_CurrentCellChanged(object sender, System.EventArgs e)
