@@ -634,11 +634,12 @@ namespace LANLETRA.HDT.HDTLib
 		public void SetNodeCore(int node, int core)
 		{
 			// Selecting the node repopulates the cores before the core index is applied. The
-			// bounds check uses the core count from before the repopulation.
+			// core index is checked again against the repopulated list.
 			if(cbNode.Items.Count > node && cbCore.Items.Count > core)
 			{
 				this.cbNode.SelectedIndex = node;
-				this.cbCore.SelectedIndex = core;
+				if(cbCore.Items.Count > core)
+					this.cbCore.SelectedIndex = core;
 			}
 		}
 
@@ -659,7 +660,8 @@ namespace LANLETRA.HDT.HDTLib
 				// index. That selection stays unchanged.
 				args.currentNode = m_selectedNode;
 				args.currentCore = m_selectedCore;
-				m_readEnabled = buRead.Enabled;
+				if(buRead.Enabled)
+					m_readEnabled = true;
 				buRead.Enabled = false;
 
 				// In cases of >1 nodes are available with no 'all nodes'
