@@ -163,6 +163,9 @@ namespace LANLETRA.HDT.HDTLib
         public HDTGridComboBoxObject (SerializationInfo info, StreamingContext context)
             : base(info, context)
         {
+            m_hexKeys = new Hashtable();
+            m_descKeys = new Hashtable();
+            m_descriptions = new StringCollection();
             m_viewData = (string)info.GetValue("HDTGridComboBoxObject_cbDescription", typeof(System.String));
         }
 
