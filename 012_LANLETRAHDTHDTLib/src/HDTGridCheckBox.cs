@@ -70,9 +70,9 @@ namespace LANLETRA.HDT.HDTLib
 
 		public HDTGridCheckBoxObject(ITargetValue regField):base(regField)
 		{		
-			// Only one-bit fields are bound. For wider fields, m_targetData is cleared, so Copy
-			// and Data cannot be used on such an object.
-			if(regField.ValueSizeInBits != 1)
+			// Only one-bit fields are bound. For wider fields, or none, m_targetData is cleared,
+			// so Data cannot be used on such an object.
+			if(regField == null || regField.ValueSizeInBits != 1)
 			{
 				m_targetData = null;
 				return;

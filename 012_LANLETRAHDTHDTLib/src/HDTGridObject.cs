@@ -215,6 +215,7 @@ namespace LANLETRA.HDT.HDTLib
     {
       // deserialize for HDTGridObject
       m_viewData = (String) info.GetValue( "HDTGridObject_viewData", typeof( System.String ) );
+      m_relatedGridObjects = new ArrayList();
       // The target object, XOR data and related cells are not serialized, so a deserialized cell
       // is cut off from the hardware and its reads and writes do nothing.
       m_viewState = (VALUE_STATUS) info.GetValue( "HDTGridObject_viewState", typeof( VALUE_STATUS ) );
@@ -395,7 +396,7 @@ namespace LANLETRA.HDT.HDTLib
         {
           foreach( HDTGridObject[][][] gridObjects in arraysOfGridObjects )
           {
-            if ( gridObjects != null )
+            if ( gridObjects != null && gridObjects[ node ][ i ] != null )
             {
               for ( j = 0; j < gridObjects[ node ][ i ].Length; j++ )
               {
@@ -431,7 +432,7 @@ namespace LANLETRA.HDT.HDTLib
         {
           foreach( HDTGridObject[][][] gridObjects in arraysOfGridObjects )
           {
-            if ( gridObjects != null )
+            if ( gridObjects != null && gridObjects[ node ][ i ] != null )
             {
               for ( j = 0; j < gridObjects[ node ][ i ].Length; j++ )
               {
@@ -466,7 +467,7 @@ namespace LANLETRA.HDT.HDTLib
               // Nodes may differ in core count or in the registers shown, so a core index beyond
               // this node's array is skipped, and arrays of different length fall through to
               // matching by register ID.
-              if ( gridObjects != null && gridObjects[ node ][ core ] != null && j < gridObjects[ i ].Length )
+              if ( gridObjects != null && gridObjects[ node ][ core ] != null && j < gridObjects[ i ].Length && gridObjects[ i ][ j ] != null )
               {
                 // Equal length is taken to mean an identical layout, so cells are paired by
                 // position; otherwise every pair is compared by register ID, which costs length
@@ -516,15 +517,15 @@ namespace LANLETRA.HDT.HDTLib
       // write changes to other cores
       for ( i = 0; i < Platform.Current.Count; i++ )
       {
-        // The inner bound uses the source node's core count for every node; the j < gridObjects[ i
+        // The inner bound uses each node's own core count; the j < gridObjects[ i
         // ].Length test below only skips cores past the end of a node's array.
-        for ( j = 0; j < Platform.Current[ node ].Count; j++ )
+        for ( j = 0; j < Platform.Current[ i ].Count; j++ )
         {
           if ( i != node || j != core )
           {
             foreach( HDTGridObject[][][] gridObjects in arraysOfGridObjects )
             {
-              if ( gridObjects != null && gridObjects[ node ][ core ] != null && j < gridObjects[ i ].Length )
+              if ( gridObjects != null && gridObjects[ node ][ core ] != null && j < gridObjects[ i ].Length && gridObjects[ i ][ j ] != null )
               {
                 if ( gridObjects[ node ][ core ].Length == gridObjects[ i ][ j ].Length )
                 {
@@ -828,7 +829,7 @@ namespace LANLETRA.HDT.HDTLib
     {
       // The copy shares the same target object, but its related cells and event handlers start out
       // empty.
-      HDTGridTextBoxObject copyObj = new HDTGridTextBoxObject( this.m_targetData );
+      HDTGridTextBoxObject copyObj = ( this.m_targetData != null ) ? new HDTGridTextBoxObject( this.m_targetData ) : new HDTGridTextBoxObject( m_viewMask );
       Copy( copyObj );
       copyObj.m_viewMask = m_viewMask;
       copyObj.m_address = m_address;
