@@ -29,9 +29,9 @@ namespace LANLETRA.HDT.HDTLib {
                             // deletion below works on raw characters and skips literal separators.
                             string unmaskTxt = HDTMaskEdit.UnmaskPartialData(TextBox.Text, mask, ref position);
                             // Backspace at the start or Delete at the end changes nothing;
-                            // TextLength is the masked length, so this compares against the
-                            // displayed text.
-                            if (e.KeyCode == Keys.Back && position > 0 || e.KeyCode == Keys.Delete && position < TextBox.TextLength) {
+                            // while editing, Delete compares against the unmasked text,
+                            // otherwise against the displayed text.
+                            if (e.KeyCode == Keys.Back && position > 0 || e.KeyCode == Keys.Delete && position < (currentCell.IsEditing ? unmaskTxt.Length : TextBox.TextLength)) {
                                 if (currentCell.IsEditing == true) {
                                     if (e.KeyCode == Keys.Back) position--;
                                     // Removes one raw character at the unmasked caret; for
