@@ -17,9 +17,11 @@ namespace LANLETRA.HDT.HDTLib.HTTrace
         public bool m_showTriState = false;
 
         private HDTBitmapFormX(string stringValue, bool showTriState)
-            : base(stringValue)
+            : base()
         {
+            // Set before the bitmap is built, so an X digit is shown as X.
             m_showTriState = showTriState;
+            InitBitmap(stringValue);
         }
 
         /// <summary>
@@ -100,21 +102,21 @@ namespace LANLETRA.HDT.HDTLib.HTTrace
                 if ((uiValue & 0x4) > 0)
                     hdtGridControl1[3, ndx + 1].Text = "1";
                 else if (m_showTriState && strValue == "X")
-                    hdtGridControl1[3, ndx].Text = "X";
+                    hdtGridControl1[3, ndx + 1].Text = "X";
                 else
                     hdtGridControl1[3, ndx + 1].Text = "0";
 
                 if ((uiValue & 0x2) > 0)
                     hdtGridControl1[3, ndx + 2].Text = "1";
                 else if (m_showTriState && strValue == "X")
-                    hdtGridControl1[3, ndx].Text = "X";
+                    hdtGridControl1[3, ndx + 2].Text = "X";
                 else
                     hdtGridControl1[3, ndx + 2].Text = "0";
 
                 if ((uiValue & 0x1) > 0)
                     hdtGridControl1[3, ndx + 3].Text = "1";
                 else if (m_showTriState && strValue == "X")
-                    hdtGridControl1[3, ndx].Text = "X";
+                    hdtGridControl1[3, ndx + 3].Text = "X";
                 else
                     hdtGridControl1[3, ndx + 3].Text = "0";
             }
