@@ -510,9 +510,8 @@ namespace LANLETRA.HDT.HDTLib.Memory
 			// the file.
 			this.m_textStream.WriteLine(memObj.Description);
 			this.m_numOfCols = numOfCols;
-			// The column width is whole bytes. A bitsPerCol under 8 gives zero bytes per column,
-			// and each column then prints as empty.
-			this.m_bytesPerCol = bitsPerCol / 8;
+			// The column width is whole bytes. A bitsPerCol under 8 gives one byte per column.
+			this.m_bytesPerCol = Math.Max(1, bitsPerCol / 8);
 			if (!m_useSPB || memObj.DataCount < SPB_THRESHOLD)
 			{
 				// Small dumps skip the progress bar. They go through the same delegate as one step
