@@ -301,8 +301,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 		/// </summary>
 		public bool WriteChangesToTarget()
 		{
-			this.m_memObj2.WriteTarget();
-			return true;
+			return this.m_memObj2.WriteTarget() == MEM_WARNING_CODE.ACCESS_OK;
 		}
 
 		#region IDisposable Members
