@@ -484,9 +484,9 @@ namespace LANLETRA.HDT.HDTLib
         {
             get
             {
-                // Indexes 0 and 9 are used here, while the CS:rIP preset and DisplayCSRip set the
-                // offset index to 8.
-                if (AddrType == LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.INDEX && m_SegRegIdx == 0 && m_OffsRegIdx == 9)
+                // Indexes 0 and 8 are used here, the same pair the CS:rIP preset and DisplayCSRip
+                // set.
+                if (AddrType == LANLETRA.HDT.Functions.Memory.ADDRESS_TYPE.INDEX && m_SegRegIdx == 0 && m_OffsRegIdx == 8)
                     return true;
                 else
                     return false;
