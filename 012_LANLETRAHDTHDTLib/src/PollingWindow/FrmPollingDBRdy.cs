@@ -206,6 +206,7 @@ namespace LANLETRA.HDT.HDTLib.PollingWindow
 			this.m_elapsedTime = 0;
 			this.m_exitFlag = false;
 			this.m_laPollingTime.Text = "0 seconds";
+			this.m_buHdtOn.Enabled = true;
 
 			m_tiPollTimer.Stop();
 			m_tiPollTimer.Enabled = false;
