@@ -291,23 +291,23 @@ namespace LANLETRA.HDT.HDTLib
                 {
                     // The last chunk is clipped to the remaining work so it does not write past
                     // the dirty bytes.
+                    bool rc;
                     if (m_spbWriteWorkIncrement <= e.RemainingWork)
                     {
-                        WriteTarget(m_curOffset, m_spbWriteWorkIncrement);
+                        rc = WriteTarget(m_curOffset, m_spbWriteWorkIncrement);
                     }
                     else
                     {
                         // The cast assumes RemainingWork is not negative here.
-                        WriteTarget(m_curOffset, (uint)e.RemainingWork);
+                        rc = WriteTarget(m_curOffset, (uint)e.RemainingWork);
                     }
 
                     if (m_readPhysType) m_readPhysType = false;
 
                     m_curOffset += m_spbWriteWorkIncrement;
 
-                    // The write's return value is ignored, so a failed chunk does not stop the
-                    // run.
-                    e.WorkIsDone = (e.RemainingWork <= 0);
+                    // A failed chunk ends the run.
+                    e.WorkIsDone = ((!rc) || (e.RemainingWork <= 0));
                 }
             }
             catch
