@@ -185,6 +185,7 @@ namespace LANLETRA.HDT.HDTLib.TraceAddressControls
             set
             {
                 gridControl1[4, 2].Text = value;
+                gridControl1.CurrentCell.MoveTo(4, 2);
                 UpdateCellProperties(4);
             }
         }
@@ -212,8 +213,12 @@ namespace LANLETRA.HDT.HDTLib.TraceAddressControls
                 if (cell.RowIndex == 2 || cell.RowIndex == 4)
                 {
                     // The indexes match the choice order: 0 user defined, 1 base, 2 pointer, 3
-                    // limit. This holds only while "User Defined" sits at index 0.
+                    // limit. In all-nodes mode "User Defined" is removed, so the index is shifted by one.
                     int comboIndex = FormUtilities.GetComboBoxIndex(gridControl1);
+                    if (allNodes)
+                    {
+                        comboIndex++;
+                    }
 
                     if (comboIndex == 0)
                     {
