@@ -531,9 +531,12 @@ namespace LANLETRA.HDT.Features.IOAccessFeature
 		private void gcInputValues_CurrentCellValidateString(object sender, Syncfusion.Windows.Forms.Grid.GridCurrentCellValidateStringEventArgs e)
 		{
 			//Make sure Number of Ports is not zero
-			if (Convert.ToInt32(gcInputValues[2,2].Text, 16) == 0)
+			if (gcInputValues[2,2].Text.Trim() != String.Empty && Convert.ToInt32(gcInputValues[2,2].Text.Trim(), 16) == 0)
 			{
-				gcInputValues.CurrentCell.Renderer.ControlText = "0001";
+				if (gcInputValues.CurrentCell.RowIndex == 2 && gcInputValues.CurrentCell.ColIndex == 2)
+					gcInputValues.CurrentCell.Renderer.ControlText = "0001";
+				else
+					gcInputValues[2,2].Text = "0001";
 			}
 			//make sure address is not empty
 			if (gcInputValues[1,2].Text != String.Empty)
