@@ -62,6 +62,8 @@ namespace LANLETRA.HDT.Features.MemoryDump
             this.hdtFeatureController1.InitializeNodeCore(Platform.Current.CoresPerNode);
 
             PropertyPage.OnPropertyChanged += new PropertyPage.PropertyChangedDelegate(this.OnPropertyChanged);
+            JTagLib.Current.OnSingleStep += new JTagLib.JTagDelegate(this.jtagLib_OnSingleStep);
+            JTagOperation.OnDBReadyAssertedAll += new JTagOperation.JTagOperationDelegate(this.JTagOperation_OnDBReadyAssertedAll);
 
         }
 
@@ -70,6 +72,10 @@ namespace LANLETRA.HDT.Features.MemoryDump
         {
             if (disposing)
             {
+                // Released here too, for a form disposed without being closed.
+                PropertyPage.OnPropertyChanged -= new PropertyPage.PropertyChangedDelegate(this.OnPropertyChanged);
+                JTagLib.Current.OnSingleStep -= new JTagLib.JTagDelegate(this.jtagLib_OnSingleStep);
+                JTagOperation.OnDBReadyAssertedAll -= new JTagOperation.JTagOperationDelegate(this.JTagOperation_OnDBReadyAssertedAll);
                 if (components != null)
                 {
                     components.Dispose();
@@ -541,6 +547,7 @@ namespace LANLETRA.HDT.Features.MemoryDump
 
         private void MemDumpForm_Closed(object sender, System.EventArgs e)
         {
+            PropertyPage.OnPropertyChanged -= new PropertyPage.PropertyChangedDelegate(this.OnPropertyChanged);
             JTagLib.Current.OnSingleStep -= new JTagLib.JTagDelegate(this.jtagLib_OnSingleStep);
             JTagOperation.OnDBReadyAssertedAll -= new JTagOperation.JTagOperationDelegate(this.JTagOperation_OnDBReadyAssertedAll);
             m_memGUIControl.OnGridMemDataChanged -= new HDTGridObject.DataChangedDelegate(m_memGUIControl_OnGridMemDataChanged);
