@@ -103,6 +103,10 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
             
             for (int i = 0; i < m_GenRegGridObjects[node][core].Length; i++)
             {
+                if (m_GenRegGridObjects[node][core][i] == null)
+                {
+                    continue;
+                }
                 // These extended registers keep the mask they were built with; only the registers
                 // shared with K7 are resized.
                 if (((m_GenRegGridObjects[node][core][i] as HDTGridTextBoxObject).TargetData as Register).ID != "1000000000B" &&
@@ -132,6 +136,10 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
             // Segment register masks are never capped; they always span the full register width.
             for (int i = 0; i < m_SegRegGridObjects[node][core].Length; i++)
             {
+                if (m_SegRegGridObjects[node][core][i] == null)
+                {
+                    continue;
+                }
                 int nbOfChars = (m_SegRegGridObjects[node][core][i] as HDTGridTextBoxObject).TargetData.ValueSizeInBits / 4;
                 (m_SegRegGridObjects[node][core][i] as HDTGridTextBoxObject).Mask = "";
                 for (int j = 0; j < nbOfChars; j++)
@@ -222,7 +230,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
                         else
                         {
                             // A missing register leaves a null slot so indices still match the ID
-                            // list; SetDisplayMask dereferences every slot, however.
+                            // list; SetDisplayMask skips null slots.
                             m_GenRegGridObjects[i][j][k] = null;
                         }
                     }
