@@ -39,6 +39,8 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
                 if (((CustomGridObject)m_controllerData.m_regDetails[i]).Equals(regDetails))
                 {
                     object data = ((CustomGridObject)m_controllerData.m_regDetails[i]).GridObject.TargetData;
+                    if (data is RegisterField)
+                        data = (data as RegisterField).Register;
 
                     if (data is PCIRegister && register is PCIRegister)
                     {
@@ -67,6 +69,18 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
             // For example, a register named R on bus 0, device 3, function 1 gives "R (Bus 0 Dev3
             // Fun1)".
             return pcireg.Name + " (Bus " + pcireg.Bus + " Dev" + pcireg.Device + " Fun" + pcireg.Function + ")";
+        }
+
+        private void SetPciLocation(CustomGridObject gridObj, int node, int core, Register register)
+        {
+            if (node == -1 && core == -1 && register is PCIRegister)
+            {
+                gridObj.Bus = (register as PCIRegister).Bus;
+                gridObj.Dev = (register as PCIRegister).Device;
+                gridObj.Fun = (register as PCIRegister).Function;
+                gridObj.PciName = register.Name;
+                gridObj.Devid = Platform.GetDeviceId(register as PCIRegister);
+            }
         }
 
 		public CustomGridObject AddTargetValue(Register register) 
@@ -119,9 +133,11 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
                 {
                     regFound = new CustomGridObject(node, core, register.ID);
                     regFound.GridObject = new HDTGridTextBoxObject(register);
+                    SetPciLocation(regFound, node, core, register);
                     m_controllerData.m_regDetails.Add(regFound);
                 }
                 foundGridObj = new CustomGridObject(node, core, register.ID, regField.Name);
+                SetPciLocation(foundGridObj, node, core, register);
                 HDTGridTextBoxObject regTextBox = (HDTGridTextBoxObject)regFound.GridObject;
                 // One-bit fields get a check box, fields with listed values get a combo box, and
                 // all other fields get a text box.
@@ -328,11 +344,19 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
                     else
                     {
                         RegisterField foundField = GetRegisterField(foundRegister, cGridObject.FieldId);
-                        CustomGridObject foundFieldObj = AddTargetValue(foundField);
-                        if (cGridObject.DefaultValue != string.Empty)
-                            foundFieldObj.GridObject.Data = cGridObject.DefaultValue;
-                        else
-                            foundFieldObj.GridObject.Data = cGridObject.Value;
+                        if (foundField != null)
+                        {
+                            CustomGridObject foundFieldObj = AddTargetValue(foundField);
+                            if (cGridObject.DefaultValue != string.Empty)
+                                foundFieldObj.GridObject.Data = cGridObject.DefaultValue;
+                            else
+                                foundFieldObj.GridObject.Data = cGridObject.Value;
+                        }
+                        else if (isBinary)
+                        {
+                            m_controllerData.m_readerMode = true;
+                            m_controllerData.m_regDetails.Add(cGridObject);
+                        }
                     }
 
                 }
@@ -347,8 +371,6 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 
 		public void LoadXmlFile(FileStream fStream)
 		{
-            // Cleared before deserializing. RestoreData clears again itself.
-            m_controllerData.m_regDetails.Clear();
 			XmlSerializer ser = new XmlSerializer(typeof(CustomDataRoot));
 			CustomDataRoot featureData = ser.Deserialize(fStream) as CustomDataRoot;
  			ArrayList regList = new ArrayList();
@@ -447,9 +469,12 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
                     else
                     {
                         RegisterField foundField = GetRegisterField(foundRegister, cGridObject.FieldId);
-                        CustomGridObject foundFieldObj = AddTargetValue(foundField);
-                        if (cGridObject.DefaultValue != string.Empty)
-                            foundFieldObj.GridObject.Data = cGridObject.DefaultValue;
+                        if (foundField != null)
+                        {
+                            CustomGridObject foundFieldObj = AddTargetValue(foundField);
+                            if (cGridObject.DefaultValue != string.Empty)
+                                foundFieldObj.GridObject.Data = cGridObject.DefaultValue;
+                        }
                     }
 
                 }
