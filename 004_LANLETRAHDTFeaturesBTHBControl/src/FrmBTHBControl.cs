@@ -288,7 +288,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 					sw.Flush();
 					fileStream.Close();
 				}
-				catch(IOException ex)
+				catch(Exception ex)
 				{
 					MessageBox.Show(ex.Message, "Save Error");
 				}

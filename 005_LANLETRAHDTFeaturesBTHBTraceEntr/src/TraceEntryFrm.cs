@@ -1185,7 +1185,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                         System.IO.File.Copy(m_controller.BTHBEntries.FileName, sf.FileName, true);
                     }
                 }
-                catch (System.IO.IOException exc)
+                catch (Exception exc)
                 {
                     MessageBox.Show(exc.Message, "Save Error");
                 }

@@ -449,7 +449,7 @@ namespace LANLETRA.HDT.Features.Disassembly
 				}
 				wr.Flush();
 			} 
-			catch( IOException ioe ) 
+			catch( Exception ioe ) 
 			{ 
 				System.Windows.Forms.MessageBox.Show( ioe.Message, "Save Error");
 			} 

@@ -160,7 +160,7 @@ namespace LANLETRA.HDT.Features.Disassembly
                     streamWriter.Flush();
                     fs.Close();
                 }
-                catch (System.IO.IOException ex)
+                catch (Exception ex)
                 {
                     MessageBox.Show(ex.Message, "ICacheDisasm: Save Error");
                 }

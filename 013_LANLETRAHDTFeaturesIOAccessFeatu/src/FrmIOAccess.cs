@@ -338,7 +338,7 @@ namespace LANLETRA.HDT.Features.IOAccessFeature
 					sw.Flush();
 					fs.Close();	
 				}
-				catch (IOException exc)
+				catch (Exception exc)
 				{
 					MessageBox.Show(exc.Message, "Save Error");
 				}

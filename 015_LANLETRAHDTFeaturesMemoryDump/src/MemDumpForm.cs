@@ -121,7 +121,7 @@ namespace LANLETRA.HDT.Features.MemoryDump
                 sWriter.Flush();
 
             }
-            catch (IOException e)
+            catch (Exception e)
             {
                 MessageBox.Show(e.Message, "Save Error");
             }

@@ -2307,7 +2307,7 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 					m_streamWriter.Flush();
 					fs.Close();
 				}
-				catch (System.IO.IOException exIO)
+				catch (Exception exIO)
 				{
 					MessageBox.Show(exIO.Message, "Save Error");
 				}

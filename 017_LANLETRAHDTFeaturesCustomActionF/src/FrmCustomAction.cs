@@ -552,7 +552,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 					sw.Flush();
 					fs.Close();
 				}
-				catch (System.IO.IOException e)
+				catch (Exception e)
 				{
 					MessageBox.Show(e.Message, "Save Error");
 				}	

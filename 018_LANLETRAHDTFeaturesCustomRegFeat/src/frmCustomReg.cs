@@ -304,9 +304,10 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 			saveDialog.Filter = "Customized Registers (*.cus)|*.cus";
 			if(saveDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
+				System.IO.FileStream stream = null;
 				try
 				{
-					System.IO.FileStream stream = new System.IO.FileStream(saveDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
+					stream = new System.IO.FileStream(saveDialog.FileName, System.IO.FileMode.Create, System.IO.FileAccess.Write);
 					System.IO.StreamWriter writer = new System.IO.StreamWriter(stream);
 					writer.BaseStream.Seek(0, System.IO.SeekOrigin.End);
 					if(saveDialog.FilterIndex == 1)
@@ -317,9 +318,14 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 					writer.Flush();
 					stream.Close();
 				}
-				catch(System.IO.IOException exc)
+				catch(Exception exc)
 				{
 					MessageBox.Show(exc.Message, "Save Error");
+				}
+				finally
+				{
+					if(stream != null)
+						stream.Close();
 				}
 			}
 		}
@@ -331,9 +337,10 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 			openDialog.Filter = "Customized Registers (*.cus)|*.cus|Xml File (*.xml)|*.xml";
 			if(openDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
 			{
+				System.IO.FileStream stream = null;
 				try
 				{
-					System.IO.FileStream stream = new System.IO.FileStream(openDialog.FileName, System.IO.FileMode.Open);
+					stream = new System.IO.FileStream(openDialog.FileName, System.IO.FileMode.Open);
 					switch(openDialog.FilterIndex)
 					{
 						case 1:
@@ -347,9 +354,14 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 					}
 					stream.Close();
 				}
-				catch(System.IO.IOException exc)
+				catch(Exception exc)
 				{
 					MessageBox.Show(exc.Message, "Load Error");
+				}
+				finally
+				{
+					if(stream != null)
+						stream.Close();
 				}
 			}
 			if(loadedData != null && loadedData is CustomFormData)
