@@ -2421,6 +2421,10 @@ namespace LANLETRA.HDT.HDTMain
                 if (fdo != null)
                 {
                     Form f = CreateFeatureForm(fdo.feature, fdo.formName, true);
+                    if (f == null)
+                    {
+                        continue;
+                    }
                     if (f.Name == "Script Console")
                     {
                         ToggleScriptConsole = true;
