@@ -71,13 +71,24 @@ namespace LANLETRA.HDT.HDTMain
         /// </summary>
         static public void ProgBarIncrement()
         {
-            if(ms_frmPossumLocate != null)
-                ms_frmPossumLocate.progressBarAdv1.Value += 1;
+            FrmPossumLocate frm = ms_frmPossumLocate;
+            if(frm != null && frm.IsHandleCreated)
+                frm.Invoke(new MethodInvoker(frm.IncrementBar));
         }
         static public void ProgBarReset()
         {
-            if( ms_frmPossumLocate != null)
-                ms_frmPossumLocate.progressBarAdv1.Value = 0;
+            FrmPossumLocate frm = ms_frmPossumLocate;
+            if( frm != null && frm.IsHandleCreated)
+                frm.Invoke(new MethodInvoker(frm.ResetBar));
+        }
+        private void IncrementBar()
+        {
+            if (progressBarAdv1.Value < progressBarAdv1.Maximum)
+                progressBarAdv1.Value += 1;
+        }
+        private void ResetBar()
+        {
+            progressBarAdv1.Value = 0;
         }
 
         #endregion
@@ -92,9 +103,17 @@ namespace LANLETRA.HDT.HDTMain
         {
             if (ms_oThread != null)
             {
-                // The thread is stopped before the form is closed, and both references are set to
-                // null afterwards.
-                ms_oThread.Abort();
+                // The form is closed on its own thread, which ends its message loop; the thread is
+                // stopped only if the form has no window yet. Both references are set to null afterwards.
+                if ( ms_frmPossumLocate != null && ms_frmPossumLocate.IsHandleCreated )
+                {
+                    ms_frmPossumLocate.Invoke( new MethodInvoker( ms_frmPossumLocate.Close ) );
+                    ms_oThread.Join();
+                }
+                else
+                {
+                    ms_oThread.Abort();
+                }
             }
             ms_oThread = null;
 
