@@ -111,13 +111,16 @@ namespace LANLETRA.HDT.HDTMain
                             }
                             else
                             {
-                                CPUChar = CPUChar + CPUStr;
+                                CPUChar = CPUChar + CPUStr + " / ";
                             }
                             oReader.Close();
                         }
-                        // Drops the trailing " / " left by the last matched ID, so "A / B / "
+                        // Drops the trailing " / " left by the last ID, so "A / B / "
                         // becomes "A / B".
-                        CPUChar = CPUChar.Substring(0,CPUChar.Length - 3) ;
+                        if (CPUChar.Length >= 3)
+                        {
+                            CPUChar = CPUChar.Substring(0,CPUChar.Length - 3) ;
+                        }
                     }
                     else {
                         CPUChar = "Not Connected to Target.";
