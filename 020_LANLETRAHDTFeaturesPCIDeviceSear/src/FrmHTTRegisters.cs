@@ -560,7 +560,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 					sw.Flush();
 					fs.Close();
 				}
-				catch (Exception err) { Logger.log.Error(err.Message.ToString()); }
+				catch (Exception err) { Logger.log.Error(err.Message.ToString()); MessageBox.Show("The file could not be saved: " + err.Message, "Save Error"); }
 			}
 		}
 		#endregion

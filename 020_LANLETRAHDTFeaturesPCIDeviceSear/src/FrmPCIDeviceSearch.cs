@@ -413,6 +413,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 catch (Exception ex)
                 {
                     Logger.log.Error(ex.Message.ToString());
+                    MessageBox.Show("The file could not be saved: " + ex.Message, "Save Error");
                 }
                 
             }

@@ -481,6 +481,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 catch (Exception e)
                 {
                     Functions.Logger.log.Error(e.Message.ToString());
+                    MessageBox.Show("The file could not be saved: " + e.Message, "Save Error");
                 }
             }
         }
