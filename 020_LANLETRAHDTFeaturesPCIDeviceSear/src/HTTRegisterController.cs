@@ -200,9 +200,9 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             lst.Add(m_registers);            
             if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL) 
                 lst.Add(m_extraRegisters); 
-            // Trace Control is cleared on every node whatever resetControl is; the flag is never
-            // read here.
-            ClearTraceControl(true, lst);
+            // Trace Control is cleared on every node only when resetControl is set.
+            if (resetControl)
+                ClearTraceControl(true, lst);
             HDTGridObject.WriteChangesToAllNodesCores(lst, htNode, 0);
         }
 
@@ -210,9 +210,10 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
         {
             ArrayList lst = new ArrayList();
             lst.Add(m_registers);
-            // As in WriteChangesToAllNodesCores, resetControl is not consulted. The extra
-            // registers are written in a separate pass after the main ones.
-            ClearTraceControl(true, lst);
+            // As in WriteChangesToAllNodesCores, Trace Control is cleared only when resetControl
+            // is set. The extra registers are written in a separate pass after the main ones.
+            if (resetControl)
+                ClearTraceControl(true, lst);
             HDTGridObject.WriteToAllNodesCores(lst, htNode, 0);
 
             if (m_buildPrivilege == BUILD_PRIVILEGE.INTERNAL)
