@@ -369,12 +369,12 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 					aValue1 = aValue1>>16;
 					aValue1 = aValue1 & 0x7F;
 					result = 0;
-					// Type 0 and type 1 headers keep their capabilities pointer at different
-					// offsets. Any other type skips the search, so m_ECS becomes false.
+					// Type 0 and type 1 headers both keep their capabilities pointer at 0x34. Any
+					// other type skips the search, so m_ECS becomes false.
 					if (aValue1 == 0x00)
 						result = 0x34;
 					else if (aValue1 == 0x1)
-						result = 0x2E;
+						result = 0x34;
 					
 					if ( result != 0)
 						result1 = m_objPCIDeviceFactory.FindPCIExpressCap(busNumber, deviceNumber, functionNumber, result, cpuMask);
@@ -437,6 +437,12 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                         this.info.m_readerMode = true;
                         CreatePCIDisplayByte();
                     }
+                    this.info.busNumber = svData.busNumber;
+                    this.info.deviceNumber = svData.deviceNumber;
+                    this.info.functionNumber = svData.functionNumber;
+                    this.info.cellList = svData.cellList;
+                    this.info.ecs = svData.ecs;
+                    this.info.deviceName = svData.deviceName;
                 }
             }
         }

@@ -311,8 +311,8 @@ namespace LANLETRA.HDT.Functions.PCIDevices
 			}
 			else if (regValue == 0x1)
 			{
-				// device is multi function 
-				offsetRegister = 0x2E;
+				// PCI-to-PCI bridge header, whose capabilities pointer is also at 0x34
+				offsetRegister = 0x34;
 			}
 
 			// To tell the firmware you can start scanning for 
