@@ -203,6 +203,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 pciDevice.RevisionID +
                 strDelimiter +
                 pciDevice.BusNumber +
+                strDelimiter +
                 pciDevice.FunctionNumber +
                 strDelimiter +
                 pciDevice.DeviceName +
