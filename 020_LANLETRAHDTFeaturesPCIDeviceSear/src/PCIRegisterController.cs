@@ -68,31 +68,33 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             // Reset first so a device that no lookup names is reported as "Unknown Device".
             m_deviceName = "Unknown Device";
   
+            HDTGridTextBoxObject[][][] view = new HDTGridTextBoxObject[1][][] { new HDTGridTextBoxObject[1][] { new HDTGridTextBoxObject[0] } };
             RegisterList regList =  GetPCIRegisters(nodeNumber,busNumber,deviceNumber,functionNumber);
             if (regList != null)
             {                
 				regList = RegisterUtilities.GetCurrBuildRegList(regList);
-                m_registers = new HDTGridTextBoxObject [1][][];
-                m_registers[0] = new HDTGridTextBoxObject[1][];
-                m_registers[0][0] = new HDTGridTextBoxObject[regList.Registers.Count];
+                view = new HDTGridTextBoxObject [1][][];
+                view[0] = new HDTGridTextBoxObject[1][];
+                view[0][0] = new HDTGridTextBoxObject[regList.Registers.Count];
                 
-                for(int i = 0 ; i < m_registers[0][0].Length ; i++)
+                for(int i = 0 ; i < view[0][0].Length ; i++)
                 {
                     // DoEvents keeps the UI responsive during a long load. It also lets other UI
                     // events run in the middle of this loop.
                     Application.DoEvents();
-                    m_registers[0][0][i] = new HDTGridTextBoxObject(regList.Registers[i] as Register);  
+                    view[0][0][i] = new HDTGridTextBoxObject(regList.Registers[i] as Register);  
                     (regList.Registers[i] as Register).OnRegisterWrite +=new Register.RegisterWriteDelegate(PCIRegisterController_OnRegisterWrite);
                     // Subscribers receive each cell as soon as it is created, so the grid fills
                     // row by row.
                     if(PCIRegisterFound != null)
                     {
                         Application.DoEvents();
-                        PCIRegisterFound(m_registers[0][0][i],true);
+                        PCIRegisterFound(view[0][0][i],true);
                     }
                 }
+                m_registers = view;
             }
-            info.view = m_registers;
+            info.view = view;
             info.registerList = regList != null ? regList.Registers : null;
             info.busNumber = busNumber;
             info.deviceNumber = deviceNumber;
@@ -102,8 +104,8 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             // RegisterList only ever holds the current view. Read, write, export and RegisterDirty
             // all work on it.
             m_arrayListRegisters.Clear();
-            m_arrayListRegisters.Add(m_registers);
-            return this.m_registers;
+            m_arrayListRegisters.Add(view);
+            return view;
         }
 
         /// <summary>
@@ -391,6 +393,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 {
                     // In reader mode the saved cells are shown as they are, without binding to
                     // live registers.
+                    m_registers = sData.view;
                     for (int i = 0; i < sData.view[0][0].Length; i++)
                     {
                         Application.DoEvents();
@@ -401,11 +404,10 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                         }
                     }
                 }
-                // The saved view becomes the current one in both branches.
+                // The restored view becomes the current one in both branches.
                 m_arrayListRegisters.Clear();
-                m_registers = sData.view;
                 m_deviceName = sData.devicename;
-                m_arrayListRegisters.Add(sData.view);
+                m_arrayListRegisters.Add(m_registers);
             }
         }
         #endregion
