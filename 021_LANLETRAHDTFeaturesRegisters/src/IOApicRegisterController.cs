@@ -230,8 +230,9 @@ namespace LANLETRA.HDT.Features.Registers
             temp[n] = new HDTGridTextBoxObject[1][];
             // m_rows must not exceed the number of built entries, or the index row*10 goes past
             // the end of registers2.
-            temp[n][c] = new HDTGridTextBoxObject[m_rows];
-            for (int row = 0; row < m_rows; ++row)
+            int rows = Math.Min(m_rows, registers2[0][0].Length / 10);
+            temp[n][c] = new HDTGridTextBoxObject[rows];
+            for (int row = 0; row < rows; ++row)
             {
                 temp[n][c][row] = registers2[0][0][row*10];
             }
@@ -416,9 +417,9 @@ namespace LANLETRA.HDT.Features.Registers
             if (groupsInfo2 != null)
             {
                 streamWriter.WriteLine(groupsInfo2.name);
-                // This loop follows the current m_rows, not the size of the view, so the saved
+                // This loop follows the current m_rows up to the size of the view, so the saved
                 // output shrinks or grows with the most recent header read.
-                for (int row = 0; row < (m_rows * 10); ++row)
+                for (int row = 0; row < (m_rows * 10) && row < groupsInfo2.view[0][0].Length; ++row)
                 {
                     if (groupsInfo2.view[0][0][row] != null &&
                         groupsInfo2.view[0][0][row].TargetData != null)
@@ -521,7 +522,7 @@ namespace LANLETRA.HDT.Features.Registers
                             }
                             else if (idx == 1)
                             {
-                                for (int row = 0; row < (m_rows * 10); ++row)
+                                for (int row = 0; row < (m_rows * 10) && row < ((HDTGridTextBoxObject[][][])aRegisters[idx])[node][core].Length; ++row)
                                 {
                                     if (source[node][core][row] != null &&
                                         ((HDTGridTextBoxObject[][][])tempRegisters[idx])[node][core][row] != null)
