@@ -1864,6 +1864,8 @@ namespace LANLETRA.HDT.Features.Registers
 
         public void WriteAllCores(int node, int core)
         {
+            if (readerMode) return;
+
             HDTGridTextBoxObject.WriteToAllCores(aRegisters, node, core);
         }
 
