@@ -59,20 +59,24 @@ namespace LANLETRA.HDT.Features.Registers
         /// </summary>
         public override bool Equals(object obj)
         {
-            bool equal = true;
+            bool equal = obj is RegisterGroupsInfo;
 
-            // When obj is not a RegisterGroupsInfo, the result is still true, because equal starts
-            // out true.
+            // When obj is not a RegisterGroupsInfo, the result is false, because equal starts
+            // out false.
             if (obj is RegisterGroupsInfo)
             {
                 RegisterGroupsInfo data = (obj as RegisterGroupsInfo);
-                for (int node = 0; node < view.Length && (equal != false); ++node)
+                if (view == null || data.view == null || view.Length != data.view.Length)
+                    equal = (view == data.view);
+                for (int node = 0; view != null && node < view.Length && (equal != false); ++node)
                 {
+                    if (view[node].Length != data.view[node].Length)
+                        equal = false;
                     for (int core = 0; core < view[node].Length && (equal != false); ++core)
                     {
                         HDTGridTextBoxObject[] temp = view[node][core];
-                        // A view with more nodes or cores than this one is still reported equal
-                        // when its first slices match.
+                        // A view with a different number of nodes or cores is reported unequal
+                        // before its slices are compared.
                         if (temp.Length == data.view[node][core].Length)
                         {
                             for (int recIdx = 0; recIdx < temp.Length; ++recIdx)
