@@ -140,10 +140,9 @@ namespace LANLETRA.HDT.Features.SaveTextReportsFeature
 
 			if (this.GPRCchk)
 			{
-				// Takes the caller's original append flag, not createNew, so with none of the
-				// other register reports chosen the compact output still follows the caller's
-				// choice.
-				this.WriteGPRCompactToTextFile(filename, appendToExistingFile, node, core);
+				// Appends when an earlier register report has already been written; the header is
+				// still printed when the caller started a new file.
+				this.WriteGPRCompactToTextFile(filename, !createNew, !appendToExistingFile, node, core);
 				fileWritten = true;
 			}
 
@@ -685,7 +684,7 @@ namespace LANLETRA.HDT.Features.SaveTextReportsFeature
 
 		#region private methods
 
-		private void WriteGPRCompactToTextFile(string filename, bool appendToExistingFile, int node, int core)
+		private void WriteGPRCompactToTextFile(string filename, bool appendToExistingFile, bool newReport, int node, int core)
 		{
 			RegisterController textFeature = new RegisterController();
 
@@ -705,10 +704,10 @@ namespace LANLETRA.HDT.Features.SaveTextReportsFeature
 				textFeature.Init("GPRCompact");
 				textFeature.Read(node, core);
 
-				// The name header is printed for a new file or when GPRCompactHeader is set;
-				// otherwise only a data row is added, so repeated appends build a table under one
-				// header.
-				if (GPRCompactHeader || !appendToExistingFile || !File.Exists(filename))
+				// The name header is printed for a new file or report or when GPRCompactHeader is
+				// set; otherwise only a data row is added, so repeated appends build a table under
+				// one header.
+				if (GPRCompactHeader || newReport || !appendToExistingFile || !File.Exists(filename))
 				{
 					sw.WriteLine("General Register (Compact)");
 					sw.WriteLine("Node: " + node + " Core: " + core);
