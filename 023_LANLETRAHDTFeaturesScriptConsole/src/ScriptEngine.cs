@@ -308,9 +308,9 @@ namespace LANLETRA.HDT.Features.ScriptConsole
 		{
 			if (Directory.Exists(diagPath))
 			{
-				// Only the upper bounds of node and core are checked. Loads outside those bounds,
-				// or for a missing directory, are ignored without notice.
-				if ((node <= Platform.Current.NodeList.Count - 1) && (core <= (Platform.Current.NodeList[(int)node] as Node).Cores.Count - 1))
+				// Node and core are checked against both bounds. Loads outside those bounds, or
+				// for a missing directory, are ignored without notice.
+				if ((node >= 0) && (core >= 0) && (node <= Platform.Current.NodeList.Count - 1) && (core <= (Platform.Current.NodeList[(int)node] as Node).Cores.Count - 1))
 				{
 					CacheDiagnosticLoaderController controller = new CacheDiagnosticLoaderController();
 					CacheDiagnostic.LoadDiagnosticPath(diagPath, (RichTextBox)null, controller, (int)node, (int)core);
