@@ -166,13 +166,13 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 					//to match in the target data, in other words this is the second full
 					//set to find that has failed - do not add to list, because we already
 					//know this full match has failed.
-					// we do need to set the index to zero though.
-					if(m_indexOfSearchData != 0)
+					// we do need to fall back the index though.
+					while(m_indexOfSearchData != 0 && data[i] != m_searchData[m_indexOfSearchData])
 					{
-						// After a mismatch the partial match is dropped and the same byte is
-						// retried as a new start, but earlier bytes of the broken match are not
-						// rechecked, so overlapping starts can be missed.
-						m_indexOfSearchData = 0;
+						// After a mismatch the index falls back to the longest earlier part of
+						// the broken match that is also a start of the pattern, then the same
+						// byte is retried.
+						m_indexOfSearchData = FallbackIndex(m_indexOfSearchData);
 					}
 				}
 			
@@ -217,6 +217,27 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 			}
 			
 			return true;
+		}
+
+		/// <summary>
+		/// Length of the longest proper suffix of the first matched pattern bytes that is also
+		/// a prefix of the pattern.
+		/// </summary>
+		private int FallbackIndex(int matched)
+		{
+			for(int len = matched - 1; len > 0; len--)
+			{
+				bool ok = true;
+				for(int j = 0; j < len && ok; j++)
+				{
+					ok = m_searchData[j] == m_searchData[matched - len + j];
+				}
+				if(ok)
+				{
+					return len;
+				}
+			}
+			return 0;
 		}
 
 		#region IHDTController Members
