@@ -378,6 +378,7 @@ namespace HDT.Tests
 			Assert.Equal(3ul, c.ReadBytesFromAddress(0x56000, 10, 0, 0));
 			Assert.Equal(new byte[] { (byte)'A', (byte)'B', (byte)'\n' }, Mem(0x56000, 3));
 			Assert.Equal("AB", c.WriteBytesFromAddress(0x56000, 2, 0, 0));
+			Assert.Equal("B", c.WriteBytesFromAddress(0x56001, 1, 0, 0));
 		}
 
 		// ---- ICache Disassembly ----

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using LANLETRA.HDT.Features.AddressTranslator;
@@ -204,6 +205,19 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void DisassemblyReadInChunksDecodesACutInstructionWhole()
+		{
+			Core c = Platform.Current[0, 0];
+			Poke(c, 0x401100, 0x90, 0xB8, 0x78, 0x56, 0x34, 0x12, 0xC3);   // nop / mov eax,12345678h / ret
+			MemoryDisasm md = new MemoryDisasm(At(c, 0x401100, 7));
+			Assert.True(md.ReadAndDisassemble(3, CODE_SIZE.CODESIZE_32));      // ends inside the mov
+			Assert.True(md.ReadAndDisassemble(4, CODE_SIZE.CODESIZE_32));
+			Assert.Equal(new ulong[] { 0, 1, 6 }, md.Instructions.Cast<InstructionData>().Select(i => i.Offset));
+			Assert.Equal(5, ((InstructionData)md.Instructions[1]).NumBytes);
+			Assert.Equal("ret", ((InstructionData)md.Instructions[2]).Mnemonic);
+		}
+
+		[Fact]
 		public void AddressTranslatorWalksBothWaysAndWritesEntries()
 		{
 			Core c = Platform.Current[0, 1];
@@ -251,8 +265,21 @@ namespace HDT.Tests
 				Poke(Platform.Current[0, 1], 0x20000, 0, 0, 0, 0);   // directory entry 0 not present
 				ctl.GetPhysicalAddress(0, 1, 0x1000, out err);
 				Assert.False(string.IsNullOrEmpty(err));
+				Assert.NotEmpty(ctl.GridObjects);
+				// A search that finds nothing leaves no rows of the earlier walk behind.
+				Assert.Empty(ctl.GetLinearAddresses(0, 1, 0xFFFFF000));
+				Assert.Empty(ctl.GridObjects);
+				// PAE with no pointer-table entry present: nothing to search.
+				Set(Platform.Current[0, 1], "20000000001", 0x20);
+				PagedCore1(0x80000011, 0x20000);
+				Poke(Platform.Current[0, 1], 0x20000, new byte[32]);
+				Assert.Empty(ctl.GetLinearAddresses(0, 1, 0x1000));
 			}
-			finally { PagedCore1(0x60000010, 0); }
+			finally
+			{
+				Set(Platform.Current[0, 1], "20000000001", 0);
+				PagedCore1(0x60000010, 0);
+			}
 		}
 
 		[Fact]

@@ -239,6 +239,8 @@ namespace HDT.Tests
 				{
 					form.Show();
 					Find<CheckBox>(form, "cbRIP").Checked = true;
+					Find<CheckBox>(form, "cbGPR").Checked = true;
+					Find<CheckBox>(form, "cbGPRCompact").Checked = true;
 					Find<CheckBox>(form, "cbPCIValue").Checked = true;
 					Find<NumericUpDown>(form, "nudPCIDevice").Value = 0x18;
 					Find<ComboBox>(form, "cbPCIValueSize").SelectedItem = "32";
@@ -247,6 +249,8 @@ namespace HDT.Tests
 				}
 				string text = File.ReadAllText(file);
 				Assert.Contains("rIP Register", text);
+				Assert.Contains("rAX", text);
+				Assert.Contains("General Register (Compact)", text);
 				Assert.Contains("\n11001022", text);
 			}
 			finally

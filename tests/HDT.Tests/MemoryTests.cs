@@ -94,6 +94,10 @@ namespace HDT.Tests
 				input.NumOfBytes = 0x10;
 				form.HDTFeatureController.ReadClickAction();
 				Assert.Contains("0000 4448 2154 0201 0403 0000 0000 0000 0000 HDT!", Text(form.SaveToText));
+				// Columns narrower than a byte still save (one byte each).
+				MemoryAccess small = new MemoryAccess(core, 0x300000ul, 0ul);
+				small.ReadTarget(4);
+				Assert.True(System.Threading.Tasks.Task.Run(() => MemoryController.SaveToText(small, new StreamWriter(Stream.Null), 4, 4)).Wait(5000));
 
 				// A value typed into the grid is written by Write Changes.
 				HDTGridControl grid = Find<HDTGridControl>(form, "GridMemData");
@@ -367,6 +371,13 @@ namespace HDT.Tests
 			Assert.Equal("No string data to search", search.SearchMemory(inputs, ""));
 			Assert.Equal("No Data to search", search.SearchMemory(inputs, new byte[0]));
 			Assert.Empty(search.AddressList);
+
+			// A broken partial match falls back to the overlapping start.
+			new MemoryAccess(core, 0x361400ul, 0ul).WriteTarget(System.Text.Encoding.ASCII.GetBytes("AAAB"));
+			inputs.SegmentOffset = 0x361400;
+			inputs.NumBytes = 4;
+			Assert.Equal("", search.SearchMemory(inputs, "AAB"));
+			Assert.Equal(new[] { "00361401" }, search.AddressList.ToArray());
 		}
 
 		[Fact]

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using LANLETRA.HDT.Features.PCIDeviceSearch;
 using LANLETRA.HDT.Functions.HTTrace;
 using LANLETRA.HDT.Functions.PCIDevices;
+using LANLETRA.HDT.Functions.Registers;
 using LANLETRA.HDT.HDTLib;
 using Xunit;
 
@@ -64,6 +65,14 @@ namespace HDT.Tests
 				form.HDTFeatureController.WriteClickAction();
 				Assert.Equal(0x5Aul, Cfg(0, 0, 0x3C));
 				SetCfg(0, 0, 0x3C, 0);
+
+				// A 16-bit register at offset 6 keeps the Command word beside it.
+				SetCfg(0, 0, 0x04, 0x00000006);
+				var status = (PCIRegister)controller.GetPCIRegisters(0, 0, 0, 0).RegisterByName("Status");
+				status.Value = 0x10;
+				Assert.True(status.ExecuteWrite());
+				Assert.Equal(0x00100006ul, Cfg(0, 0, 0x04));
+				SetCfg(0, 0, 0x04, 0);
 			}
 		}
 

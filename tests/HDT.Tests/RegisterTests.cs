@@ -326,6 +326,12 @@ namespace HDT.Tests
 				var history = Find<HDTGridControl>(form, "gcIOHistory");
 				Assert.Equal(new[] { "R", "80", "8", "5A" }, Enumerable.Range(1, 4).Select(col => history[1, col].Text));
 				Assert.Equal(new[] { "W", "80", "8", "5A" }, Enumerable.Range(1, 4).Select(col => history[2, col].Text));
+
+				// A zero port count is set to one when an address is typed; the address stays.
+				input[2, 2].Text = "00";
+				MemoryTests.Type(input, 1, 2, "84");
+				MemoryTests.Press(input, Keys.Enter);
+				Assert.Equal(new[] { "0084", "0001" }, new[] { input[1, 2].Text, input[2, 2].Text });
 			}
 		}
 
