@@ -154,17 +154,17 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 					{
 						try
 						{
-							// The upper four hex digits are the vendor ID and the lower four the
-							// device ID. For example, 0x12345678 gives vendorId "1234", deviceId
+							// The upper four hex digits are the device ID and the lower four the
+							// vendor ID. For example, 0x12345678 gives deviceId "1234", vendorId
 							// "5678" and vidDid 0x12345678 = 305419896.
 							string venId = vendorID.ToString("X8");
-							string deviceId = venId.Substring(4, 4);
-							string vendorId = venId.Substring(0, 4);
-							GetDeviceName(deviceId, vendorId);
+							string vendorId = venId.Substring(4, 4);
+							string deviceId = venId.Substring(0, 4);
+							GetDeviceName(vendorId, deviceId);
 							// A combined value above int.MaxValue makes int.Parse throw. The catch
 							// only logs it, so vidDid stays 0 and the register list is still
 							// built.
-							vidDid = int.Parse(Convert.ToInt64(vendorId.ToString() + deviceId.ToString(), 16).ToString());
+							vidDid = int.Parse(Convert.ToInt64(deviceId.ToString() + vendorId.ToString(), 16).ToString());
 						}
 						catch (Exception e)
 						{
