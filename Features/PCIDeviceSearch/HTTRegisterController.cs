@@ -324,13 +324,11 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                     }
 
                     if(count == 2)
-                        HTTraceUtilities.SetAddressPointerToBase(retBASE, retTEST, ref retADDR, ref retCTRL);
+                        HTTraceUtilities.SetAddressPointerToBase(retBASE, retTEST, ref retCTRL, ref retADDR);
                     else
-                        HTTraceUtilities.SetAddressPointerToBase((int)n + HTTraceUtilities.FIRST_HT_DEVICE, ref retADDR, ref retCTRL);
+                        HTTraceUtilities.SetAddressPointerToBase((int)n + HTTraceUtilities.FIRST_HT_DEVICE, ref retCTRL, ref retADDR);
 
-                    // SetPtrData names its parameters (ctrlVal, addrVal). This call passes retADDR
-                    // in the ctrlVal position and retCTRL in the addrVal position.
-                    SetPtrData(n, retADDR, retCTRL, m_registers);
+                    SetPtrData(n, retCTRL, retADDR, m_registers);
                 }
             }
         }
