@@ -52,13 +52,13 @@ namespace LANLETRA.HDT.Functions.IOApicDevices
         byte[] ioWinIndex = {0x01};
         byte[] regValue = new byte[4];
 
-        JTagLib.Current.HDT_WriteBlock(1, 4, 0xFEC00000, 1, ioWinIndex);
-        JTagLib.Current.HDT_ReadBlock(1, 4, 0xFEC00010, 4, regValue);
+        JTagLib.Current.HDT_WriteBlock(1, JTagLibWrapper.ADDRTYPE_MEM, 0xFEC00000, 1, ioWinIndex);
+        JTagLib.Current.HDT_ReadBlock(1, JTagLibWrapper.ADDRTYPE_MEM, 0xFEC00010, 4, regValue);
 
         byte firstVal = regValue[0];
         regValue[0] = (byte) ~regValue[0];
-        JTagLib.Current.HDT_WriteBlock(1, 4, 0xFEC00010, 1, regValue);
-        JTagLib.Current.HDT_ReadBlock(1, 4, 0xFEC00010, 4, regValue);
+        JTagLib.Current.HDT_WriteBlock(1, JTagLibWrapper.ADDRTYPE_MEM, 0xFEC00010, 1, regValue);
+        JTagLib.Current.HDT_ReadBlock(1, JTagLibWrapper.ADDRTYPE_MEM, 0xFEC00010, 4, regValue);
         if(firstVal == regValue[0])
         {
           AddDeviceToList("Legacy I/O APIC", 0xFEC00000);

@@ -298,7 +298,7 @@ namespace LANLETRA.HDT.Functions.Memory
                 UInt32 value = 0;
                 if (!m_hasSlave)
                 {
-                    value = JTagLib.Current.HDT_ReadBlock(m_core.CoreMask, 4, memBuffer.StartAddress + offset, (UInt32)bytesToRead, block);
+                    value = JTagLib.Current.HDT_ReadBlock(m_core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, memBuffer.StartAddress + offset, (UInt32)bytesToRead, block);
                 }
                 else if (m_hasSlave)
                 {
@@ -306,12 +306,12 @@ namespace LANLETRA.HDT.Functions.Memory
 
                     //first try to do a read directly on the gold
                     JTagLib.Current.SetSherlockGold();
-                    value = JTagLib.Current.HDT_ReadBlock(m_core.CoreMask, 4, memBuffer.StartAddress + offset, (UInt32)bytesToRead, block);
+                    value = JTagLib.Current.HDT_ReadBlock(m_core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, memBuffer.StartAddress + offset, (UInt32)bytesToRead, block);
                     JTagLib.Current.SetSherlockTest();
 
                     Byte[] xorBlock = new Byte[bytesToRead];
                     Byte[] resultBlock = new Byte[bytesToRead];
-                    value = JTagLib.Current.HDT_ReadBlock(m_core.CoreMask, 4, memBuffer.StartAddress + offset, (UInt32)bytesToRead, xorBlock);
+                    value = JTagLib.Current.HDT_ReadBlock(m_core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, memBuffer.StartAddress + offset, (UInt32)bytesToRead, xorBlock);
                     for (int i = 0; i < block.Length; i++)
                     {
                         resultBlock[i] = (Byte)(block[i] ^ xorBlock[i]);

@@ -266,7 +266,7 @@ namespace LANLETRA.HDT.Functions.OperatingMode
             {
                 byte[] buffer = new byte[8];
                 MemoryLocation.PrepareForMemoryAccess(core);
-                JTagLib.Current.HDT_ReadBlock(core.CoreMask, 4, physical, 8u, buffer);
+                JTagLib.Current.HDT_ReadBlock(core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, physical, 8u, buffer);
                 segDescr = HDTUtilities.ConvertByteArrayToUlong(buffer);
             }
             catch (Exception)

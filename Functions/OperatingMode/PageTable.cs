@@ -104,7 +104,7 @@ namespace LANLETRA.HDT.Functions.OperatingMode
                     // ulong. Only TableEntrySize bytes are read.
                     Byte[] buffer = new Byte[8];
                     MemoryLocation.PrepareForMemoryAccess(core);
-                    JTagLib.Current.HDT_ReadBlock(core.CoreMask, 4, m_entryAddress, TableEntrySize, buffer);
+                    JTagLib.Current.HDT_ReadBlock(core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, m_entryAddress, TableEntrySize, buffer);
                     m_tableEntry = HDTUtilities.ConvertByteArrayToUlong(buffer);
                 }
                 catch (JTagLibException exception)
@@ -143,7 +143,7 @@ namespace LANLETRA.HDT.Functions.OperatingMode
                                                     " is beyond top memory");
                     }
                     Byte[] buffer = new Byte[totalBytes];
-                    JTagLib.Current.HDT_ReadBlock(core.CoreMask, 4, entryAddress, totalBytes, buffer);
+                    JTagLib.Current.HDT_ReadBlock(core.CoreMask, JTagLibWrapper.ADDRTYPE_MEM, entryAddress, totalBytes, buffer);
                     uint index = 0;
                     while (index < totalBytes)
                     {

@@ -39,22 +39,22 @@ namespace LANLETRA.HDT.Functions.Registers
             	pciAddr &= 0xFFFFFF03;
             	pciAddr |= 0x9C;
 
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCF8, 32, pciAddr);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, pciAddr);
                 // The data goes to 0x9C before the index is written to 0x98; the index write is
                 // what triggers the transfer, so this order must stay.
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCFC, 32, Value);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32, Value);
 
                 pciAddr = (uint)(0x80000000 | bus | 0x200);
             	pciAddr &= 0xFFFFFF03;
             	pciAddr |= 0x98;
 
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCF8, 32, pciAddr);
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCFC, 32, index);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, pciAddr);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32, index);
 
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCF8, 32, pciAddr);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, pciAddr);
                 // Bit 31 of the index register read back decides the return value: set gives true,
                 // clear gives false.
-                ulong dctCtrl = JTagLib.Current.HDT_Read(m_cpuMask, 5, 0xCFC, 32);
+                ulong dctCtrl = JTagLib.Current.HDT_Read(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32);
 
                 if ((dctCtrl & 0x80000000) > 0)
                     bRetVal = true;
@@ -85,25 +85,25 @@ namespace LANLETRA.HDT.Functions.Registers
             	pciAddr &= 0xFFFFFF03;
             	pciAddr |= 0x98;
 
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCF8, 32, pciAddr);
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCFC, 32, Address);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, pciAddr);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32, Address);
 
                 pciAddr = 0x80000000 | bus | 0x200;
             	pciAddr &= 0xFFFFFF03;
             	pciAddr |= 0x98;
 
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCF8, 32, pciAddr);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, pciAddr);
                 // Bit 31 is read back from the index before the data is fetched; the data is read
                 // even when that bit is clear.
-                ulong dctCtrl = JTagLib.Current.HDT_Read(m_cpuMask, 5, 0xCFC, 32);
+                ulong dctCtrl = JTagLib.Current.HDT_Read(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32);
 
             	pciAddr = 0x80000000 | bus | 0x200;
             	pciAddr &= 0xFFFFFF03;
             	pciAddr |= 0x9C;
 
-                JTagLib.Current.HDT_Write(m_cpuMask, 5, 0xCF8, 32, pciAddr);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, pciAddr);
                 // The data read keeps only 32 bits.
-                Value = JTagLib.Current.HDT_Read(m_cpuMask, 5, 0xCFC, 32);
+                Value = JTagLib.Current.HDT_Read(m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32);
 
                 if ((dctCtrl & 0x80000000) > 0)
                     bRetVal = true;

@@ -53,10 +53,10 @@ namespace LANLETRA.HDT.Functions.Registers
                 ulong addr = m_ioRegSel + AddOffset;
                 // The select must be written before the data window is touched; reversing these
                 // calls reaches whatever index was selected before.
-                JTagLib.Current.HDT_Write(m_cpuMask, 4, m_ioRegSel, 32, Address);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, m_ioRegSel, 32, Address);
                 // Only 32 bits are read, so Destination Field (bits 56..63) is never filled by
                 // this read.
-                Value = JTagLib.Current.HDT_Read(m_cpuMask, 4, addr, 32);
+                Value = JTagLib.Current.HDT_Read(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, addr, 32);
             }
             catch (Exception)
             {
@@ -73,8 +73,8 @@ namespace LANLETRA.HDT.Functions.Registers
 
             try
             {
-                JTagLib.Current.HDT_Write(m_cpuMask, 4, m_ioRegSel, 32, Address);
-                JTagLib.Current.HDT_Write(m_cpuMask, 4, addr, 32, Value);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, m_ioRegSel, 32, Address);
+                JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, addr, 32, Value);
             }
             catch (Exception)
             {

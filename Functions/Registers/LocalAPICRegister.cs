@@ -39,7 +39,7 @@ namespace LANLETRA.HDT.Functions.Registers
                 try
                 {
                     // Execute the Read.
-                    Value = JTagLib.Current.HDT_Read(m_cpuMask, 4, finalOffset,
+                    Value = JTagLib.Current.HDT_Read(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, finalOffset,
                                                      (byte)ValueSizeInBits);
                 }
                 catch (Exception)
@@ -65,7 +65,7 @@ namespace LANLETRA.HDT.Functions.Registers
 
                 try
                 {
-                    JTagLib.Current.HDT_Write(m_cpuMask, 4, finalOffset,
+                    JTagLib.Current.HDT_Write(m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, finalOffset,
                         (byte)ValueSizeInBits, Value);
                 }
                 catch (Exception)

@@ -187,8 +187,8 @@ namespace LANLETRA.HDT.Functions.Registers {
 
                     // The address write to 0xCF8 must come before the data access on 0xCFC. Both
                     // use this register's own CPU mask.
-                    JTagLib.Current.HDT_Write(this.m_cpuMask, 5, 0xCF8, 32, regValue);
-                    regValue = JTagLib.Current.HDT_Read(this.m_cpuMask, 5, 0xCFC, 32);
+                    JTagLib.Current.HDT_Write(this.m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, regValue);
+                    regValue = JTagLib.Current.HDT_Read(this.m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC, 32);
                     #endregion
                 }
 
@@ -260,7 +260,7 @@ namespace LANLETRA.HDT.Functions.Registers {
                             taddr &= (ulong)0xFFC;
                             tAddress = tMask + tbus + tdev + tfunc + taddr;
 
-                            JTagLib.Current.HDT_Write(this.m_cpuMask, 4, tAddress, 32, this.Value);
+                            JTagLib.Current.HDT_Write(this.m_cpuMask, JTagLibWrapper.ADDRTYPE_MEM, tAddress, 32, this.Value);
                             #endregion
                         } else {
                             #region PCI Configuration Space Access
@@ -273,8 +273,8 @@ namespace LANLETRA.HDT.Functions.Registers {
 
                             // A register narrower than a dword is written at its own byte of the data
                             // port, so the neighbouring fields are left as they are.
-                            JTagLib.Current.HDT_Write(this.m_cpuMask, 5, 0xCF8, 32, writeValue);
-                            JTagLib.Current.HDT_Write(this.m_cpuMask, 5, 0xCFC + (this.Address & 3), (byte)this.ValueSizeInBits, this.Value);
+                            JTagLib.Current.HDT_Write(this.m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCF8, 32, writeValue);
+                            JTagLib.Current.HDT_Write(this.m_cpuMask, JTagLibWrapper.ADDRTYPE_IO, 0xCFC + (this.Address & 3), (byte)this.ValueSizeInBits, this.Value);
                             #endregion
                         }
                     }
