@@ -613,7 +613,7 @@ namespace LANLETRA.HDT.Features.BTHBCodeFlow
 					gridStyle = new Syncfusion.Windows.Forms.Grid.GridStyleInfo();
 					if (bIsInstruction)
 					{
-						m_condBranchTakenColorEnable = gridColors[6, 2].Text == "1" ? true : false;
+						m_condBranchTakenColorEnable = gridColors[6, 2].Text == "1";
 						if (m_controller.IsNewTraceStart(i))
 						{
 							gridStyle.BackColor = m_startAnotherTraceColor;

@@ -85,31 +85,31 @@ namespace LANLETRA.HDT.Functions.BTHB
             ushort flags = br.ReadUInt16();
             // Bits are taken from bit 0 upward in the reverse of the order Write shifts them in,
             // so REX is bit 0 and m_entryHigh is bit 11.
-            FlagREX = ((flags & 1) > 0) ? true : false;
+            FlagREX = (flags & 1) > 0;
             flags >>= 1;
-            FlagLMA = ((flags & 1) > 0) ? true : false;
+            FlagLMA = (flags & 1) > 0;
             flags >>= 1;
-            FlagL = ((flags & 1) > 0) ? true : false;
+            FlagL = (flags & 1) > 0;
             flags >>= 1;
-            FlagSU = ((flags & 1) > 0) ? true : false;
+            FlagSU = (flags & 1) > 0;
             flags >>= 1;
-            FlagSM = ((flags & 1) > 0) ? true : false;
+            FlagSM = (flags & 1) > 0;
             flags >>= 1;
-            FlagVM = ((flags & 1) > 0) ? true : false;
+            FlagVM = (flags & 1) > 0;
             flags >>= 1;
-            FlagD = ((flags & 1) > 0) ? true : false;
+            FlagD = (flags & 1) > 0;
             flags >>= 1;
-            FlagPE = ((flags & 1) > 0) ? true : false;
+            FlagPE = (flags & 1) > 0;
             flags >>= 1;
-            FlagPG = ((flags & 1) > 0) ? true : false;
+            FlagPG = (flags & 1) > 0;
             flags >>= 1;
-            BGDark = ((flags & 1) > 0) ? true : false;
+            BGDark = (flags & 1) > 0;
             flags >>= 1;
             // m_setTimestamp is not stored, so a loaded entry still accepts one Timestamp
             // assignment, which replaces the saved value.
-            m_needDataHigh = ((flags & 1) > 0) ? true : false;
+            m_needDataHigh = (flags & 1) > 0;
             flags >>= 1;
-            m_entryHigh = ((flags & 1) > 0) ? true : false;
+            m_entryHigh = (flags & 1) > 0;
             // The tag is not stored on its own; it is derived again from the raw data bytes.
             m_tag = (BTHB_ENTRY_TAG)(m_data[11] >> 4);
         }

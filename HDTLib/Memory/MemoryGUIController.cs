@@ -131,7 +131,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 
 			// Only a warning code of OK counts as success. On any other warning this returns
 			// false, but m_memObj2 has still been replaced by the new result.
-			return (m_memObj2.WarningCode == MEM_WARNING_CODE.ACCESS_OK) ? true : false;
+			return m_memObj2.WarningCode == MEM_WARNING_CODE.ACCESS_OK;
 		}
 
 		/// <summary>
@@ -145,7 +145,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 			// the file.
 			m_memObj2 = MemoryController.Read(memoryInputs, fs);
 
-			return (m_memObj2.WarningCode == MEM_WARNING_CODE.ACCESS_OK) ? true : false;
+			return m_memObj2.WarningCode == MEM_WARNING_CODE.ACCESS_OK;
 		}
 
 		/// <summary>
@@ -157,7 +157,7 @@ namespace LANLETRA.HDT.HDTLib.Memory
 		{
 			// After a write, the getters report the write's result rather than the last read.
 			m_memObj2 = MemoryController.Write(memoryInputs, fs);
-			return (m_memObj2.WarningCode == MEM_WARNING_CODE.ACCESS_OK) ? true : false;
+			return m_memObj2.WarningCode == MEM_WARNING_CODE.ACCESS_OK;
 		}
 
 		/// <summary>
