@@ -92,7 +92,7 @@ namespace LANLETRA.HDT.HDTMain
                    }
                    catch (Exception x)
                    {
-                       Logger.log.Error(x.Message.ToString());
+                       Logger.log.Error(x.Message);
                    }
                 }
 
@@ -137,7 +137,7 @@ namespace LANLETRA.HDT.HDTMain
                             }
                             catch (Exception x)
                             {
-                                Logger.log.Error(x.Message.ToString());
+                                Logger.log.Error(x.Message);
                             }
                         }
                     }
@@ -145,7 +145,7 @@ namespace LANLETRA.HDT.HDTMain
             }
             catch (Exception x)
             {
-                Logger.log.Error(x.Message.ToString());
+                Logger.log.Error(x.Message);
             }
         }
 
@@ -439,7 +439,7 @@ namespace LANLETRA.HDT.HDTMain
             }
             catch (Exception x)
             {
-                Logger.log.Error(x.Message.ToString());
+                Logger.log.Error(x.Message);
             }
         }
     }
@@ -468,7 +468,7 @@ namespace LANLETRA.HDT.HDTMain
             }
             catch(Exception x)
             {
-                Logger.log.Error(x.Message.ToString());
+                Logger.log.Error(x.Message);
                 return null;
             }
         }
@@ -565,7 +565,7 @@ namespace LANLETRA.HDT.HDTMain
             }
             catch(Exception x)
             {
-                Logger.log.Error(x.Message.ToString());
+                Logger.log.Error(x.Message);
                 // A null section makes the caller's loop fail. That failure is logged there, and
                 // no configured or custom features are loaded.
                 return null;

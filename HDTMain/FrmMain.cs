@@ -516,7 +516,7 @@ namespace LANLETRA.HDT.HDTMain
                             catch (Exception e)
                             {
                                 Logger.log.Error("Application Failed to Install");
-                                Logger.log.Error(e.Message.ToString());
+                                Logger.log.Error(e.Message);
                                 return true;
                             }
 

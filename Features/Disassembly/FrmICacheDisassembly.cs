@@ -48,7 +48,7 @@ namespace LANLETRA.HDT.Features.Disassembly
                 }
                 catch (System.Exception ex)
                 {
-                    LANLETRA.HDT.Functions.Logger.log.Error(ex.Message.ToString());
+                    LANLETRA.HDT.Functions.Logger.log.Error(ex.Message);
                 }
             }
             override public void GetObjectData(System.Runtime.Serialization.SerializationInfo info, System.Runtime.Serialization.StreamingContext context)

@@ -165,7 +165,7 @@ namespace LANLETRA.HDT.Features.IOAccessFeature
             {
                 // Write failures are logged and swallowed, so the caller cannot tell that the file
                 // may be incomplete.
-                Functions.Logger.log.Error((string)ex.Message.ToString());
+                Functions.Logger.log.Error(ex.Message);
             }
         }
 

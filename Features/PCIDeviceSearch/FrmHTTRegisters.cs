@@ -375,7 +375,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 			}
 			catch (Exception ex)
 			{
-				Logger.log.Error(ex.Message.ToString());
+				Logger.log.Error(ex.Message);
 			}
 			finally
 			{
@@ -560,7 +560,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 					sw.Flush();
 					fs.Close();
 				}
-				catch (Exception err) { Logger.log.Error(err.Message.ToString()); MessageBox.Show("The file could not be saved: " + err.Message, "Save Error"); }
+				catch (Exception err) { Logger.log.Error(err.Message); MessageBox.Show("The file could not be saved: " + err.Message, "Save Error"); }
 			}
 		}
 		#endregion

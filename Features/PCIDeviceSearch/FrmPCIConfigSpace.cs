@@ -223,7 +223,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 				}
 				catch (Exception ex)
 				{
-					Logger.log.Error(ex.Message.ToString());
+					Logger.log.Error(ex.Message);
 					MessageBox.Show("The file could not be saved: " + ex.Message, "Save Error");
 				}
 			}

@@ -283,7 +283,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             }
             catch (Exception ex)
             {
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
                 return 1;
             }
         }
@@ -412,7 +412,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 }
                 catch (Exception ex)
                 {
-                    Logger.log.Error(ex.Message.ToString());
+                    Logger.log.Error(ex.Message);
                     MessageBox.Show("The file could not be saved: " + ex.Message, "Save Error");
                 }
                 
@@ -578,7 +578,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             }
             catch (Exception ex)
             {
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
             }
         }
 

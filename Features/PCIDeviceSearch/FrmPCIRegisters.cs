@@ -480,7 +480,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 }
                 catch (Exception e)
                 {
-                    Functions.Logger.log.Error(e.Message.ToString());
+                    Functions.Logger.log.Error(e.Message);
                     MessageBox.Show("The file could not be saved: " + e.Message, "Save Error");
                 }
             }
@@ -553,7 +553,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
                 }
                 catch (Exception exception)
                 {
-                    Functions.Logger.log.Error(exception.Message.ToString());
+                    Functions.Logger.log.Error(exception.Message);
                 }
             }
 
@@ -599,7 +599,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             }
             catch (Exception e)
             {
-                Functions.Logger.log.Error(e.Message.ToString());
+                Functions.Logger.log.Error(e.Message);
             }
         }
 

@@ -142,7 +142,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             }
             catch (Exception ex)
             {
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
             }
         }
         /// <summary>
@@ -167,7 +167,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             catch (Exception ex)
             {
                 e.WorkIsDone = true;
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
             }
         }
         /// <summary>
@@ -253,7 +253,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
             }
             catch (Exception ex)
             {
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
             }
         }
 

@@ -168,7 +168,7 @@ namespace LANLETRA.HDT.Features.PCIDeviceSearch
 						}
 						catch (Exception e)
 						{
-							Logger.log.Error(e.Message.ToString());
+							Logger.log.Error(e.Message);
 						}
 					}
 					else

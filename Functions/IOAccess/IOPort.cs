@@ -89,7 +89,7 @@ namespace LANLETRA.HDT.Functions.IOAccess
       catch(Exception e)
       {
         m_warningCode |= REG_WARNING_CODE.ACCESS_ERROR;
-        Logger.log.Error(e.Message.ToString());
+        Logger.log.Error(e.Message);
         return false;
       }
       return true;
@@ -106,7 +106,7 @@ namespace LANLETRA.HDT.Functions.IOAccess
       catch(Exception e)
       {
         m_warningCode |= REG_WARNING_CODE.ACCESS_ERROR;
-        Logger.log.Error(e.Message.ToString());
+        Logger.log.Error(e.Message);
         return false;
       }
       return true;

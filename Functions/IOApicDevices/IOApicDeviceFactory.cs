@@ -66,7 +66,7 @@ namespace LANLETRA.HDT.Functions.IOApicDevices
       }
       catch(Exception ex)
       {
-        Logger.log.Error(ex.Message.ToString());
+        Logger.log.Error(ex.Message);
       }
     }
 
@@ -100,7 +100,7 @@ namespace LANLETRA.HDT.Functions.IOApicDevices
       }
       catch(Exception ex)
       {
-        Logger.log.Error(ex.Message.ToString());
+        Logger.log.Error(ex.Message);
         // Returns null on failure, not a partial list.
         return null;
       }
@@ -146,7 +146,7 @@ namespace LANLETRA.HDT.Functions.IOApicDevices
       }
       catch(Exception ex)
       {
-        Logger.log.Error(ex.Message.ToString());
+        Logger.log.Error(ex.Message);
       }
     }
     

@@ -266,7 +266,7 @@ namespace LANLETRA.HDT.Functions.PCB
             {
                 // Any failure, including an out-of-range nodeNumber, is logged and yields null.
                 // Callers that enumerate the result do not check for null.
-                Logger.log.Error(e.Message.ToString());
+                Logger.log.Error(e.Message);
                 return null;
             }
         }

@@ -135,7 +135,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
             }
             catch (Exception ex)
             {
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
                 return false;
             }
             return true;
@@ -187,7 +187,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
             }
             catch (Exception ex)
             {
-                Logger.log.Error(ex.Message.ToString());
+                Logger.log.Error(ex.Message);
                 return false;
             }
 

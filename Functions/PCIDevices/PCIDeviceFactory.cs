@@ -199,7 +199,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
 			catch (Exception ex)
 			{
 				// Errors are only logged; the caller sees false and must not trust regValue.
-				Logger.log.Error(ex.Message.ToString()+":"+bus+":"+device+":"+function);
+				Logger.log.Error(ex.Message+":"+bus+":"+device+":"+function);
 			}
 			return result;
 		} // ulong BusScan
@@ -531,7 +531,7 @@ namespace LANLETRA.HDT.Functions.PCIDevices
 							}
 							catch (Exception ex)
 							{
-								Logger.log.Error(ex.Message.ToString());
+								Logger.log.Error(ex.Message);
 							}
 						} // if busscan
 					}
