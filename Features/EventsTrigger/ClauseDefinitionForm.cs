@@ -1010,13 +1010,11 @@ namespace LANLETRA.HDT.Features.EventsTrigger
 			else if (RegClass == REG_CLASS.MSR)
 				regList = m_controller.GetMSRList(nodeNum,coreNum);
 
-			// The sort fixes one order shared by the choice list, the index stored in ValueMember
-			// and the list kept in the left column's Tag. All three must agree.
-			if (regList != null)
-				regList.Sort(new RegisterSort());
-			
 			if (regList != null)
 			{
+				// The sort fixes one order shared by the choice list, the index stored in ValueMember
+				// and the list kept in the left column's Tag. All three must agree.
+				regList.Sort(new RegisterSort());
 				StringCollection strList = new StringCollection();
 				foreach(Register reg in regList)
 				{
