@@ -99,13 +99,9 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
                 // PCI registers have no node and core (both stay -1). The bus, device, function
                 // and name are stored so RestoreData can find the register again through
                 // Platform.GetPlatformRegister.
+                SetPciLocation(foundGridObj, node, core, register);
                 if (node == -1 && core == -1 && register is PCIRegister)
                 {
-                    foundGridObj.Bus = (register as PCIRegister).Bus;
-                    foundGridObj.Dev = (register as PCIRegister).Device;
-                    foundGridObj.Fun = (register as PCIRegister).Function;
-                    foundGridObj.PciName = register.Name;
-                    foundGridObj.Devid = Platform.GetDeviceId(register as PCIRegister);
                     foundGridObj.Name = GetName(register as PCIRegister);
                 }
                 m_controllerData.m_regDetails.Add(foundGridObj);
