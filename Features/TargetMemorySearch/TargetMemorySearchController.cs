@@ -202,18 +202,6 @@ namespace LANLETRA.HDT.Features.TargetMemorySearch
 						++m_indexOfSearchData;
 					}					
 				}
-				else
-				{
-					//This block is needed because it is possible that the current
-					//byte to match was matched and will cause a false positive since
-					//the full match has failed.
-					if(m_indexOfSearchData != 0)
-					{
-						//The current starting byte has been matched, but the chain has
-						//been broken - we need to start matching all over again.
-						m_indexOfSearchData = 0;
-					}
-				}
 			}
 			
 			return true;
