@@ -137,6 +137,7 @@ namespace LANLETRA.HDT.HDTLib
 				Stream infile = new FileStream(fileName, FileMode.Open);
 
 				BinaryFormatter fmt = new BinaryFormatter();
+				fmt.Binder = new FormDataBinder();
 
 				try
 				{

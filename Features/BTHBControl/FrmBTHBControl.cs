@@ -315,6 +315,7 @@ namespace LANLETRA.HDT.Features.BTHBControl
 					FileStream fs = new FileStream(ofd.FileName, FileMode.Open);
 					// Create the formatter and deserialize the data into it
 					BinaryFormatter bf = new BinaryFormatter();
+					bf.Binder = new FormDataBinder();
 					try
 					{
 						fileData = bf.Deserialize(fs);

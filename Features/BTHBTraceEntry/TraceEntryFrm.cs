@@ -1236,6 +1236,7 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
                     else
                     {
                         System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                        formatter.Binder = new FormDataBinder();
                         object data = null;
                         try
                         {

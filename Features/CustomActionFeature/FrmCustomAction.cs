@@ -581,6 +581,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
 				{
 					FileStream fs = new FileStream(ofd.FileName, FileMode.Open);
 					BinaryFormatter borrow = new BinaryFormatter();
+					borrow.Binder = new FormDataBinder();
 					try
 					{
 						obj = borrow.Deserialize(fs);

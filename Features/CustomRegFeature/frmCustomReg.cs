@@ -345,6 +345,7 @@ namespace LANLETRA.HDT.Features.CustomRegFeature
 					{
 						case 1:
 							BinaryFormatter formatter = new BinaryFormatter();
+							formatter.Binder = new FormDataBinder();
 							loadedData = formatter.Deserialize(stream);
 							break;
 						case 2:

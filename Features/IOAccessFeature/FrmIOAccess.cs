@@ -375,6 +375,7 @@ namespace LANLETRA.HDT.Features.IOAccessFeature
 				{   
 					FileStream fs = new FileStream(saveFileDialog.FileName, FileMode.Open);
 					BinaryFormatter binFormatter = new BinaryFormatter();
+					binFormatter.Binder = new FormDataBinder();
 					try
 					{
 						o = binFormatter.Deserialize(fs);

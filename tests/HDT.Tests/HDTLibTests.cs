@@ -115,6 +115,11 @@ namespace HDT.Tests
 				Assert.True(back.ControllerData.Equals(form.ControllerData));
 				Assert.False(back.ControllerData.m_readerMode);
 				Assert.Null(((FormDataObject)loaded[1]).ControllerData);
+
+				// A file that holds a type from outside the program's data is not loaded.
+				using (FileStream fs = File.Create(file))
+					new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter().Serialize(fs, new ArrayList { new System.Text.StringBuilder("x") });
+				Assert.Null(FormUtilities.LoadFormData(file));
 			}
 			finally
 			{
