@@ -49,16 +49,15 @@ namespace LANLETRA.HDT.HDTLib
 		{
 			get
 			{
-				// Convert.ToUInt64 parses the text as decimal, while the Value setter writes
-				// decimal. StrValue may hold hex text, so the two views are not interchangeable.
-				return Convert.ToUInt64(m_hexData);
+				// The text is hex, as StrValue and SetValueState store it; no text reads as 0.
+				return String.IsNullOrEmpty(m_hexData) ? 0 : Convert.ToUInt64(m_hexData, 16);
 			}
 			set
 			{
 				// Any write through Value or StrValue marks the byte CHANGED, whatever its earlier
 				// state.
 				m_dataState = VALUE_STATUS.DIRTY;
-				m_hexData = value.ToString();
+				m_hexData = value.ToString("X2");
 				if(OnDataChanged != null)
 				{
 					OnDataChanged.Invoke();

@@ -133,6 +133,17 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void DisplayByteValueReadsTheHexText()
+		{
+			DisplayByte b = new DisplayByte();
+			Assert.Equal(0ul, b.Value);
+			b.SetValueState("1F", LANLETRA.HDT.Functions.VALUE_STATUS.REFRESHED);
+			Assert.Equal(0x1Ful, b.Value);
+			b.Value = 0x20;
+			Assert.Equal("20", b.StrValue);
+		}
+
+		[Fact]
 		public void VirtualGridShowsCellsFromTheBuffer()
 		{
 			using (HDTGridControl grid = new HDTGridControl())
