@@ -34,14 +34,12 @@ namespace LANLETRA.HDT.Features.CacheArrayFeature
          // Must come before reading the selection below, because the node and core list is built
          // here.
          nodeCoreController.InitializeNodeCore( LANLETRA.HDT.Functions.PCB.Platform.Current.CoresPerNode );
-         // The address input is bound to the core selected at this point, which is before the
-         // saved node and core are applied on the last line.
+         // The saved node and core replace the default selection before the address input is
+         // bound to the selected core.
+         nodeCoreController.SetNodeCore(PropertyPage.GetNode(m_featureName, "Open with Node"), PropertyPage.GetCore(m_featureName, "Open with Core"));
          LANLETRA.HDT.Functions.PCB.Core core = LANLETRA.HDT.Functions.PCB.Platform.Current[nodeCoreController.GetSelectedNode(), nodeCoreController.GetSelectedCore()];
          memoryAddressInput.Init(core, false);
          memoryAddressInput.UseAddressOnly = true;
-
-         // Runs last so the saved node and core replace the default selection.
-         nodeCoreController.SetNodeCore(PropertyPage.GetNode(m_featureName, "Open with Node"), PropertyPage.GetCore(m_featureName, "Open with Core"));
       }
 
       /// <summary>

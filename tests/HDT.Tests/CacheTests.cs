@@ -9,6 +9,7 @@ using LANLETRA.HDT.Features.CacheDiagnosticLoader;
 using LANLETRA.HDT.Features.Disassembly;
 using LANLETRA.HDT.Functions;
 using LANLETRA.HDT.Functions.CacheArrays;
+using LANLETRA.HDT.Functions.HDTProperties;
 using LANLETRA.HDT.Functions.JTAG;
 using LANLETRA.HDT.Functions.Memory;
 using LANLETRA.HDT.Functions.PCB;
@@ -187,8 +188,18 @@ namespace HDT.Tests
 				Assert.Equal("00012345 (Linear) = 00012345 (Physical)", Find<Label>(form, "laAddress").Text);
 				Assert.Equal(new object[] { 0, 0, 0x12345ul, 0x12345ul }, app.Items.GetRange(0, 4).ToArray());
 				form.Dispose();
+
+				// Opened with a saved core, the address input works on that core.
+				PropertyPage.SetInt("Cache Line Translator", "Open with Core", 1);
+				form = new FrmCLTAll("Cache Line Translator", new CacheLineTransController());
+				Assert.Same(Platform.Current[0, 1], Find<MemoryAddressInput>(form, "memoryAddressInput").core);
+				form.Dispose();
 			}
-			finally { HDTGlobals.HDTApplication = before; }
+			finally
+			{
+				PropertyPage.SetInt("Cache Line Translator", "Open with Core", 0);
+				HDTGlobals.HDTApplication = before;
+			}
 		}
 
 		[Fact]
