@@ -233,8 +233,9 @@ namespace LANLETRA.HDT.Functions.Memory
         {
             get
             {
-                // Reports the operands of whatever the shared decoder last decoded, not
-                // necessarily this instruction, unless a decode for this node ran just before.
+                // The decoder is shared, so this node's bytes are decoded again first.
+                SetDisassembler_Dbit_LongMode (this.m_codeSize);
+                m_disasm.Decode (this.OpCodeBytes);
                 return (m_disasm.GetNumOperands ());
             }
         }
@@ -379,8 +380,9 @@ namespace LANLETRA.HDT.Functions.Memory
 
         public OPERAND_TYPE GetOperandType(int operand)
         {
-            // Like NumOperands, this reads the shared decoder's last decoded instruction without
-            // decoding this node again.
+            // Like NumOperands, this decodes this node's bytes again in the shared decoder.
+            SetDisassembler_Dbit_LongMode(this.m_codeSize);
+            m_disasm.Decode(this.OpCodeBytes);
             return ((OPERAND_TYPE)m_disasm.GetOperandType(operand));
         }
 

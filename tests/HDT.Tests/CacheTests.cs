@@ -418,6 +418,8 @@ namespace HDT.Tests
 			InstructionNode first = (InstructionNode)c.Data(0, 0)[0];
 			Assert.Equal(CODE_SIZE.CODESIZE_16, first.CodeSize);	// none chosen: the real-mode core's size
 			Assert.Equal("ax, 1234h", first.MnemonicCode);
+			Assert.Equal(2, first.NumOperands);		// its own, not those of the ret decoded last
+			Assert.Equal(OPERAND_TYPE.IMMEDIATE, first.GetOperandType(1));
 			Assert.Equal(0x12340ul, c.StartAddress(0, 0));
 
 			first.DisasmDataObj.SetMemByte(5, 0x41);
