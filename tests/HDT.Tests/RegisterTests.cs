@@ -207,6 +207,15 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void LocalApicPerlRefreshReadsTheRegister()
+		{
+			string perl = Platform.Current[0, 0].RegisterArray.Registers.OfType<LocalAPICRegister>().Select(r => r.GetPerlCodeRefresh()).First(p => p.Length > 0);
+			// Only the APIC access register is written; the APIC register is read into $val_hi and $val_lo.
+			Assert.Single(System.Text.RegularExpressions.Regex.Matches(perl, "write_msr32"));
+			Assert.Contains(", \\$val_hi, \\$val_lo;", perl);
+		}
+
+		[Fact]
 		public void JtagWindowShiftsDataThroughTheTapAndShowsWhatCameBack()
 		{
 			using (var form = new FrmJtag("JTAG", new JtagController()))
