@@ -171,10 +171,9 @@ namespace LANLETRA.HDT.HDTLib
                     {
                         if(circularBufferEnabled)
                         {
-                            // Wrapped start is mirrored from the top of the uint range rather than
-                            // from the buffer range, so the result depends on the uint wrap, not
-                            // on diff_base_range.
-                            diff_base_start = 0 - diff_base_start - 1;
+                            // The part before the base is taken from the buffer end: the wrapped
+                            // start plus the range gives range minus the deficit.
+                            diff_base_start += diff_base_range;
                         }
                         else
                         {
@@ -515,11 +514,12 @@ namespace LANLETRA.HDT.HDTLib
                         m_regLoadEntryIndexList.Add(m_traceEntryList.Count - 1);
                     }
 
-                    // need to go to next file
-                    if (m_memObjOffset >= (m_memObj as MemDisasmObj).NumOfBytes && m_memObjList.Count > 1 && m_memObj != m_memObjList[1])
+                    // need to go to next file; after the last one there is none, so the loop
+                    // ends there as it does after a single region
+                    if (m_memObjOffset >= (m_memObj as MemDisasmObj).NumOfBytes && m_memObjList.Count > 1)
                     {
                         m_memObjOffset = 0;
-                        m_memObj = (m_memObjList[1] as MemDisasmObj);
+                        m_memObj = (m_memObj != m_memObjList[1]) ? (m_memObjList[1] as MemDisasmObj) : null;
                     }
                 }
             }
