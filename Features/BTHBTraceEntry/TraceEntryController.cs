@@ -276,6 +276,8 @@ namespace LANLETRA.HDT.Features.BTHBTraceEntry
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
+			info.AddValue("TraceEntryController_m_memObjHigh", m_memObjHigh);
+			info.AddValue("TraceEntryController_m_memObjLow", m_memObjLow);
 		}
 	}
 }
