@@ -157,8 +157,8 @@ namespace LANLETRA.HDT.HDTLib
 
         #region Serialization
         /// <summary>
-        /// The stored value is the description written by GetObjectData, so after loading,
-        /// m_viewData holds the description and not its hex value.
+        /// The base restores the hex value into m_viewData; the description written by
+        /// GetObjectData goes back into the lookup tables as that value's entry.
         /// </summary>
         public HDTGridComboBoxObject (SerializationInfo info, StreamingContext context)
             : base(info, context)
@@ -166,7 +166,7 @@ namespace LANLETRA.HDT.HDTLib
             m_hexKeys = new Hashtable();
             m_descKeys = new Hashtable();
             m_descriptions = new StringCollection();
-            m_viewData = (string)info.GetValue("HDTGridComboBoxObject_cbDescription", typeof(System.String));
+            AddValue((string)info.GetValue("HDTGridComboBoxObject_cbDescription", typeof(System.String)), m_viewData);
         }
 
         [SecurityPermissionAttribute(SecurityAction.Demand, SerializationFormatter = true)]
