@@ -1540,8 +1540,10 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 				miR8_R15Reg.Checked = false;
 			}
 
-			// Both handlers invert Checked first, so the visible state ends up the opposite of
-			// what was assigned above. For example, Checked = true becomes false after the click.
+			// Both handlers invert Checked first, so each item is inverted here and the click
+			// brings back the state assigned above and applies it.
+			miGenReg.Checked = !miGenReg.Checked;
+			miR8_R15Reg.Checked = !miR8_R15Reg.Checked;
 			miGenReg.PerformClick();
 			miR8_R15Reg.PerformClick();
 

@@ -330,6 +330,9 @@ namespace HDT.Tests
 					for (int col = 1; col < regs.ColCount; col++)
 						if (regs[r, col].Text == "rIP=") rip = regs[r, col + 1].Text.EndsWith("E05B");
 				Assert.True(rip);
+				// The reset target runs 16-bit code: the 64-bit view and R8-R15 start off.
+				Assert.False(Field<MenuItem>(f, "miGenReg").Checked);
+				Assert.Equal(0, regs.RowHeights[Field<int>(f, "m_R8Row")]);
 				DisassemblyGUIControl d = Field<DisassemblyGUIControl>(f, "disasmGUIControl");
 				int row = Field<int>(f, "m_csripIndex") - Field<int>(f, "m_topInstructionIndex") + 1;
 				Assert.Equal("F000:E05B", d.GridMemData[row, 2].Text);
