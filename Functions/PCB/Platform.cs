@@ -316,9 +316,9 @@ namespace LANLETRA.HDT.Functions.PCB
                 retVal = Platform.Current[node].RegisterArray.Registers;
             else if (dep == REG_DEPENDENT.PLATFORM_BASED)
             {
-                // This is the platform list itself, so the Add calls below append the HT device
-                // registers to it permanently. Each PLATFORM_BASED call adds them again.
-                retVal = Platform.Current.RegisterArray.Registers;
+                // A copy of the platform list, so the HT device registers added below do not
+                // pile up in the platform list itself.
+                retVal = new ArrayList(Platform.Current.RegisterArray.Registers);
                 ArrayList devices = Platform.Current.GetAllHTDevices(0);
                 foreach (PCIDevice device in devices)
                 {

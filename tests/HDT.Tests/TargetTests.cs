@@ -33,6 +33,13 @@ namespace HDT.Tests
 			Assert.NotEmpty(DataStore.PCIHeader1);
 			Assert.NotEmpty(DataStore.Device11001022);
 			Assert.NotEmpty(DataStore.Device11031022);
+
+			// The platform-wide list adds the HT device registers to a copy on each call.
+			int own = p.RegisterArray.Registers.Count;
+			int all = Platform.GetRegisterList(0, 0, REG_DEPENDENT.PLATFORM_BASED).Count;
+			Assert.True(all > own);
+			Assert.Equal(all, Platform.GetRegisterList(0, 0, REG_DEPENDENT.PLATFORM_BASED).Count);
+			Assert.Equal(own, p.RegisterArray.Registers.Count);
 		}
 
 		[Fact]
