@@ -387,7 +387,7 @@ namespace LANLETRA.HDT.HDTLib
             else if ((m_memObjList[0] as MemDisasmObj).MemoryBufferCount > 0)
             {
                 //Brute force out the rest
-                while(m_traceEntryList.Count < 1 || (((m_traceEntryList[m_traceEntryList.Count - 1] as BTHBTraceEntry).DataOffset) + ((m_traceEntryList[m_traceEntryList.Count - 1] as BTHBTraceEntry).NumLines) * (BTHBTraceEntry.NUM_BYTES_PER_ENTRY)) < totalNumBytes)
+                while(m_memObj != null && (m_traceEntryList.Count < 1 || (((m_traceEntryList[m_traceEntryList.Count - 1] as BTHBTraceEntry).DataOffset) + ((m_traceEntryList[m_traceEntryList.Count - 1] as BTHBTraceEntry).NumLines) * (BTHBTraceEntry.NUM_BYTES_PER_ENTRY)) < totalNumBytes))
                 {
                     rc = BuildTraceEntries();
                     if (!rc)
@@ -476,7 +476,7 @@ namespace LANLETRA.HDT.HDTLib
                         // need to extend x bytes
                         if (m_memObjOffset >= (m_memObj as MemDisasmObj).NumOfBytes)
                         {
-                            if (m_memObjList.Count > 1 && m_memObj != m_memObjList[1])
+                            if (m_memObjList.Count > 1 && m_memObjList[1] != null && m_memObj != m_memObjList[1])
                             {
                                 m_memObjOffset = 0;
                                 m_memObj = (m_memObjList[1] as MemDisasmObj);
@@ -484,7 +484,8 @@ namespace LANLETRA.HDT.HDTLib
                             else
                             {
                                 // A two-part entry cut off at the end of the last region stops the
-                                // loop, and that entry is not added.
+                                // loop and the reading, and that entry is not added.
+                                m_memObj = null;
                                 break;
                             }
                         }
@@ -538,6 +539,20 @@ namespace LANLETRA.HDT.HDTLib
         {
             //Set trace timestamps
             m_traceEntryList = SetTimeStamps(m_traceEntryList);
+
+            // The time stamp entries taken out shift the entries after them, so the register
+            // loads are indexed again in the list that is kept.
+            if (m_regLoadEntryIndexList != null)
+            {
+                m_regLoadEntryIndexList.Clear();
+                for (int i = 0; i < m_traceEntryList.Count; i++)
+                {
+                    if ((m_traceEntryList[i] as BTHBTraceEntry).Tag == 8)
+                    {
+                        m_regLoadEntryIndexList.Add(i);
+                    }
+                }
+            }
 
             //Mark differences
             for (int i = 1; i < m_traceEntryList.Count; i++)

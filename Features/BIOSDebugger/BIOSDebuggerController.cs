@@ -282,6 +282,10 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
         public bool SetIOBreakpoint(int node, int core, ulong port)
         {
             SetBreakpoint(node, core, port);
+            // A mask of 0 compares no data bits, so a data match set for an earlier breakpoint
+            // no longer holds this one back.
+            m_hdtCfgMask[node][core].Value = 0;
+            m_hdtCfgMask[node][core].WriteReadTarget();
             m_currBpInfo[node][core] = "IO Breakpoint at port 0x" + port.ToString("X");
 
             return true;

@@ -1386,11 +1386,14 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 
 			int gridRow = gridObject.RowIndex;
 			int gridCol = gridObject.ColIndex;
+			// The field grid has each label above its value, the register grids to its left.
+			int labelRow = (gridObject.Grid == gcRegField) ? gridRow - 1 : gridRow;
+			int labelCol = (gridObject.Grid == gcRegField) ? gridCol : gridCol - 1;
 
 			if (gridRow <= gridObject.Grid.RowCount && gridCol <= gridObject.Grid.ColCount)
 			{
-				// IgnoreReadOnly must be set so the read-only label cell to the left (gridCol - 1)
-				// can be recoloured. It is reset afterwards.
+				// IgnoreReadOnly must be set so the read-only label cell can be recoloured. It is
+				// reset afterwards.
 				gridObject.Grid.IgnoreReadOnly = true;
 				string str = gridObject.Grid[gridRow,gridCol].Text;
 
@@ -1402,11 +1405,11 @@ namespace LANLETRA.HDT.Features.BIOSDebugger
 
 				if(checkForState && dataStr != str)
 				{
-					gridObject.Grid[gridRow,gridCol-1].BackColor = Color.GreenYellow;
+					gridObject.Grid[labelRow,labelCol].BackColor = Color.GreenYellow;
 				}
 				else
 				{			
-					gridObject.Grid[gridRow,gridCol-1].BackColor = gridObject.Grid.BackColor;
+					gridObject.Grid[labelRow,labelCol].BackColor = gridObject.Grid.BackColor;
 				}
 				gridObject.Grid.IgnoreReadOnly = false;
 			}

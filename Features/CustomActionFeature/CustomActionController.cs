@@ -448,6 +448,7 @@ namespace LANLETRA.HDT.Features.CustomActionFeature
             if (state == DBReadyState.ALL_HIGH)
             {
                 m_waitForHDTOn = false;
+                m_timer.Stop();
             }
         }
     }

@@ -58,9 +58,12 @@ namespace LANLETRA.HDT.Functions.OperatingMode
 			m_data = entryData.Value;
 			// Converts the bit size back to bytes, e.g. 64 bits gives 8 bytes.
 			m_bytes = (UInt32) entryData.ValueSizeInBits / 8;
-			// The sub-field list is shared with the source, not copied, and its fields still point
-			// at the source object.
-			m_subFields = entryData.DisplayableFields;
+			// The copy gets its own sub-fields, so field edits change this object's m_data.
+			m_subFields = new ArrayList ( );
+			foreach ( RegisterField field in entryData.DisplayableFields )
+			{
+				m_subFields.Add ( new RegisterField ( this, field.Name, field.Description, field.StartBit, field.EndBit ) );
+			}
 			m_state = entryData.DataState;
 		}
 

@@ -191,15 +191,17 @@ namespace LANLETRA.HDT.Functions.PCB
                     Logger.log.Error("Error: CPU ID was not found in dataStore array. This should never happen");
             }
 
-            // Assumes at least one node was added. With none, platform[0] returns null and
-            // node.RevKey throws.
+            // With no node added (no connection or no known CPU), platform[0] returns null and
+            // the platform is left without a register list.
             Node node = platform[0];
-            
+            if (node != null)
+            {
                 platform.m_registerList = RegisterList.CreateRegisterList(dataStore.PlatformRegisters,
                     node.RevKey, node.NodeMask, node.NodeIndex,false);
                 // Fills the shared HT device collection from node 0 during creation. The result is
                 // discarded here.
                 platform.GetAllHTDevices(0);
+            }
                 return platform;
         }
 
@@ -253,21 +255,22 @@ namespace LANLETRA.HDT.Functions.PCB
             {
                 // Builds the collection only once, and only when node nodeNumber has RevKey 80000
                 // or higher. After that, the cached collection is returned for any nodeNumber.
+                // No collection gives an empty list, as callers enumerate the result unchecked.
                 if ((PCIDeviceFactory.HTDeviceCollection == null) && (((Node)(m_nodes[nodeNumber])).RevKey >= 80000))
                 {
-                    return (PCIDeviceFactory.CreateHTDevices(nodeNumber));
+                    return (PCIDeviceFactory.CreateHTDevices(nodeNumber) ?? new ArrayList());
                 }
                 else
                 {
-                    return PCIDeviceFactory.HTDeviceCollection;
+                    return PCIDeviceFactory.HTDeviceCollection ?? new ArrayList();
                 }
             }
             catch (Exception e)
             {
-                // Any failure, including an out-of-range nodeNumber, is logged and yields null.
-                // Callers that enumerate the result do not check for null.
+                // Any failure, including an out-of-range nodeNumber, is logged and yields an
+                // empty list.
                 Logger.log.Error(e.Message);
-                return null;
+                return new ArrayList();
             }
         }
         #endregion

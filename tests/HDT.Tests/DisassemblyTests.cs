@@ -242,6 +242,11 @@ namespace HDT.Tests
 					((HDTGridObject)g[2, 6].Tag).Data = "00346001";
 					f.HDTFeatureController.WriteClickAction();
 					Assert.Equal(new byte[] { 0x01, 0x60, 0x34, 0 }, Peek(c, 0x1100C, 4));
+					// A field edited in the copied entry changes that entry: R/W set writes 03.
+					MemoryLocation entry = (MemoryLocation)((HDTGridObject)g[2, 6].Tag).TargetData;
+					((LANLETRA.HDT.Functions.ITargetValue)entry.DisplayableFields[1]).Value = 1;
+					Assert.True(entry.WriteTarget());
+					Assert.Equal(new byte[] { 0x03, 0x60, 0x34, 0 }, Peek(c, 0x1100C, 4));
 					f.InitializeForm(new ArrayList { 0ul, 0x403123ul, 0, 1 });
 					Assert.Equal(0x346123ul, f.PhysicalAddress);
 					f.Close();
@@ -395,6 +400,9 @@ namespace HDT.Tests
 				Assert.True(ctl.SetPCIBreakpoint(0, 0, 1, 2, 1));
 				Assert.Equal(0x80011100ul, Get(c, "300C0011016"));
 				Assert.Equal(0x80FFFF00ul, Get(c, "300C0011017"));
+				// A plain I/O breakpoint after them matches any data.
+				Assert.True(ctl.SetIOBreakpoint(0, 0, 0x80));
+				Assert.Equal(0ul, Get(c, "300C0011017"));
 				Assert.True(ctl.DelAllHwBreakpoints(0, 0));
 				Assert.False(ctl.IsHarwareBreakpointSet(0, 0));
 			}

@@ -500,6 +500,29 @@ namespace HDT.Tests
 		}
 
 		[Fact]
+		public void ABreakBeforeTheTimeoutStopsTheTimerOfItsStep()
+		{
+			// The first step is broken into at once; the second, without a timeout, must wait for
+			// its own break after the first step's second has passed.
+			var c = new CustomActionController();
+			c.AddAction(new CustomAction(Action.EXIT_HDT) { ActionValue = "1" });
+			c.AddAction(new CustomAction(Action.EXIT_HDT));
+			var watch = System.Diagnostics.Stopwatch.StartNew();
+			int ticks = 0;
+			var poll = new Timer { Interval = 100 };
+			poll.Tick += (s, e) =>
+			{
+				if (++ticks == 2 || watch.ElapsedMilliseconds > 1500) JTagOperation.EnterHDTDebugModeAll();
+				else JTagOperation.IsDBReadyAssertedAll();
+			};
+			poll.Start();
+			c.RunScript();
+			poll.Stop();
+			c.Dispose();
+			Assert.True(watch.ElapsedMilliseconds > 1500);
+		}
+
+		[Fact]
 		public void RestoredActionsDropRegistersTheTargetLacks()
 		{
 			var saved = new ActionControllerData();
