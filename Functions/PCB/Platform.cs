@@ -191,17 +191,15 @@ namespace LANLETRA.HDT.Functions.PCB
                     Logger.log.Error("Error: CPU ID was not found in dataStore array. This should never happen");
             }
 
-            // With no node added (no connection or no known CPU), platform[0] returns null and
-            // the platform is left without a register list.
+            // Assumes at least one node was added. With none, platform[0] returns null and
+            // node.RevKey throws.
             Node node = platform[0];
-            if (node != null)
-            {
+            
                 platform.m_registerList = RegisterList.CreateRegisterList(dataStore.PlatformRegisters,
                     node.RevKey, node.NodeMask, node.NodeIndex,false);
                 // Fills the shared HT device collection from node 0 during creation. The result is
                 // discarded here.
                 platform.GetAllHTDevices(0);
-            }
                 return platform;
         }
 
